@@ -1,0 +1,49 @@
+namespace DarkQuestSilverlight.Controls
+{
+    public partial class EditorControl : System.Windows.Controls.UserControl, IUpdateVisuals
+    {
+        /// <summary>
+        /// Every handler on this control has an empty body, so forwarded keys, mouse buttons and
+        /// frame updates reach it and have no effect.
+        /// </summary>
+        public EditorControl()
+        {
+        }
+
+        public void OnAppKeyDown(System.Windows.Input.Key key)
+        {
+        }
+
+        public void OnAppKeyUp(System.Windows.Input.Key key)
+        {
+        }
+
+        public void OnLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
+        {
+        }
+
+        public void OnLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+        {
+        }
+
+        public void OnMouseMove(System.Windows.Input.MouseButtonEventArgs e)
+        {
+        }
+
+        public void OnRightButtonDown(System.Windows.Input.MouseButtonEventArgs e)
+        {
+        }
+
+        public void OnRightButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Called through IUpdateVisuals with the frame time and the time since start; nothing is
+        /// redrawn here.
+        /// </summary>
+        public void UpdateVisuals(float elapsed_time, float elapsed_time_start)
+        {
+        }
+    }
+}

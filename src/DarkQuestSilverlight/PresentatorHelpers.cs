@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Ink;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using UnityEngine;
+using Color = System.Windows.Controls.Color;
+
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// Shared brushes, texture cache and loading helpers. TextureCache is keyed by the original
+    /// path, not the resolved resource path.
+    /// </summary>
+    public static class PresentatorHelpers
+    {
+        /// <summary>
+        /// ARGB values; this one is fully opaque (R 255, G 230, B 0).
+        /// </summary>
+        public static SolidColorBrush OrangeHighlight = new SolidColorBrush(Color.FromArgb(0xff, 0xff, 0xe6, 0x00));
+        public static SolidColorBrush White = new SolidColorBrush(Color.FromArgb(0xff, 0xff, 0xff, 0xff));
+        public static SolidColorBrush Gray = new SolidColorBrush(Color.FromArgb(0xff, 128, 128, 128));
+
+        public static Dictionary<string, Texture2D> TextureCache = new Dictionary<string, Texture2D>();
+
+        /// <summary>
+        /// Appends a Run that copies the TextBlock's font weight and family but uses the given
+        /// brush and size.
+        /// </summary>
+        public static Run AddInline(TextBlock textblock, string text, Brush brush, float fontSize)
+        {
+            var run = new Run();
+            run.Text = text;
+            run.Foreground = brush;
+            run.FontWeight = textblock.FontWeight;
+            run.FontSize = fontSize;
+            run.FontFamily = textblock.FontFamily;
+            textblock.Inlines.Add(run);
+
+            return run;
+        }
+
+        public static string ResolveFullnameFromId(string id)
+        {
+            XmlData temp = AppData.Templates.FindTemplate("MapObject", id);
+            // Throws if no template matches the id. A missing Name or Class value is concatenated
+            // as empty text.
+            return temp.GetValue("Name") + " the " + temp.GetValue("Class");
+        }
+
+        public static Run AddInline(TextBlock textblock, string text, Brush brush)
+        {
+            return AddInline(textblock, text, brush, textblock.FontSize);
+        }
+
+
+        /// <summary>
+        /// Turns a file path into a Resources.Load path. The first three characters and the last
+        /// four (the extension) are dropped, and backslashes become forward slashes.
+        /// </summary>
+        public static object LoadTexture(string path)
+        {
+            try
+            {
+                string fin = path.Remove(0, 3);
+                fin = fin.Remove(fin.Length - 4); //Remove .png
+
+                fin = fin.Replace('\\', '/');
+
+                // The very-low-res setting takes precedence over low-res. Only the first matching
+                // folder, Images or Icons, is redirected.
+                if (AppConstants.UseVeryLowResResources)
+                {
+                    if (fin.Contains("Content/Images/"))
+                    {
+                        fin = fin.Replace("Content/Images/", "Content/ImagesVeryLowRes/");
+                    }
+                    else if(fin.Contains("Content/Icons/"))
+                    {
+                        fin = fin.Replace("Content/Icons/", "Content/IconsVeryLowRes/");
+                    }
+                }
+                else if (AppConstants.UseLowResResources)
+                {
+                    if (fin.Contains("Content/Images/"))
+                    {
+                        fin = fin.Replace("Content/Images/", "Content/ImagesLowRes/");
+                    }
+                    else if (fin.Contains("Content/Icons/"))
+                    {
+                        fin = fin.Replace("Content/Icons/", "Content/IconsLowRes/");
+                    }
+                }
+                Texture2D texture;
+                // A failed load is cached as null under the path, so later calls return null
+                // without retrying.
+                if(!TextureCache.TryGetValue(path, out texture))
+                {
+                    texture = Resources.Load(fin) as Texture2D;
+                    TextureCache.Add(path, texture);
+                }
+
+                return texture;
+                
+            }
+            catch (System.Exception e)
+            {
+
+            }
+
+            return null;
+        }
+
+        public static void LoadImage(ImageBrush image, string path)
+        {
+            var bitmap = image.ImageSource;
+            // Reloads only when no image is set or its UriSource differs from the path. This
+            // assumes a non-null ImageSource has a UriSource.
+            if (image.ImageSource == null || bitmap.UriSource.OriginalString != path)
+            {
+                image.ImageSource = LoadBitmap(path);
+            }
+        }
+
+        /// <summary>
+        /// Unloads the listed large textures. Keys are first collected into a list because a
+        /// dictionary cannot be modified while it is being enumerated.
+        /// </summary>
+        public static void UnloadExpensiveTextures()
+        {
+           List<string> removeList = new List<string>();
+
+            foreach (string key in TextureCache.Keys)
+            {
+                if (key.EndsWith("scroll6_2.png")
+                        || key.EndsWith("village2.png")
+                        || key.EndsWith("cg.png")
+                        || key.EndsWith("eld-cg5_3.png")
+                        || key.EndsWith("wizardSkullCG.png")
+                        || key.EndsWith("village_interface1.png"))
+                {
+                    removeList.Add(key);
+                }
+            }
+
+            for (int i = 0; i < removeList.Count; i++)
+            {
+                Texture2D texture = null;
+                if (TextureCache.TryGetValue(removeList[i], out texture))
+                {
+                    Resources.UnloadAsset(texture);
+                    TextureCache.Remove(removeList[i]);
+                }
+            }
+        }
+
+        public static void LoadImage(Image image, string path)
+        {
+            var bitmap = image.Source;
+            if (image.Source == null || bitmap.UriSource.OriginalString != path)
+            {
+                var bmp = LoadBitmap(path);
+                image.Source = bmp;
+                // The element is sized to the texture's pixel dimensions. A null bitmap would
+                // throw here.
+                image.Height = image.ActualHeight = bmp.PixelHeight;
+                image.Width = image.ActualWidth = bmp.PixelWidth;
+            }
+        }
+
+        /// <summary>
+        /// Uses the same path mapping and cache as LoadTexture. If the cached texture is null,
+        /// reading its size throws and the method returns null.
+        /// </summary>
+        public static BitmapImage LoadBitmap(string path)
+        {
+            try
+            {
+                BitmapImage temp = new BitmapImage();
+                temp.CreateOptions = BitmapCreateOptions.None;
+                temp.UriSource = new Uri(path, UriKind.RelativeOrAbsolute);
+
+                
+                string fin = path.Remove(0, 3);
+                fin = fin.Remove(fin.Length - 4); //Remove .png
+
+                fin = fin.Replace('\\', '/');
+
+                if (AppConstants.UseVeryLowResResources)
+                {
+                    if (fin.Contains("Content/Images/"))
+                    {
+                        fin = fin.Replace("Content/Images/", "Content/ImagesVeryLowRes/");
+                    }
+                    else if (fin.Contains("Content/Icons/"))
+                    {
+                        fin = fin.Replace("Content/Icons/", "Content/IconsVeryLowRes/");
+                    }
+                }
+                else if (AppConstants.UseLowResResources)
+                {
+                    if (fin.Contains("Content/Images/"))
+                    {
+                        fin = fin.Replace("Content/Images/", "Content/ImagesLowRes/");
+                    }
+                    else if (fin.Contains("Content/Icons/"))
+                    {
+                        fin = fin.Replace("Content/Icons/", "Content/IconsLowRes/");
+                    }
+                }
+
+                Texture2D texture;
+                if (!TextureCache.TryGetValue(path, out texture))
+                {
+                    texture = Resources.Load(fin) as Texture2D;
+                    TextureCache.Add(path, texture);
+                }
+
+                temp.PixelWidth = texture.width;
+                temp.PixelHeight = texture.height;
+                return temp;
+            }
+            catch (System.Exception e)
+            {
+
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The position is scaled, but the size added in the left and top tests is not.
+        /// </summary>
+        public static bool IsMapObjectOnScreen(MapObject mapObject, Vector2 scrolling, double screenWidth, double screenHeight, float scale)
+        {
+            double posX = mapObject.Position.X * AppConstants.GridWidth + scrolling.X;
+            double posY = mapObject.Position.Y * AppConstants.GridHeight + scrolling.Y;
+
+            posX *= scale;
+            posY *= scale;
+
+            if (posX > screenWidth)
+            {
+                return false;
+            }
+            if (posY > screenHeight)
+            {
+                return false;
+            }
+            if (posX + mapObject.Size.X * AppConstants.GridWidth < 0)
+            {
+                return false;
+            }
+            if (posY + mapObject.Size.Y * AppConstants.GridHeight < 0)
+            {
+                return false;
+            }
+            return true;
+        }
+    }
+}
