@@ -80,7 +80,7 @@ namespace CyroRix
                     }
                     // LerpValue is computed after the clamp, so the final frame reports exactly 0
                     // or 1.
-                    LerpValue = (float)Math.Sin(Helper.ToRadians(Angle));
+                    LerpValue = (float)Math.Sin(DarkQuestSilverlight.AppHelpers.ToRadians(Angle));
                     break;
                 case StateId.RunningatMax:
                     Angle += elapsedTime * PlaybackSpeed;
@@ -101,7 +101,7 @@ namespace CyroRix
                             State = StateId.WaitingAtMax;
                         }
                     }
-                    LerpValue = (float)Math.Sin(Helper.ToRadians(Angle));
+                    LerpValue = (float)Math.Sin(DarkQuestSilverlight.AppHelpers.ToRadians(Angle));
                     break;
             }
         }
@@ -193,7 +193,7 @@ namespace CyroRix
                         Angle = 0.0f;
                         State = StateId.WaitingAtMin;
                     }
-                    LerpValue = (float)Math.Sin(Helper.ToRadians(Angle));
+                    LerpValue = (float)Math.Sin(DarkQuestSilverlight.AppHelpers.ToRadians(Angle));
                     break;
                 case StateId.RunningatMax:
                     Angle += elapsedTime * PlaybackSpeed;
@@ -202,7 +202,7 @@ namespace CyroRix
                         Angle = 90.0f;
                         State = StateId.WaitingAtMax;
                     }
-                    LerpValue = (float)Math.Sin(Helper.ToRadians(Angle));
+                    LerpValue = (float)Math.Sin(DarkQuestSilverlight.AppHelpers.ToRadians(Angle));
                     break;
             }
         }

@@ -294,7 +294,7 @@ namespace CyroRix
             else if (member.FieldType == typeof(byte))
                 member.SetValue(theobject, byte.Parse(value));
             else if (member.FieldType == typeof(float))
-                member.SetValue(theobject, Helper.ParseCultureFloat(value));
+                member.SetValue(theobject, DarkQuestSilverlight.AppHelpers.ParseCultureFloat(value));
             else if (member.FieldType == typeof(bool))
                 member.SetValue(theobject, bool.Parse(value));
             else if (member.FieldType == typeof(string))
@@ -329,7 +329,7 @@ namespace CyroRix
         {
             // The element name is taken from T's name as returned by
             // Helper.RemoveNamespaceFromString.
-            string typeString = Helper.RemoveNamespaceFromString(typeof(T).ToString());
+            string typeString = DarkQuestSilverlight.AppHelpers.RemoveNamespaceFromString(typeof(T).ToString());
             return (T)(CreateGameObjectFromTemplate<T>(typeString, id));
         }
 

@@ -1917,7 +1917,7 @@ namespace DarkQuestSilverlight
 		                GridCell p1 = AppHelpers.GetRelativePosition(tilesList[j]);
 
                         //achievement discovery
-                        if (tilesList[j].EncyclopediaId != EncyclopediaId.Unknown)
+                        if (tilesList[j].EncyclopediaId != TutorialEncyclopediaId.None)
                         {
                             // An encyclopedia id is recorded once per checkpoint. When several new
                             // ids are found in one pass, the last one found is the entry the game
@@ -3245,11 +3245,11 @@ namespace DarkQuestSilverlight
                                 if (AppData.Session.Data.Attacker.IsPowerUp)
                                 {
                                     ScriptComponent.CharacterTalk(AppData.Session.Data.Attacker, "Slaughter!");
-                                    ScriptComponent.Damage(AppData.Session.Data.Defenders[i].Health, DamageType.Chaotic, AppData.Session.Data.Attacker, AppData.Session.Data.Defenders[i]);
+                                    ScriptComponent.Damage(AppData.Session.Data.Defenders[i].Health, DamageType.Chaotic, AppData.Session.Data.Attacker, AppData.Session.Data.Defenders[i], false);
                                 }
                                 else
                                 {
-                                    ScriptComponent.Damage(AppData.Session.Data.Attacker.Attack, DamageType.Magical, AppData.Session.Data.Attacker, AppData.Session.Data.Defenders[i]);
+                                    ScriptComponent.Damage(AppData.Session.Data.Attacker.Attack, DamageType.Magical, AppData.Session.Data.Attacker, AppData.Session.Data.Defenders[i], false);
                                 }
 
                                 // HurtTimer is set only for defenders whose health actually

@@ -11,6 +11,8 @@ using System.Xml.XPath;
 using System.IO;
 using DarkQuestSilverlight;
 using UnityEngine;
+using XmlData = System.Windows.XmlData;
+using NameValuePair = System.Windows.NameValuePair;
 
 namespace DarkQuestSilverlight
 {
@@ -514,6 +516,11 @@ namespace DarkQuestSilverlight
         public static byte Lerp(byte x, byte y, float weight)
         {
             return (byte)(x + (weight * (y - x)));
+        }
+
+        public static double ToRadians(float degrees)
+        {
+            return degrees * Math.PI / 180.0;
         }
 
         /// <summary>

@@ -6,8 +6,8 @@ using System.Diagnostics;
 
 using System.Collections;
 using DarkQuestSilverlight;
-using SilverlightSoundLibrary;
 using CyroRix;
+using XmlData = System.Windows.XmlData;
 
 
 

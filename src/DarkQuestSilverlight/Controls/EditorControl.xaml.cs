@@ -10,31 +10,31 @@ namespace DarkQuestSilverlight.Controls
         {
         }
 
-        public void OnAppKeyDown(System.Windows.Input.Key key)
+        public void OnAppKeyDown(System.Windows.Controls.Key key)
         {
         }
 
-        public void OnAppKeyUp(System.Windows.Input.Key key)
+        public void OnAppKeyUp(System.Windows.Controls.Key key)
         {
         }
 
-        public void OnLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
+        public void OnLeftButtonDown(System.Windows.Controls.MouseButtonEventArgs e)
         {
         }
 
-        public void OnLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+        public void OnLeftButtonUp(System.Windows.Controls.MouseButtonEventArgs e)
         {
         }
 
-        public void OnMouseMove(System.Windows.Input.MouseButtonEventArgs e)
+        public void OnMouseMove(System.Windows.Controls.MouseButtonEventArgs e)
         {
         }
 
-        public void OnRightButtonDown(System.Windows.Input.MouseButtonEventArgs e)
+        public void OnRightButtonDown(System.Windows.Controls.MouseButtonEventArgs e)
         {
         }
 
-        public void OnRightButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+        public void OnRightButtonUp(System.Windows.Controls.MouseButtonEventArgs e)
         {
         }
 

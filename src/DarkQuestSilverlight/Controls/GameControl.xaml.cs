@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Windows.Ink;
-using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using UnityEngine;
 using CyroRix;
 using System.Windows.Media.Effects;
-using SyriVio;
 using System.Linq;
+using Application = System.Windows.Application;
+using Color = System.Windows.Controls.Color;
+using XmlData = System.Windows.XmlData;
 
 namespace DarkQuestSilverlight.Controls
 {
@@ -44,8 +44,8 @@ namespace DarkQuestSilverlight.Controls
         private Border[] BlacksmithCraftSlots = new Border[14];
         private TextBlock[] ShopGoodsItems = new TextBlock[14];
         private Border[] StorageIcons = new Border[21];
-        public GridCell LastPathStart = null;
-        public GridCell LastPathEnd = null;
+        public GridCell? LastPathStart = null;
+        public GridCell? LastPathEnd = null;
         private NumberCounter GoldCounter = new NumberCounter();
         private NumberCounter TotalScoreCounter = new NumberCounter();
         private NumberCounter ScoreCounter = new NumberCounter();
@@ -92,7 +92,7 @@ namespace DarkQuestSilverlight.Controls
         private float LerpFactorForScrollingTutorial = 0;
         private float LerpFactorCooldownForScrollingTutorial = 0;
         private MapObject LastMapObjectCheckForWalking = null;
-        private GridCell LastGridCellCheckedForWalking = null;
+        private GridCell? LastGridCellCheckedForWalking = null;
         private MapObject LastSignaledActiveObject = null;
         private int SignalOscilations = 0;
         private bool IsSignalingActive = false;
@@ -1335,7 +1335,7 @@ namespace DarkQuestSilverlight.Controls
             }
             else if (key == Key.Space)
             {
-                this.MapControl.CenterToObject(AppData.Session.HeroTurnRef);
+                this.MapControl.CenterToObject(AppData.Session.HeroTurnRef, CenterAnimationId.Default);
             }
             else if (key == Key.F8)
             {

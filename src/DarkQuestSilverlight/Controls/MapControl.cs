@@ -1339,8 +1339,8 @@ namespace DarkQuestSilverlight.Controls
                 // sets this to 1, so progress reaches 1 at the animator's own pace.
                 this.CameraSinusAnimator.LerpValue *= this.CameraBlendSpeed;
 
-                this.MapScrolling.X = CyroRix.Helper.Lerp(this.CameraStartBlendPoint.X, this.CameraStartEndPoint.X, CameraSinusAnimator.LerpValue);
-                this.MapScrolling.Y = CyroRix.Helper.Lerp(this.CameraStartBlendPoint.Y, this.CameraStartEndPoint.Y, CameraSinusAnimator.LerpValue);
+                this.MapScrolling.X = AppHelpers.Lerp(this.CameraStartBlendPoint.X, this.CameraStartEndPoint.X, CameraSinusAnimator.LerpValue);
+                this.MapScrolling.Y = AppHelpers.Lerp(this.CameraStartBlendPoint.Y, this.CameraStartEndPoint.Y, CameraSinusAnimator.LerpValue);
 
                 Canvas.SetLeft(this.LayerContainer, this.MapScrolling.X);
                 Canvas.SetTop(this.LayerContainer, this.MapScrolling.Y);
@@ -1412,14 +1412,14 @@ namespace DarkQuestSilverlight.Controls
                     this.AlphaSignalAnimators[i].Cycle == 2 ||
                     this.AlphaSignalAnimators[i].Cycle == 4)
                 {
-                    opacity = CyroRix.Helper.Lerp(1f, 0.7f, this.AlphaSignalAnimators[i].Animator.LerpValue);
+                    opacity = AppHelpers.Lerp(1f, 0.7f, this.AlphaSignalAnimators[i].Animator.LerpValue);
                 }
                 else
                     if (this.AlphaSignalAnimators[i].Cycle == 1 ||
                         this.AlphaSignalAnimators[i].Cycle == 3 ||
                         this.AlphaSignalAnimators[i].Cycle == 5)
                     {
-                        opacity = CyroRix.Helper.Lerp(0.7f, 1f, this.AlphaSignalAnimators[i].Animator.LerpValue);
+                        opacity = AppHelpers.Lerp(0.7f, 1f, this.AlphaSignalAnimators[i].Animator.LerpValue);
                     }
 
                 this.AlphaSignalAnimators[i].MapObject.OpacityAnimation = opacity;

@@ -653,7 +653,7 @@ namespace System.Windows
             CalculatePosition((FrameworkElement)((UserControl)RootVisual).Content, null, 1.0f);
         }
 
-        public void CalculatePosition(FrameworkElement element , FrameworkElement parentElement, float parentScale)
+        public void CalculatePosition(FrameworkElement element , FrameworkElement parentElement, float parentScale = 1.0f)
         {
             if (element.Visibility == Visibility.Collapsed)
                 return;
@@ -791,7 +791,7 @@ namespace System.Windows
                         continue;
                     // Scale compounds down the tree. A child of a panel with Scale 2 inside a
                     // parent scale of 0.5 is laid out at 1.
-                    CalculatePosition(panelElement.Children[i], panelElement, panelElement.Scale * parentScale);
+                    CalculatePosition((FrameworkElement)panelElement.Children[i], panelElement, panelElement.Scale * parentScale);
                 }
             }
 
@@ -799,7 +799,7 @@ namespace System.Windows
 
             if (userControl != null)
             {
-                CalculatePosition(userControl.Content, userControl, userControl.Scale * parentScale);
+                CalculatePosition((FrameworkElement)userControl.Content, userControl, userControl.Scale * parentScale);
             }
 
             Border border = element as Border;
@@ -807,7 +807,7 @@ namespace System.Windows
             if (border != null)
             {
                 if(border.Child != null)
-                    CalculatePosition(border.Child, border, border.Scale * parentScale);
+                    CalculatePosition((FrameworkElement)border.Child, border, border.Scale * parentScale);
             }
         }
 
@@ -1105,20 +1105,20 @@ namespace System.Windows
             {
                 for (int i = 0; i < panel.Children.Count; i++)
                 {
-                    CalculateSizeOfElement(panel.Children[i], false, 1.0f);
+                    CalculateSizeOfElement((FrameworkElement)panel.Children[i], false, 1.0f);
                 }
             }
             if (userControl != null)
             {
-                CalculateSizeOfElement(userControl.Content, false, 1.0f);
+                CalculateSizeOfElement((FrameworkElement)userControl.Content, false, 1.0f);
             }
             if (border != null && border.Child != null)
             {
-                CalculateSizeOfElement(border.Child, false, 1.0f);
+                CalculateSizeOfElement((FrameworkElement)border.Child, false, 1.0f);
             }
         }
 
-        public void CalculateAllSizes(FrameworkElement element, float parentScale)
+        public void CalculateAllSizes(FrameworkElement element, float parentScale = 1.0f)
         {
             // Collapsed or culled elements and their whole subtree keep their previous sizes.
             if (element.Visibility == Visibility.Collapsed)
@@ -1138,16 +1138,16 @@ namespace System.Windows
             {
                 for (int i = 0; i < panel.Children.Count; i++)
                 {
-                    CalculateAllSizes(panel.Children[i], panel.Scale * parentScale);
+                    CalculateAllSizes((FrameworkElement)panel.Children[i], panel.Scale * parentScale);
                 }
             }
             if (userControl != null)
             {
-                CalculateAllSizes(userControl.Content, userControl.Scale * parentScale);
+                CalculateAllSizes((FrameworkElement)userControl.Content, userControl.Scale * parentScale);
             }
             if (border != null && border.Child != null)
             {
-                CalculateAllSizes(border.Child, border.Scale * parentScale);
+                CalculateAllSizes((FrameworkElement)border.Child, border.Scale * parentScale);
             }
         }
 

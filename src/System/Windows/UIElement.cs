@@ -301,6 +301,9 @@ namespace System.Windows.Controls
         /// Multiplier starts at 1 so an unscaled element renders at its natural size.
         /// </summary>
         public float Scale = 1.0f;
+        public bool AutoWidth = true;
+        public bool AutoHeight = true;
+        public Thickness Margin { get; set; }
         public string Name { get; set; }
         public bool IsHitTestVisible { get; set; }
         public float Opacity { get; set; }

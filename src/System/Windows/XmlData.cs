@@ -50,5 +50,20 @@ namespace System.Windows
             }
             return null;
         }
+
+        /// <summary>
+        /// Matching ignores case. Returns the first child of that type, or null if none is found.
+        /// </summary>
+        public XmlData GetFirstChildType(string type)
+        {
+            type = type.ToLower();
+            for (int a = 0; a < Children.Count; a++)
+            {
+                if (Children[a].Type.ToLower() == type)
+                    return Children[a];
+            }
+
+            return null;
+        }
     }
 }

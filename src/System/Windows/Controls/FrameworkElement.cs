@@ -17,8 +17,6 @@ namespace System.Windows.Controls
         public float RotationAngle;
         public float RotationCenterX;
         public float RotationCenterY;
-        public bool AutoWidth = true;
-        public bool AutoHeight = true;
 
         public float ActualHeight
         {
@@ -46,8 +44,6 @@ namespace System.Windows.Controls
 
         public float Height { get; set; }
         public HorizontalAlignment HorizontalAlignment { get; set; }
-
-        public Thickness Margin { get; set; }
 
         public float MaxHeight
         {

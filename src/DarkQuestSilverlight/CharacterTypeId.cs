@@ -1,0 +1,12 @@
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// Side a character belongs to.
+    /// </summary>
+    public enum CharacterTypeId
+    {
+        None,
+        Hero,
+        Monster
+    }
+}

@@ -1,0 +1,10 @@
+namespace DarkQuestSilverlight.Controls
+{
+    /// <summary>
+    /// Phase of a cutscene.
+    /// </summary>
+    public enum CutscenePhaseId
+    {
+        None
+    }
+}

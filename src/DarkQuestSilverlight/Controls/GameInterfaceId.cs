@@ -1,0 +1,11 @@
+namespace DarkQuestSilverlight.Controls
+{
+    /// <summary>
+    /// Panels of the game screen that can be toggled.
+    /// </summary>
+    public enum GameInterfaceId
+    {
+        None,
+        CharacterSheet
+    }
+}

@@ -1,0 +1,13 @@
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// Kinds of damage.
+    /// </summary>
+    public enum DamageType
+    {
+        Physical,
+        Magical,
+        Chaotic,
+        Lethal
+    }
+}

@@ -1,0 +1,11 @@
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// Which way a character's weapon sprite points.
+    /// </summary>
+    public enum DefaultWeaponDirection
+    {
+        Right,
+        Left
+    }
+}

@@ -1,0 +1,11 @@
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// Kinds of dice roll.
+    /// </summary>
+    public enum DiceRollId
+    {
+        None,
+        Jumb
+    }
+}

@@ -1,0 +1,13 @@
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// Result codes of the custom functions.
+    /// </summary>
+    public enum FunctionResultId
+    {
+        Unknown,
+        Succesfull,
+        NotEnoughGold,
+        YouCantEquipInThisSlot
+    }
+}

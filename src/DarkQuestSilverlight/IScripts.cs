@@ -1,0 +1,10 @@
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// Something that holds child scripts.
+    /// </summary>
+    public interface IScripts
+    {
+        AdvancedScript[] IScripts { get; }
+    }
+}

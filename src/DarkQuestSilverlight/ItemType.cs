@@ -1,0 +1,13 @@
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// Kind of item.
+    /// </summary>
+    public enum ItemType
+    {
+        None,
+        Equipment,
+        Willpower,
+        Determination
+    }
+}

@@ -1,0 +1,10 @@
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// How the party gains experience.
+    /// </summary>
+    public enum PartyExperienceAdvacementId
+    {
+        None
+    }
+}

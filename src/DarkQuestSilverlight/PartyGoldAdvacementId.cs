@@ -1,0 +1,10 @@
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// How the party gains gold.
+    /// </summary>
+    public enum PartyGoldAdvacementId
+    {
+        None
+    }
+}

@@ -1,0 +1,12 @@
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// Kind of special power.
+    /// </summary>
+    public enum SpecialPowerTypeId
+    {
+        None,
+        Spell,
+        Potion
+    }
+}

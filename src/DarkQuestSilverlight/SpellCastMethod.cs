@@ -1,0 +1,11 @@
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// How a power picks its target.
+    /// </summary>
+    public enum SpellCastMethod
+    {
+        OnSelf,
+        AcquireTarget
+    }
+}

@@ -1,0 +1,10 @@
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// What a spell multiplier scales.
+    /// </summary>
+    public enum SpellMultiplierId
+    {
+        None
+    }
+}

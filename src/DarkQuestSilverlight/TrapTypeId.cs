@@ -1,0 +1,11 @@
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// Kinds of trap.
+    /// </summary>
+    public enum TrapTypeId
+    {
+        None,
+        Damage
+    }
+}

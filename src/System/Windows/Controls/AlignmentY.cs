@@ -1,0 +1,12 @@
+namespace System.Windows.Controls
+{
+    /// <summary>
+    /// Vertical alignment of a tile brush.
+    /// </summary>
+    public enum AlignmentY
+    {
+        Top,
+        Center,
+        Bottom
+    }
+}

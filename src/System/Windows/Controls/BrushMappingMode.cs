@@ -1,0 +1,11 @@
+namespace System.Windows.Controls
+{
+    /// <summary>
+    /// Coordinate system of a gradient brush.
+    /// </summary>
+    public enum BrushMappingMode
+    {
+        Absolute,
+        RelativeToBoundingBox
+    }
+}

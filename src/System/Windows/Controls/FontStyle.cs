@@ -1,0 +1,9 @@
+namespace System.Windows.Controls
+{
+    /// <summary>
+    /// Font setting carried by text elements; the engine fonts do not read it.
+    /// </summary>
+    public struct FontStyle
+    {
+    }
+}

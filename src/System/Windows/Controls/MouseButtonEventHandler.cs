@@ -1,0 +1,4 @@
+namespace System.Windows.Controls
+{
+    public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
+}

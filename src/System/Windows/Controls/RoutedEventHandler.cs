@@ -1,0 +1,4 @@
+namespace System.Windows.Controls
+{
+    public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
+}

@@ -1,0 +1,13 @@
+namespace System.Windows.Controls
+{
+    /// <summary>
+    /// How content is resized to fill its space.
+    /// </summary>
+    public enum Stretch
+    {
+        None,
+        Fill,
+        Uniform,
+        UniformToFill
+    }
+}
