@@ -177,9 +177,9 @@ public class GameScript : MonoBehaviour
 		
 		SetScreenDimensions();
 
-        AppFunctionsManager.LoadMainMenu();
-
         AppAudio.Initialize();
+
+        AppFunctionsManager.LoadMainMenu();
     }
     int screenshotCount;
     /// <summary>

@@ -20,7 +20,7 @@ namespace DarkQuestSilverlight
         public List<MapObject> HeroRefs = new List<MapObject>();
         public MapObject HeroTurnRef;
         public MapObject LeaderHeroRef;
-        public AzkallorWizard Azkallor;
+        public AzkallorWizard Azkallor = new AzkallorWizard();
         public Team[] Teams;
         public GameRuleset Ruleset = new GameRuleset();
         public Random Random = new Random();

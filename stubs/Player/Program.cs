@@ -120,7 +120,7 @@ namespace Player
         }
 
         /// <summary>Runs one command; false ends the run.</summary>
-        static bool Execute(string line)
+        public static bool Execute(string line)
         {
             var words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             string command = words[0].ToLowerInvariant();
