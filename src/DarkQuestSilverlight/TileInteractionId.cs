@@ -6,7 +6,6 @@ namespace DarkQuestSilverlight
     public enum TileInteractionId
     {
         DoNothing,
-        Walk,
         ChangeCharacter,
         Attack,
         CastSpell,

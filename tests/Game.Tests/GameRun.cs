@@ -28,6 +28,41 @@ public static class GameRun
         Run("wait 7");
     }
 
+    /// <summary>
+    /// Back to the main menu the way Quit to menu goes there: fade out, then LoadMainMenu.
+    /// </summary>
+    public static void ToMainMenu()
+    {
+        Start();
+        DarkQuestSilverlight.PresentationData.State = DarkQuestSilverlight.PresentationStateId.FadeoutLoadMenu;
+        App.Singleton.MainPage.TurntoBlack(4);
+        Run("wait 3");
+    }
+
+    /// <summary>The path of save slot 1 to 3.</summary>
+    public static string SlotFile(int slot)
+    {
+        return Path.Combine(SaveFolder, "checkpoint" + slot + ".bin");
+    }
+
+    /// <summary>From the main menu: Play, then the slot (0 to 2).</summary>
+    public static void OpenSlot(int slot)
+    {
+        ToMainMenu();
+        Run("click PlayDemoText", "wait 2", "click ContinueGameText" + slot, "wait 3");
+    }
+
+    /// <summary>A new game in an empty slot, through the hero intro, until the first map shows.</summary>
+    public static void NewGame(int slot)
+    {
+        if (File.Exists(SlotFile(slot + 1)))
+        {
+            File.Delete(SlotFile(slot + 1));
+        }
+        OpenSlot(slot);
+        Run("click HeroIntroAccepText", "wait 5");
+    }
+
     /// <summary>Runs Player script lines.</summary>
     public static void Run(params string[] lines)
     {

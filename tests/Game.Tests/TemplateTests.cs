@@ -9,7 +9,6 @@ public class TemplateTests
     {
         var templates = new TemplateMonster();
         templates.Load(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
-        AppData.Templates = templates;
         return templates;
     }
 
@@ -23,8 +22,18 @@ public class TemplateTests
     <ScriptComponent><Event Id=""OnCast""/></ScriptComponent>
   </GameObject>
 </Templates>");
-
-        GameObject power = templates.CreateGameObject("spellElixirLife");
+        TemplateMonster gameTemplates = AppData.Templates;
+        AppData.Templates = templates;
+        GameObject power;
+        try
+        {
+            power = templates.CreateGameObject("spellElixirLife");
+            Assert.Null(templates.CreateGameObject("missing"));
+        }
+        finally
+        {
+            AppData.Templates = gameTemplates;
+        }
 
         Assert.Equal("Elixir of Life", power.DisplayName);
         Assert.Equal(TutorialEncyclopediaId.PowersElixirLife, power.EncyclopediaId);
@@ -38,6 +47,5 @@ public class TemplateTests
         Assert.Equal(3, item.Attributes[(int)AttributeId.Life].Value);
         Assert.Equal(1, item.Attributes[(int)AttributeId.Attack].Value);
         Assert.Equal("Event", power.GetComponent<ScriptComponent>().Scripts.Children[0].Type);
-        Assert.Null(templates.CreateGameObject("missing"));
     }
 }
