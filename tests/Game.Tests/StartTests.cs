@@ -7,9 +7,7 @@ public class StartTests
     [Fact]
     public void TheSplashFadesIntoTheMainMenuWithItsButtons()
     {
-        GameRun.Start();
-        AppFunctionsManager.LoadMainMenu();
-        GameRun.Run("wait 1");
+        GameRun.ToMainMenu();
 
         Assert.Equal(AppState.MainMenu, AppData.State);
         Assert.True(GameRun.IsShown("MainMenuControl"));
