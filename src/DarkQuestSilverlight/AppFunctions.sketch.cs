@@ -1327,9 +1327,6 @@ namespace DarkQuestSilverlight
                     AppData.Session.Score += 15;
                 }
             }
-			else if(interaction == TileInteractionId.DoNothing)
-			{
-            }
             else if (interaction == TileInteractionId.ReturnVillage  ||
                     interaction == TileInteractionId.Pickup          ||
                     interaction == TileInteractionId.OpenDoor        ||

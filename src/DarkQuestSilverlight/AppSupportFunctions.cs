@@ -175,11 +175,12 @@ namespace DarkQuestSilverlight
             {
                 for (int x = 0; x < mapObject.Size.X; x++)
                 {
-                    List<MapObject> tile = TilesAt(mapObject.Position + new GridCell(x, y), mapObject.MapAreaRef);
-                    if (tile == null)
+                    GridCell cell = mapObject.Position + new GridCell(x, y);
+                    if (TilesAt(cell, mapObject.MapAreaRef) == null)
                     {
                         continue;
                     }
+                    List<MapObject> tile = mapObject.MapAreaRef.Tiles[AppHelpers.GetSingleMapRelativeIndex(cell, mapObject.MapAreaRef)];
                     if (add)
                     {
                         tile.Add(mapObject);
@@ -235,7 +236,8 @@ namespace DarkQuestSilverlight
         }
 
         /// <summary>
-        /// The objects on an absolute cell of the area; null when the cell lies outside it.
+        /// The objects of the area covering an absolute cell, whoever placed them; null when the
+        /// cell lies outside the area.
         /// </summary>
         public static List<MapObject> TilesAt(GridCell cell, MapArea area)
         {
@@ -248,7 +250,7 @@ namespace DarkQuestSilverlight
             {
                 return null;
             }
-            return area.Tiles[relative.Y * area.Width + relative.X];
+            return AppHelpers.FindMapbojectsOnTile(area, cell.X, cell.Y);
         }
 
         public static bool IsTileExplored(MapArea area, GridCell cell)
@@ -687,44 +689,767 @@ namespace DarkQuestSilverlight
 
         #endregion
 
-        public static void AdvanceTurn() { throw new NotImplementedException(); }
-        public static bool AreCellsWithinMaxRange(GridCell a, GridCell b, int range, bool allowDiagonals) { throw new NotImplementedException(); }
-        public static void AttackCharacter(MapObject attacker, MapObject defender, int a, int b) { throw new NotImplementedException(); }
+        #region Turns
+
+        public static void ReduceActionPoint(MapObject character)
+        {
+            if (character.ActionsRemaining > 0)
+            {
+                character.ActionsRemaining--;
+            }
+        }
+
+        public static void ReduceMovementPoint(MapObject character, MapObject payer)
+        {
+            if (payer.MovesRemaining > 0)
+            {
+                payer.MovesRemaining--;
+            }
+        }
+
+        static bool IsInPlay(MapObject character)
+        {
+            return !character.IsDead && !character.IsExitedDungeon && !character.IsHidden;
+        }
+
+        public static bool IsAbleToMove(MapObject character)
+        {
+            return IsInPlay(character) && character.Movement > 0;
+        }
+
+        public static bool IsAbleToPerformAnyActionAtAll(MapObject character)
+        {
+            return IsInPlay(character) && (character.ActionsRemaining > 0 || character.MovesRemaining > 0);
+        }
+
+        /// <summary>
+        /// The character ends its move after spending that many more actions, and all its moves
+        /// when movesSpent is set.
+        /// </summary>
+        public static void CharacterHasMadeHisMove(MapObject character, int actionsSpent, bool movesSpent)
+        {
+            character.ActionsRemaining = Math.Max(0, character.ActionsRemaining - actionsSpent);
+            if (movesSpent)
+            {
+                character.MovesRemaining = 0;
+            }
+            CharacterHasMadeHisMove(character);
+        }
+
+        /// <summary>
+        /// Decides who plays once a character has made its move, when nothing else is running: the
+        /// victory screen when the game has ended; the same hero while it has actions left; the
+        /// companions when auto-follow is on and the leader is done; else the next hero with
+        /// actions left; else the monsters' turn.
+        /// </summary>
+        public static void CharacterHasMadeHisMove(MapObject character)
+        {
+            GameSession session = AppData.Session;
+            if (session.State != InGameStateId.None)
+            {
+                return;
+            }
+            if (session.Data.GameEnded)
+            {
+                session.State = InGameStateId.VictoryScreen;
+                return;
+            }
+            if (character != null && character.CharacterType == CharacterTypeId.Monster)
+            {
+                return;
+            }
+            if (character != null && IsInPlay(character) && character.ActionsRemaining > 0)
+            {
+                return;
+            }
+
+            MapObject leader = session.LeaderHeroRef;
+            if (AppData.Settings.IsEnabled(GameSettingsOptionId.AutofollowEnabled) && leader != null &&
+                (!IsInPlay(leader) || leader.ActionsRemaining <= 0) && FindCompanionToPlay() != null)
+            {
+                session.State = InGameStateId.BeginCompanions;
+                return;
+            }
+
+            int index = character == null ? -1 : session.HeroRefs.IndexOf(character);
+            for (int i = 1; i <= session.HeroRefs.Count; i++)
+            {
+                MapObject hero = session.HeroRefs[(index + i + session.HeroRefs.Count) % session.HeroRefs.Count];
+                if (IsInPlay(hero) && hero.ActionsRemaining > 0)
+                {
+                    session.Data.NextCharacterTurn = hero;
+                    session.State = InGameStateId.ChangeCharacterTurn;
+                    return;
+                }
+            }
+
+            // The party is done: every awake monster of the heroes' area takes its turn, with
+            // its full movement and one action.
+            AppData.MonstersAIQueue.Clear();
+            MapArea area = (leader ?? session.HeroRefs[0]).MapAreaRef;
+            for (int i = 0; i < area.MapObjects.Count; i++)
+            {
+                MapObject monster = area.MapObjects[i];
+                if (monster.Type == MapObjectType.Character && monster.CharacterType == CharacterTypeId.Monster && monster.IsMonsterAwake && IsInPlay(monster))
+                {
+                    monster.MovesRemaining = GetAttributeValueFromMapObject(AttributeId.Movement, monster);
+                    monster.ActionsRemaining = 1;
+                    AppData.MonstersAIQueue.Add(monster);
+                }
+            }
+            session.Data.ActiveMapObject = null;
+            session.State = InGameStateId.BeginMinions;
+        }
+
+        /// <summary>
+        /// The first hero that BeginCompanions would play: not the leader, not holding its ground,
+        /// in play and with an action left.
+        /// </summary>
+        static MapObject FindCompanionToPlay()
+        {
+            for (int i = 0; i < AppData.Session.HeroRefs.Count; i++)
+            {
+                MapObject hero = AppData.Session.HeroRefs[i];
+                if (hero != AppData.Session.LeaderHeroRef && !hero.IsBlockingAttacksThisTurn && IsInPlay(hero) && hero.ActionsRemaining > 0)
+                {
+                    return hero;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Begins a new turn: the hourglass counts one more turn and, when the limit is reached,
+        /// time is up; otherwise every hero gets its full movement and one action back, the
+        /// effects of the last turn end and the leader plays first.
+        /// </summary>
+        public static void AdvanceTurn()
+        {
+            GameSession session = AppData.Session;
+            session.Turn++;
+            if (session.MaxTurns > 0 && session.Turn >= session.MaxTurns)
+            {
+                session.Data.DialogueSpeeches.Clear();
+                session.Data.DialogueSpeeches.Add(new SpeechTextData { MapObjectName = "Azkallor", Text = "Your time is up!" });
+                session.Data.DialogueSpeeches.Add(new SpeechTextData { MapObjectName = "Azkallor", Text = "The dungeon keeps you forever..." });
+                session.Data.DialogueSpeechIndex = 0;
+                session.Data.SpeechStarted = false;
+                session.State = InGameStateId.TimeIsUp;
+                return;
+            }
+
+            for (int a = 0; a < session.Map.Areas.Count; a++)
+            {
+                for (int i = 0; i < session.Map.Areas[a].MapObjects.Count; i++)
+                {
+                    MapObject character = session.Map.Areas[a].MapObjects[i];
+                    character.IsBlockingAttacksThisTurn = false;
+                    character.IsCharmedThisTurn = false;
+                    character.IsBlindedThisTurn = false;
+                }
+            }
+            MapObject first = null;
+            for (int i = 0; i < session.HeroRefs.Count; i++)
+            {
+                MapObject hero = session.HeroRefs[i];
+                hero.MovesRemaining = GetAttributeValueFromMapObject(AttributeId.Movement, hero);
+                hero.ActionsRemaining = 1;
+                if (first == null && IsInPlay(hero))
+                {
+                    first = hero;
+                }
+            }
+            if (session.LeaderHeroRef != null && IsInPlay(session.LeaderHeroRef))
+            {
+                first = session.LeaderHeroRef;
+            }
+            session.HeroTurnRef = first;
+            session.Data.ActiveMapObject = first;
+        }
+
+        /// <summary>
+        /// The first living Barbarian leads; without one, the first hero still in play.
+        /// </summary>
+        public static void SearchForNewLeader()
+        {
+            MapObject leader = null;
+            for (int i = 0; i < AppData.Session.HeroRefs.Count; i++)
+            {
+                MapObject hero = AppData.Session.HeroRefs[i];
+                if (IsInPlay(hero) && (leader == null || (hero.Id == "Barbarian" && leader.Id != "Barbarian")))
+                {
+                    leader = hero;
+                }
+            }
+            AppData.Session.LeaderHeroRef = leader;
+        }
+
+        public static void PromoteToLeader(MapObject hero)
+        {
+            if (hero == null || !IsInPlay(hero) || hero == AppData.Session.LeaderHeroRef)
+            {
+                return;
+            }
+            AppData.Session.LeaderHeroRef = hero;
+            ScriptComponent.CharacterTalk(hero, "I am the new party leader now");
+        }
+
+        /// <summary>
+        /// After a dialogue the hero whose turn it was plays on while it can act; otherwise its
+        /// move is over.
+        /// </summary>
+        public static void FindOutWhosPlayingNextAfterDialogue()
+        {
+            MapObject hero = AppData.Session.HeroTurnRef;
+            if (AppData.Session.Data.GameEnded || hero == null || !IsInPlay(hero) || hero.ActionsRemaining <= 0)
+            {
+                CharacterHasMadeHisMove(hero);
+            }
+        }
+
+        #endregion
+
+        #region Interactions
+
+        /// <summary>
+        /// Within range cells of each other: counting steps along the axes, or along the
+        /// diagonals too when allowDiagonals is set.
+        /// </summary>
+        public static bool AreCellsWithinMaxRange(GridCell a, GridCell b, int range, bool allowDiagonals)
+        {
+            int dx = Math.Abs(a.X - b.X);
+            int dy = Math.Abs(a.Y - b.Y);
+            return allowDiagonals ? Math.Max(dx, dy) <= range : dx + dy <= range;
+        }
+
+        /// <summary>
+        /// No sight blocker lies on the straight line between the two cells, ends excluded.
+        /// </summary>
+        static bool IsInLineOfSight(MapArea area, GridCell from, GridCell to)
+        {
+            int steps = Math.Max(Math.Abs(to.X - from.X), Math.Abs(to.Y - from.Y));
+            for (int i = 1; i < steps; i++)
+            {
+                GridCell cell = new GridCell((int)Math.Round(from.X + (to.X - from.X) * (double)i / steps), (int)Math.Round(from.Y + (to.Y - from.Y) * (double)i / steps));
+                List<MapObject> tile = TilesAt(cell, area);
+                if (tile == null || tile.Count == 0)
+                {
+                    return false;
+                }
+                for (int t = 0; t < tile.Count; t++)
+                {
+                    if (IsSightBlocker(tile[t]))
+                    {
+                        return false;
+                    }
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Melee reaches the four neighbouring cells; a ranged attack reaches up to AttackMaxRange
+        /// cells in a line of sight.
+        /// </summary>
+        static bool IsInAttackRange(MapObject attacker, MapObject defender, out bool isVisible)
+        {
+            isVisible = IsInLineOfSight(attacker.MapAreaRef, attacker.Position, defender.Position);
+            if (attacker.AttackType == AttackType.Ranged)
+            {
+                return AreCellsWithinMaxRange(attacker.Position, defender.Position, Math.Max(1, attacker.AttackMaxRange), true);
+            }
+            return AreCellsWithinMaxRange(attacker.Position, defender.Position, 1, false);
+        }
+
+        public static bool CanAttack(MapObject attacker, MapObject defender)
+        {
+            bool isVisible;
+            return attacker.Attack > 0 && IsInPlay(attacker) && IsInPlay(defender) && defender.MapAreaRef == attacker.MapAreaRef &&
+                AreEnemies(attacker, defender) && IsInAttackRange(attacker, defender, out isVisible) && isVisible;
+        }
+
+        public static MapObject FindEnemyInTile(MapObject character, GridCell cell)
+        {
+            List<MapObject> tile = TilesAt(cell, character.MapAreaRef);
+            if (tile == null)
+            {
+                return null;
+            }
+            for (int i = 0; i < tile.Count; i++)
+            {
+                if (IsStandingUnit(tile[i], character) && AreEnemies(character, tile[i]))
+                {
+                    return tile[i];
+                }
+            }
+            return null;
+        }
+
+        public static bool TileHasEnemyUnity(MapObject character, GridCell cell)
+        {
+            return FindEnemyInTile(character, cell) != null;
+        }
+
+        public static TileInteractionId DetermineInteractionTypeWithTile(MapObject character, GridCell cell, ref MapObject target)
+        {
+            bool isTargetVisible = false;
+            bool isTargetInRange = false;
+            return DetermineInteractionTypeWithTile(character, cell, ref target, ref isTargetVisible, ref isTargetInRange);
+        }
+
+        /// <summary>
+        /// What the character does with the cell from where it stands: switch to another hero on
+        /// it, attack an enemy in reach and sight, cast the power waiting for this cell, or use an
+        /// object next to it (or under it, for a teleporter). Anything else is DoNothing, which
+        /// lets the character walk there.
+        /// </summary>
+        public static TileInteractionId DetermineInteractionTypeWithTile(MapObject character, GridCell cell, ref MapObject target, ref bool isTargetVisible, ref bool isTargetInRange)
+        {
+            List<MapObject> tile = TilesAt(cell, character.MapAreaRef);
+            if (tile == null)
+            {
+                return TileInteractionId.DoNothing;
+            }
+            for (int i = 0; i < tile.Count; i++)
+            {
+                if (!IsStandingUnit(tile[i], character))
+                {
+                    continue;
+                }
+                target = tile[i];
+                if (character.CharacterType == CharacterTypeId.Hero && tile[i].CharacterType == CharacterTypeId.Hero && AreFriends(tile[i].Team, character.Team))
+                {
+                    return TileInteractionId.ChangeCharacter;
+                }
+                if (AreEnemies(character, tile[i]))
+                {
+                    isTargetInRange = IsInAttackRange(character, tile[i], out isTargetVisible);
+                    return isTargetInRange && isTargetVisible && character.Attack > 0 ? TileInteractionId.Attack : TileInteractionId.DoNothing;
+                }
+            }
+
+            if (AppData.Session.Data.SpellToCast != null && AppData.Session.Data.SpellTargets != null &&
+                Array.IndexOf(AppData.Session.Data.SpellTargets, cell) >= 0)
+            {
+                isTargetVisible = IsInLineOfSight(character.MapAreaRef, character.Position, cell);
+                isTargetInRange = AreCellsWithinMaxRange(character.Position, cell, AppData.Session.Data.SpellToCast.MaxRange, AppData.Session.Data.SpellToCast.CanTargetDiagonally);
+                if (isTargetInRange && (isTargetVisible || !AppData.Session.Data.SpellToCast.LineofSight))
+                {
+                    return TileInteractionId.CastSpell;
+                }
+                return TileInteractionId.DoNothing;
+            }
+
+            bool isNextTo = AreCellsWithinMaxRange(character.Position, cell, 1, false);
+            for (int i = 0; i < tile.Count; i++)
+            {
+                MapObject mapObject = tile[i];
+                target = mapObject;
+                if (mapObject.Type == MapObjectType.Teleporter && !mapObject.IsHidden && cell == character.Position)
+                {
+                    return TileInteractionId.ActivateTeleporter;
+                }
+                if (!isNextTo || mapObject.IsHidden)
+                {
+                    continue;
+                }
+                switch (mapObject.Type)
+                {
+                    case MapObjectType.Door:
+                        if (!mapObject.IsOpen) return TileInteractionId.OpenDoor;
+                        break;
+                    case MapObjectType.Chest:
+                        if (!mapObject.IsOpen) return TileInteractionId.OpenChest;
+                        break;
+                    case MapObjectType.Searchable:
+                        if (!mapObject.HasSearched) return TileInteractionId.Search;
+                        break;
+                    case MapObjectType.Pickup:
+                        return TileInteractionId.Pickup;
+                    case MapObjectType.ActivatePickup:
+                        if (!mapObject.IsUsed) return TileInteractionId.ActivatePickup;
+                        break;
+                    case MapObjectType.BreakableTreasure:
+                        if (!mapObject.IsBroken) return TileInteractionId.BreakTreasure;
+                        break;
+                    case MapObjectType.Trap:
+                        if (!mapObject.IsDisarmed) return TileInteractionId.DisarmTrap;
+                        break;
+                    case MapObjectType.Trigger:
+                    case MapObjectType.ItemTrigger:
+                        if (!mapObject.HasTriggered) return TileInteractionId.InteractWithInventory;
+                        break;
+                    case MapObjectType.Stairs:
+                        return TileInteractionId.EnterStairs;
+                    case MapObjectType.StairsVillage:
+                        return TileInteractionId.ReturnVillage;
+                }
+            }
+            target = null;
+            return TileInteractionId.DoNothing;
+        }
+
+        #endregion
+
+        #region Combat
+
+        /// <summary>
+        /// Rolls one combat die per point of Attack; each shows a skull on three of its six faces.
+        /// The minimum attack is added, and the attack's one-use temporary effects are used up.
+        /// </summary>
+        public static int RollAttackDice(MapObject attacker)
+        {
+            int skulls = AppData.Session.RollDice(GetAttributeValueFromMapObject(AttributeId.Attack, attacker), 3, 6) +
+                GetAttributeValueFromMapObject(AttributeId.MinimumAttack, attacker);
+            attacker.UseTemporaryAttribute(AttributeId.Attack, TemporaryStatEffectUsageId.OnAttributeUsage);
+            return skulls;
+        }
+
+        /// <summary>
+        /// Rolls one combat die per point of Defense: a hero's shield shows on two faces, a
+        /// monster's on one. Chaotic and lethal damage cannot be blocked.
+        /// </summary>
+        public static int RollDefenceShields(MapObject defender, DamageType damageType)
+        {
+            if (damageType == DamageType.Chaotic || damageType == DamageType.Lethal)
+            {
+                return 0;
+            }
+            int shieldFaces = defender.CharacterType == CharacterTypeId.Hero ? 2 : 1;
+            int shields = AppData.Session.RollDice(GetAttributeValueFromMapObject(AttributeId.Defense, defender), shieldFaces, 6) +
+                GetAttributeValueFromMapObject(AttributeId.MinimumDefense, defender);
+            defender.UseTemporaryAttribute(AttributeId.Defense, TemporaryStatEffectUsageId.OnAttributeUsage);
+            return shields;
+        }
+
+        /// <summary>
+        /// Every skull the shields did not stop is a point of damage.
+        /// </summary>
+        public static void ProccessAttackResults(MapObject attacker, MapObject defender, int skulls, int shields)
+        {
+            int damage = ReceiveDamage(attacker, defender, skulls - shields, AppData.Session.Data.AttackDamageType);
+            if (damage > 0)
+            {
+                App.Singleton.MainPage.GameControl.MapControl.PlayNewTextEffect("-" + damage + " health!", defender.Position);
+            }
+        }
+
+        public static void AttackCharacter(MapObject attacker, MapObject defender, int skulls, int shields)
+        {
+            AppData.Session.Data.AttackDamageType = attacker.DamageTypeFinal;
+            ProccessAttackResults(attacker, defender, skulls, shields);
+        }
+
+        public static int ReceiveDamage(object attacker, MapObject defender, int amount, DamageType damageType)
+        {
+            return ReceiveDamage(attacker as MapObject, defender, amount, damageType, false);
+        }
+
+        /// <summary>
+        /// Takes the damage off the defender's health, less its shields when it may roll for
+        /// defence; lethal damage takes all of it. A magic block charge stops magical damage. A
+        /// defender with no health left dies. Returns the damage done.
+        /// </summary>
+        public static int ReceiveDamage(MapObject attacker, MapObject defender, int amount, DamageType damageType, bool allowDefenseRoll)
+        {
+            if (defender.IsDead)
+            {
+                return 0;
+            }
+            int damage = damageType == DamageType.Lethal ? defender.Health : amount;
+            if (allowDefenseRoll)
+            {
+                damage -= RollDefenceShields(defender, damageType);
+            }
+            if (damageType == DamageType.Magical && defender.BlockMagicCharges > 0 && damage > 0)
+            {
+                defender.BlockMagicCharges--;
+                defender.MagicResistCheatTimer = 0;
+                damage = 0;
+            }
+            if (damage <= 0)
+            {
+                return 0;
+            }
+            defender.Health -= damage;
+            defender.LastAttacker = attacker;
+            defender.HurtTimer = 0.75f;
+            if (defender.Health <= 0)
+            {
+                KillCharacter(defender, attacker);
+            }
+            else if (!string.IsNullOrEmpty(defender.HurtSound))
+            {
+                AppAudio.PlaySfx(defender.HurtSound);
+            }
+            else
+            {
+                AppAudio.PlaySfx(defender.CharacterType == CharacterTypeId.Hero ? SoundId.PlayerHit : SoundId.EnemyHurt);
+            }
+            return damage;
+        }
+
+        public static void KillCharacter(MapObject character)
+        {
+            KillCharacter(character, null);
+        }
+
+        /// <summary>
+        /// The character dies and leaves the board. A monster rewards the party with its
+        /// experience as score and drops its gold; a dead leader is replaced.
+        /// </summary>
+        public static void KillCharacter(MapObject character, object killer)
+        {
+            if (character.IsDead)
+            {
+                return;
+            }
+            character.IsDead = true;
+            character.Health = 0;
+            character.IsHidden = true;
+            character.ActionsRemaining = 0;
+            character.MovesRemaining = 0;
+            if (character.PrimaryWeaponPresentator != null)
+            {
+                character.PrimaryWeaponPresentator.Visible = false;
+            }
+            AppAudio.PlaySfx(character.DeathSound);
+
+            if (character.CharacterType == CharacterTypeId.Monster)
+            {
+                AppData.Session.Score += character.ExperienceReward;
+                GridCell cell = character.Position;
+                if (character.Gold > 0 && FindEmptyTileAroundPosition(character.Position, character.MapAreaRef, ref cell))
+                {
+                    MapObject coins = CreateMapObjectFromTemplate("GoldCoins", character.MapAreaRef, cell);
+                    coins.Gold = character.Gold;
+                    coins.DisplayName = character.Gold + " gold";
+                    App.Singleton.MainPage.GameControl.MapControl.OnCreateMapObject(coins);
+                }
+            }
+            else if (character == AppData.Session.LeaderHeroRef)
+            {
+                SearchForNewLeader();
+            }
+        }
+
+        public static Projectile LaunchProjectile(GridCell start, GridCell end, MapObject creator, MapObject target, MapArea area)
+        {
+            return LaunchProjectile(start, end, creator, target, area, 0);
+        }
+
+        /// <summary>
+        /// A shot from start to end that the Projectiles state waits for: a third of a second per
+        /// cell it flies. The target is the first cell of its bounce chain.
+        /// </summary>
+        public static Projectile LaunchProjectile(GridCell start, GridCell end, MapObject creator, MapObject target, MapArea area, int maxBounces)
+        {
+            Projectile projectile = new Projectile();
+            projectile.StartPosition = start;
+            projectile.EndPosition = end;
+            projectile.VisualPosition = new Vector2(start.X * AppConstants.GridWidth, start.Y * AppConstants.GridHeight);
+            projectile.TimeCreated = UnityEngine.Time.time;
+            projectile.TimeLength = Math.Max(0.2f, GridCell.Distance(start, end) / 15.0f);
+            projectile.MapAreaRef = area;
+            projectile.Creator = creator;
+            projectile.Target = target;
+            projectile.MaxBounces = maxBounces;
+            projectile.BouncedTargets = new List<MapObject> { target };
+            AppData.Session.Data.Projectiles.Add(projectile);
+            App.Singleton.MainPage.GameControl.MapControl.CreateProjectile(projectile);
+            return projectile;
+        }
+
+        /// <summary>
+        /// Springs the traps under the character that are neither disarmed nor sprung: the trap
+        /// shows, strikes with its Attack less what the character saves against traps, and the
+        /// character's move ends there. True when a trap sprang.
+        /// </summary>
+        public static bool TriggerTrapsOnMapObjectPosition(MapObject mapObject)
+        {
+            bool sprung = false;
+            List<MapObject> tile = TilesAt(mapObject.Position, mapObject.MapAreaRef);
+            for (int i = 0; i < tile.Count; i++)
+            {
+                MapObject trap = tile[i];
+                if (trap.Type != MapObjectType.Trap || trap.IsDisarmed || trap.HasTriggered)
+                {
+                    continue;
+                }
+                sprung = true;
+                trap.HasTriggered = true;
+                trap.IsHidden = false;
+                AppAudio.PlaySfx(SoundId.TrapTriggered);
+                AppAudio.PlaySfx("trapdamage1");
+                int saved = AppData.Session.RollDice(GetAttributeValueFromMapObject(AttributeId.SaveVsTraps, mapObject), 3, 6);
+                int damage = ReceiveDamage(trap, mapObject, trap.Attack - saved, DamageType.Physical, false);
+                App.Singleton.MainPage.GameControl.MapControl.PlayNewTextEffect(damage > 0 ? "A trap! -" + damage + " health!" : "A trap!", mapObject.Position);
+            }
+            if (sprung)
+            {
+                AppData.Session.State = InGameStateId.None;
+                ReduceActionPoint(mapObject);
+                CharacterHasMadeHisMove(mapObject, 0, true);
+            }
+            return sprung;
+        }
+
+        #endregion
+
+        #region Artificial intelligence
+
+        /// <summary>
+        /// The nearest character in play of the area that is an enemy of the given one.
+        /// </summary>
+        static MapObject FindNearestEnemy(MapObject character)
+        {
+            MapObject nearest = null;
+            List<MapObject> objects = character.MapAreaRef.MapObjects;
+            for (int i = 0; i < objects.Count; i++)
+            {
+                if (objects[i].Type == MapObjectType.Character && IsInPlay(objects[i]) && AreEnemies(character, objects[i]) &&
+                    (nearest == null || GridCell.Distance(character.Position, objects[i].Position) < GridCell.Distance(character.Position, nearest.Position)))
+                {
+                    nearest = objects[i];
+                }
+            }
+            return nearest;
+        }
+
+        public static MapObject MonsterFindNearestHeroToAttack(MapObject monster)
+        {
+            return FindNearestEnemy(monster);
+        }
+
+        /// <summary>
+        /// Companions only go after monsters that are awake.
+        /// </summary>
+        public static MapObject HeroFindNearestMonsterToAttack(MapObject hero)
+        {
+            MapObject monster = FindNearestEnemy(hero);
+            return monster != null && monster.IsMonsterAwake ? monster : null;
+        }
+
+        /// <summary>
+        /// Fills cells with the free cells next to each enemy hero, and heroes with the hero each
+        /// cell is next to, the cells nearest to the monster first.
+        /// </summary>
+        public static void FindBestSpotToAttackAHero(MapObject monster, List<GridCell> cells, List<MapObject> heroes)
+        {
+            List<MapObject> objects = monster.MapAreaRef.MapObjects;
+            for (int i = 0; i < objects.Count; i++)
+            {
+                MapObject hero = objects[i];
+                if (hero.Type != MapObjectType.Character || !IsInPlay(hero) || !AreEnemies(monster, hero))
+                {
+                    continue;
+                }
+                GridCell[] sides = { new GridCell(-1, 0), new GridCell(1, 0), new GridCell(0, -1), new GridCell(0, 1) };
+                for (int s = 0; s < sides.Length; s++)
+                {
+                    GridCell cell = hero.Position + sides[s];
+                    if (IsTilePathBlockedForUnit(monster.MapAreaRef, cell, monster))
+                    {
+                        continue;
+                    }
+                    int at = 0;
+                    while (at < cells.Count && GridCell.Distance(cells[at], monster.Position) <= GridCell.Distance(cell, monster.Position))
+                    {
+                        at++;
+                    }
+                    cells.Insert(at, cell);
+                    heroes.Insert(at, hero);
+                }
+            }
+        }
+
+        #endregion
+
+        #region Searching the area
+
+        /// <summary>
+        /// Walks out from start through cells not closed off by walls or closed doors, up to
+        /// maxDistance steps from origin, adding each cell reached to cells and each object of the
+        /// type on them to found.
+        /// </summary>
+        public static void TraverseFind(MapArea area, GridCell start, int maxDistance, GridCell origin, List<GridCell> cells, List<MapObject> found, MapObjectType type)
+        {
+            Queue<GridCell> queue = new Queue<GridCell>();
+            queue.Enqueue(start);
+            cells.Add(start);
+            while (queue.Count > 0)
+            {
+                GridCell cell = queue.Dequeue();
+                List<MapObject> tile = TilesAt(cell, area);
+                for (int i = 0; i < tile.Count; i++)
+                {
+                    if (tile[i].Type == type && !found.Contains(tile[i]))
+                    {
+                        found.Add(tile[i]);
+                    }
+                }
+                GridCell[] sides = { new GridCell(-1, 0), new GridCell(1, 0), new GridCell(0, -1), new GridCell(0, 1) };
+                for (int s = 0; s < sides.Length; s++)
+                {
+                    GridCell next = cell + sides[s];
+                    if (cells.Contains(next) || !AreCellsWithinMaxRange(next, origin, maxDistance, false) ||
+                        !HasWalkableFloor(next, area) || IsTileWallOrClosedDoorBlocker(next, area))
+                    {
+                        continue;
+                    }
+                    cells.Add(next);
+                    queue.Enqueue(next);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reveals the room around an area-relative cell: every cell reachable from it without
+        /// passing a sight blocker is marked visible and discovered, and so are the blockers that
+        /// close it off. onStack marks the cells already reached.
+        /// </summary>
+        public static void TraverseVisibilityLoop(MapArea area, GridCell start, bool[] visible, bool[] discovered, bool[] onStack)
+        {
+            Stack<GridCell> stack = new Stack<GridCell>();
+            stack.Push(start);
+            onStack[start.Y * area.Width + start.X] = true;
+            while (stack.Count > 0)
+            {
+                GridCell cell = stack.Pop();
+                int index = cell.Y * area.Width + cell.X;
+                visible[index] = true;
+                discovered[index] = true;
+                bool isBlocker = area.Tiles[index].Count == 0;
+                for (int i = 0; i < area.Tiles[index].Count; i++)
+                {
+                    isBlocker |= IsSightBlocker(area.Tiles[index][i]);
+                }
+                if (isBlocker && cell != start)
+                {
+                    continue;
+                }
+                GridCell[] sides = { new GridCell(-1, 0), new GridCell(1, 0), new GridCell(0, -1), new GridCell(0, 1) };
+                for (int s = 0; s < sides.Length; s++)
+                {
+                    GridCell next = cell + sides[s];
+                    if (next.X < 0 || next.Y < 0 || next.X >= area.Width || next.Y >= area.Height || onStack[next.Y * area.Width + next.X])
+                    {
+                        continue;
+                    }
+                    onStack[next.Y * area.Width + next.X] = true;
+                    stack.Push(next);
+                }
+            }
+        }
+
+        #endregion
+
         public static void BeginAzkallorIntervention(MapObject character, AzkallorInterventionId id) { throw new NotImplementedException(); }
-        public static bool CanAttack(MapObject attacker, MapObject defender) { throw new NotImplementedException(); }
         public static bool CastSpell(MapObject caster, GridCell[] targets, SpecialPowerComponent power, ItemHolder holder, bool ignoreRange) { throw new NotImplementedException(); }
-        public static void CharacterHasMadeHisMove(MapObject character) { throw new NotImplementedException(); }
-        public static void CharacterHasMadeHisMove(MapObject character, int a, bool b) { throw new NotImplementedException(); }
-        public static TileInteractionId DetermineInteractionTypeWithTile(MapObject character, GridCell cell, ref MapObject target) { throw new NotImplementedException(); }
-        public static TileInteractionId DetermineInteractionTypeWithTile(MapObject character, GridCell cell, ref MapObject target, ref bool a, ref bool b) { throw new NotImplementedException(); }
-        public static void FindBestSpotToAttackAHero(MapObject monster, List<GridCell> cells, List<MapObject> heroes) { throw new NotImplementedException(); }
-        public static MapObject FindEnemyInTile(MapObject character, GridCell cell) { throw new NotImplementedException(); }
-        public static void FindOutWhosPlayingNextAfterDialogue() { throw new NotImplementedException(); }
         public static int GetChargesForItemOnHero(string id, MapObject hero) { throw new NotImplementedException(); }
         public static bool GetValidTargetFromTile(MapObject activator, GridCell cell, MapArea area, TargetAlignmentId[] alignments, TargetGroupId[] groups, out MapObject target) { throw new NotImplementedException(); }
         public static void HeroEnterStairs(MapObject hero, MapObject stairs) { throw new NotImplementedException(); }
-        public static MapObject HeroFindNearestMonsterToAttack(MapObject hero) { throw new NotImplementedException(); }
         public static bool IsAbleToCastSpells(MapObject character) { throw new NotImplementedException(); }
-        public static bool IsAbleToMove(MapObject character) { throw new NotImplementedException(); }
-        public static bool IsAbleToPerformAnyActionAtAll(MapObject character) { throw new NotImplementedException(); }
-        public static void KillCharacter(MapObject character) { throw new NotImplementedException(); }
-        public static void KillCharacter(MapObject character, object killer) { throw new NotImplementedException(); }
-        public static Projectile LaunchProjectile(GridCell start, GridCell end, MapObject creator, MapObject target, MapArea area) { throw new NotImplementedException(); }
-        public static Projectile LaunchProjectile(GridCell start, GridCell end, MapObject creator, MapObject target, MapArea area, int maxBounces) { throw new NotImplementedException(); }
-        public static MapObject MonsterFindNearestHeroToAttack(MapObject monster) { throw new NotImplementedException(); }
         public static void PerformActionOnTile(MapObject character, GridCell cell, MapObject target, TileInteractionId interaction) { throw new NotImplementedException(); }
-        public static void ProccessAttackResults(MapObject attacker, MapObject defender, int a, int b) { throw new NotImplementedException(); }
-        public static void PromoteToLeader(MapObject hero) { throw new NotImplementedException(); }
-        public static int ReceiveDamage(object attacker, MapObject defender, int amount, DamageType damageType) { throw new NotImplementedException(); }
-        public static int ReceiveDamage(MapObject attacker, MapObject defender, int amount, DamageType damageType, bool a) { throw new NotImplementedException(); }
-        public static void ReduceActionPoint(MapObject character) { throw new NotImplementedException(); }
-        public static void ReduceMovementPoint(MapObject character, MapObject a) { throw new NotImplementedException(); }
-        public static int RollAttackDice(MapObject attacker) { throw new NotImplementedException(); }
-        public static int RollDefenceShields(MapObject defender, DamageType damageType) { throw new NotImplementedException(); }
-        public static void SearchForNewLeader() { throw new NotImplementedException(); }
-        public static bool TileHasEnemyUnity(MapObject character, GridCell cell) { throw new NotImplementedException(); }
-        public static void TraverseFind(MapArea area, GridCell start, int a, GridCell b, List<GridCell> cells, List<MapObject> found, MapObjectType type) { throw new NotImplementedException(); }
-        public static void TraverseVisibilityLoop(MapArea area, GridCell start, bool[] a, bool[] b, bool[] c) { throw new NotImplementedException(); }
-        public static bool TriggerTrapsOnMapObjectPosition(MapObject mapObject) { throw new NotImplementedException(); }
     }
 }

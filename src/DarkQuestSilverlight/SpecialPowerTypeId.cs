@@ -7,6 +7,7 @@ namespace DarkQuestSilverlight
     {
         None,
         Spell,
-        Potion
+        Potion,
+        DetectTraps
     }
 }

@@ -63,6 +63,17 @@ public static class GameRun
         Run("click HeroIntroAccepText", "wait 5");
     }
 
+    /// <summary>A click on a map cell, at the screen point the map shows it.</summary>
+    public static void ClickCell(int x, int y)
+    {
+        var map = App.Singleton.MainPage.GameControl.MapControl;
+        float scale = DarkQuestSilverlight.AppConstants.GridWidth * map.LayerContainer.Scale;
+        float reverse = System.Windows.Application.Current.ScaleFactorReverse;
+        float screenX = ((x + 0.5f) * scale + map.MapScrolling.X) / reverse;
+        float screenY = ((y + 0.5f) * scale + map.MapScrolling.Y) / reverse;
+        Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", screenX, screenY));
+    }
+
     /// <summary>Runs Player script lines.</summary>
     public static void Run(params string[] lines)
     {

@@ -13,7 +13,7 @@ public class SaveSlotTests
         GameRun.NewGame(0);
 
         Assert.Equal(AppState.Game, AppData.State);
-        MapObject barbarian = AppData.Session.HeroRefs.Single();
+        MapObject barbarian = AppData.Session.HeroRefs.First(h => h.Id == "Barbarian");
         Assert.Equal("Barbarian", barbarian.Id);
         MapObject start = barbarian.MapAreaRef.MapObjects.First(o => o.Id == "StartLocation");
         Assert.Equal(start.Position, barbarian.Position);
@@ -53,7 +53,7 @@ public class SaveSlotTests
         Assert.True(AppData.Checkpoint.TutorialHasUsedOpenDoor);
         Assert.Equal(3f, AppData.Checkpoint.ProgressMeter);
         Assert.Contains(TutorialEncyclopediaId.CharactersBarbarian, AppData.Checkpoint.EncyclopediaDiscovered);
-        MapObject barbarian = AppData.Session.HeroRefs.Single();
+        MapObject barbarian = AppData.Session.HeroRefs.First(h => h.Id == "Barbarian");
         Assert.Equal(5, barbarian.Health);
         ItemHolder elixir = barbarian.Items.Single();
         Assert.Equal((EquipedSlot.Belt, 2, 3), (elixir.Slot, elixir.Index, elixir.Stack));
