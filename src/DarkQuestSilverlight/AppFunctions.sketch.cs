@@ -1995,9 +1995,9 @@ namespace DarkQuestSilverlight
 				List<MapObject> mapobjects = AppHelpers.FindMapbojectsOnTile(myObject.MapAreaRef, myObject.Position.X, myObject.Position.Y);
 				for (int i = 0; i < mapobjects.Count; ++i)
 				{
-					// Only Character objects of team "Heroes" standing on the teleporter's cell
+					// Only Character objects of team "HeroesA" standing on the teleporter's cell
 					// are moved.
-					if (mapobjects[i].Team != "Heroes")
+					if (mapobjects[i].Team != "HeroesA")
 					{
 						continue;
 					}

@@ -85,6 +85,11 @@ namespace DarkQuestSilverlight
             Call(Functions.PerformActionOnTile, new Variables { ObjectSlot1 = character, GridCellSlot1 = cell });
         }
 
+        public static void TeleporterActivated(MapObject teleporter)
+        {
+            Call(Functions.TeleporterActivated, new Variables { ObjectSlot1 = teleporter });
+        }
+
         public static void ComputeHeroVisibility(MapArea area)
         {
             Call(Functions.ComputeHeroVisibility, new Variables { ObjectSlot1 = area });

@@ -737,15 +737,15 @@ namespace DarkQuestSilverlight
         }
 
         /// <summary>
-        /// Decides who plays once a character has made its move, when nothing else is running: the
-        /// victory screen when the game has ended; the same hero while it has actions left; the
-        /// companions when auto-follow is on and the leader is done; else the next hero with
-        /// actions left; else the monsters' turn.
+        /// Decides who plays once a character has made its move, when nothing else is running but
+        /// a change of hero it may revise: the victory screen when the game has ended; the same
+        /// hero while it has actions left; the companions when auto-follow is on and the leader is
+        /// done; else the next hero with actions left; else the monsters' turn.
         /// </summary>
         public static void CharacterHasMadeHisMove(MapObject character)
         {
             GameSession session = AppData.Session;
-            if (session.State != InGameStateId.None)
+            if (session.State != InGameStateId.None && session.State != InGameStateId.ChangeCharacterTurn)
             {
                 return;
             }
@@ -760,6 +760,7 @@ namespace DarkQuestSilverlight
             }
             if (character != null && IsInPlay(character) && character.ActionsRemaining > 0)
             {
+                session.State = InGameStateId.None;
                 return;
             }
 
@@ -1296,6 +1297,248 @@ namespace DarkQuestSilverlight
 
         #endregion
 
+        #region Map objects
+
+        /// <summary>
+        /// Carries out what the character does with a cell. Using an object takes the character's
+        /// action and ends its move; an attack, a teleporter and a pickup that asks for a skull
+        /// roll leave that to what follows them.
+        /// </summary>
+        public static void PerformActionOnTile(MapObject character, GridCell cell, MapObject target, TileInteractionId interaction)
+        {
+            MapControl mapControl = App.Singleton.MainPage.GameControl.MapControl;
+            switch (interaction)
+            {
+                case TileInteractionId.Attack:
+                    AppData.Session.Data.Attacker = character;
+                    AppData.Session.Data.AttackDamageType = character.DamageTypeFinal;
+                    AppData.Session.Data.IsDefaultAttack = true;
+                    AppData.Session.Data.Defenders.Clear();
+                    AppData.Session.Data.Defenders.Add(target);
+                    if (AppData.Checkpoint != null)
+                    {
+                        AppData.Checkpoint.TutorialHasUsedAttack = true;
+                    }
+                    if (character.AttackType == AttackType.Melee)
+                    {
+                        AppData.Session.State = InGameStateId.BattleAttack;
+                    }
+                    else
+                    {
+                        AppAudio.PlaySfx(character.AttackSound);
+                        AppData.Session.State = InGameStateId.Projectiles;
+                        AppData.Session.Data.Projectiles.Clear();
+                        LaunchProjectile(character.Position, target.Position, character, target, character.MapAreaRef);
+                    }
+                    return;
+
+                case TileInteractionId.ActivateTeleporter:
+                    AppAudio.PlaySfx("teleport");
+                    AppFunctionsManager.TeleporterActivated(target);
+                    return;
+
+                case TileInteractionId.ActivatePickup:
+                    // The skull decides: the pickup's own script on SkullRollCompleted, or else
+                    // one of the wizard's interventions.
+                    target.IsUsed = true;
+                    ScriptComponent pickupScript = target.GetComponent<ScriptComponent>();
+                    AppData.Session.Data.Script = pickupScript;
+                    if (pickupScript != null)
+                    {
+                        pickupScript.ClearValues(character, character.MapAreaRef);
+                        pickupScript.TargetLocations.Add(target.Position);
+                    }
+                    BeginAzkallorIntervention(character, pickupScript != null ? AzkallorInterventionId.Custom : AzkallorInterventionId.NothingHappens);
+                    return;
+
+                case TileInteractionId.OpenDoor:
+                    target.IsOpen = true;
+                    AppAudio.PlaySfx(SoundId.DoorOpenMetal);
+                    if (AppData.Checkpoint != null)
+                    {
+                        AppData.Checkpoint.TutorialHasUsedOpenDoor = true;
+                    }
+                    break;
+
+                case TileInteractionId.OpenChest:
+                    target.IsOpen = true;
+                    AppAudio.PlaySfx(SoundId.Chestopen);
+                    GiveTreasure(character, target);
+                    if (AppData.Checkpoint != null)
+                    {
+                        AppData.Checkpoint.TutorialHasOpenedChest = true;
+                    }
+                    break;
+
+                case TileInteractionId.BreakTreasure:
+                    target.IsBroken = true;
+                    AppAudio.PlaySfx(SoundId.ChestOpened);
+                    GiveTreasure(character, target);
+                    if (AppData.Checkpoint != null)
+                    {
+                        AppData.Checkpoint.TutorialHasBreakedTreasure = true;
+                    }
+                    break;
+
+                case TileInteractionId.Search:
+                    // What the searchable hides is the object named by its LinkToObject: a secret
+                    // passage or a treasure, which shows from now on.
+                    target.HasSearched = true;
+                    target.IsUsed = true;
+                    AppAudio.PlaySfx(SoundId.Search);
+                    MapObject hidden = target.LinkToObject == null ? null : AppHelpers.FindGlobalMapObjectWithName(target.MapAreaRef.MapRef, target.LinkToObject);
+                    if (hidden != null && hidden.IsHidden)
+                    {
+                        hidden.IsHidden = false;
+                        mapControl.SignalAlpha(hidden);
+                        mapControl.PlayNewTextEffect("You found " + hidden.DisplayName + "!", hidden.Position);
+                        if (hidden.Type == MapObjectType.Door && AppData.Checkpoint != null)
+                        {
+                            AppData.Checkpoint.TutorialHasUsedSecretPassage = true;
+                        }
+                    }
+                    else if (!GiveTreasure(character, target))
+                    {
+                        mapControl.PlayNewTextEffect("Nothing here.", target.Position);
+                    }
+                    if (AppData.Checkpoint != null)
+                    {
+                        AppData.Checkpoint.TutorialHasSearch = true;
+                    }
+                    break;
+
+                case TileInteractionId.Pickup:
+                    target.IsHidden = true;
+                    if (target.Gold > 0)
+                    {
+                        AppData.Session.PartyGold += target.Gold;
+                        AppAudio.PlaySfx(SoundId.PickUpGold);
+                        mapControl.PlayNewTextEffect("+" + target.Gold + " gold", target.Position);
+                    }
+                    GiveTreasure(character, target);
+                    break;
+
+                case TileInteractionId.InteractWithInventory:
+                    target.HasTriggered = true;
+                    AppAudio.PlaySfx("triggerActivated");
+                    if (AppData.Checkpoint != null)
+                    {
+                        AppData.Checkpoint.TutorialHasUsedTrigger = true;
+                    }
+                    ScriptComponent triggerScript = target.GetComponent<ScriptComponent>();
+                    if (triggerScript != null)
+                    {
+                        triggerScript.ClearValues(character, character.MapAreaRef);
+                        triggerScript.TargetLocations.Add(target.Position);
+                        triggerScript.RaiseEvent(AdvancedScriptEventId.OnTrigger);
+                    }
+                    break;
+
+                case TileInteractionId.ReturnVillage:
+                    AppData.Session.State = InGameStateId.None;
+                    AppData.Checkpoint.IsInVillage = true;
+                    AppData.Checkpoint.SaveToDisk();
+                    AppFunctionsManager.LoadCutscene(CutsceneId.AfterLongDayInDungeons);
+                    return;
+
+                default:
+                    return;
+            }
+            ReduceActionPoint(character);
+            CharacterHasMadeHisMove(character);
+        }
+
+        /// <summary>
+        /// Pays out what the object holds: gold from each entry of its treasure table that wins
+        /// its chance, and its DropId power or item. False when it held nothing.
+        /// </summary>
+        static bool GiveTreasure(MapObject character, MapObject holder)
+        {
+            bool found = false;
+            MapControl mapControl = App.Singleton.MainPage.GameControl.MapControl;
+            if (holder.TreasureId != null)
+            {
+                for (int i = 0; i < holder.TreasureId.TreasureId.Length; i++)
+                {
+                    if (AppData.Session.Random.Next(0, 100) >= holder.TreasureId.DropChance[i])
+                    {
+                        continue;
+                    }
+                    Treasure treasure = AppData.Templates.CreateGameObjectFromTemplate<Treasure>(holder.TreasureId.TreasureId[i].ToString());
+                    int gold = AppData.Session.Random.Next(treasure.MinGold, treasure.MaxGold + 1);
+                    if (gold > 0)
+                    {
+                        found = true;
+                        AppData.Session.PartyGold += gold;
+                        AppAudio.PlaySfx(SoundId.PickUpGold);
+                        mapControl.PlayNewTextEffect("+" + gold + " gold", holder.Position);
+                    }
+                    if (treasure.Trap != TrapTypeId.None)
+                    {
+                        found = true;
+                        int damage = ReceiveDamage(holder, character, 1, DamageType.Physical, false);
+                        AppAudio.PlaySfx("trapdamage1");
+                        mapControl.PlayNewTextEffect("A trap! -" + damage + " health!", character.Position);
+                    }
+                }
+            }
+            if (holder.DropId != null)
+            {
+                found = true;
+                ItemHolder item = CreateHolderPower(holder.DropId, character);
+                AppAudio.PlaySfx(SoundId.PickUpItem);
+                mapControl.PlayNewTextEffect(item.Object.DisplayName + "!", character.Position);
+            }
+            return found;
+        }
+
+        /// <summary>
+        /// Stairs linked to another area of the map take the party there; stairs leading out of the
+        /// map end the adventure in victory.
+        /// </summary>
+        public static void HeroEnterStairs(MapObject hero, MapObject stairs)
+        {
+            for (int i = 0; i < AppData.Session.Map.Areas.Count; i++)
+            {
+                if (stairs.MapLink != null && AppData.Session.Map.Areas[i].Id == stairs.MapLink)
+                {
+                    AppData.Session.Data.NextArea = stairs.MapLink;
+                    AppData.Session.State = InGameStateId.ShowNewArea;
+                    return;
+                }
+            }
+            AppData.Session.Data.GameEnded = true;
+            CharacterHasMadeHisMove(hero);
+        }
+
+        /// <summary>
+        /// The wizard appears in the crystal ball before the character and speaks; the skull the
+        /// player then taps decides the outcome. A Custom one leaves it to the script in
+        /// Session.Data.Script; the others draw it from the wizard's intervention table.
+        /// </summary>
+        public static void BeginAzkallorIntervention(MapObject character, AzkallorInterventionId id)
+        {
+            AzkallorWizard wizard = AppData.Session.Azkallor;
+            wizard.InterventionId = id;
+            wizard.LastTurnIntervened = AppData.Session.Turn;
+            wizard.InterventionHeroes.Clear();
+            wizard.InterventionHeroes.Add(character);
+            if (wizard.IntervetionTable.Count == 0)
+            {
+                wizard.IntervetionTable.AddRange(new[] { AzkallorInterventionId.NothingHappens, AzkallorInterventionId.Gain1HealthPoint,
+                    AzkallorInterventionId.Lose1Health, AzkallorInterventionId.Lose2Health, AzkallorInterventionId.LoseGold, AzkallorInterventionId.LoseTurn });
+            }
+            AppData.Session.Data.DialogueSpeeches.Clear();
+            AppData.Session.Data.DialogueSpeeches.Add(new SpeechTextData { MapObjectName = "Azkallor", Text = "Who dares to touch what is mine?" });
+            AppData.Session.Data.DialogueSpeeches.Add(new SpeechTextData { MapObjectName = "Azkallor", Text = "Let the skull decide your fate!" });
+            AppData.Session.Data.DialogueSpeechIndex = 0;
+            AppData.Session.Data.SpeechStarted = false;
+            AppData.Session.State = InGameStateId.AzkallorInterventionFadeIn;
+            App.Singleton.MainPage.TurntoBlack(2.0f);
+        }
+
+        #endregion
+
         #region Artificial intelligence
 
         /// <summary>
@@ -1444,12 +1687,9 @@ namespace DarkQuestSilverlight
 
         #endregion
 
-        public static void BeginAzkallorIntervention(MapObject character, AzkallorInterventionId id) { throw new NotImplementedException(); }
         public static bool CastSpell(MapObject caster, GridCell[] targets, SpecialPowerComponent power, ItemHolder holder, bool ignoreRange) { throw new NotImplementedException(); }
         public static int GetChargesForItemOnHero(string id, MapObject hero) { throw new NotImplementedException(); }
         public static bool GetValidTargetFromTile(MapObject activator, GridCell cell, MapArea area, TargetAlignmentId[] alignments, TargetGroupId[] groups, out MapObject target) { throw new NotImplementedException(); }
-        public static void HeroEnterStairs(MapObject hero, MapObject stairs) { throw new NotImplementedException(); }
         public static bool IsAbleToCastSpells(MapObject character) { throw new NotImplementedException(); }
-        public static void PerformActionOnTile(MapObject character, GridCell cell, MapObject target, TileInteractionId interaction) { throw new NotImplementedException(); }
     }
 }
