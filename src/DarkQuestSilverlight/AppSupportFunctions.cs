@@ -798,7 +798,6 @@ namespace DarkQuestSilverlight
                     AppData.MonstersAIQueue.Add(monster);
                 }
             }
-            session.Data.ActiveMapObject = null;
             session.State = InGameStateId.BeginMinions;
         }
 
@@ -1539,6 +1538,180 @@ namespace DarkQuestSilverlight
 
         #endregion
 
+        #region Powers
+
+        public static bool IsAbleToCastSpells(MapObject character)
+        {
+            return IsInPlay(character) && !character.IsBlindedThisTurn;
+        }
+
+        public static int GetChargesForItemOnHero(string id, MapObject hero)
+        {
+            int charges = 0;
+            for (int i = 0; i < hero.Items.Count; i++)
+            {
+                SpecialPowerComponent power = hero.Items[i].Object.GetComponent<SpecialPowerComponent>();
+                if (hero.Items[i].Object.Id == id && power != null)
+                {
+                    charges += power.Charges;
+                }
+            }
+            return charges;
+        }
+
+        /// <summary>
+        /// The first object on the cell that belongs to one of the groups (Character, Hero,
+        /// Monster, or any Object that is not floor, wall or decor) and, when alignments are given,
+        /// stands to the activator as one of them (Any, Friend, Enemy, Self).
+        /// </summary>
+        public static bool GetValidTargetFromTile(MapObject activator, GridCell cell, MapArea area, TargetAlignmentId[] alignments, TargetGroupId[] groups, out MapObject target)
+        {
+            target = null;
+            List<MapObject> tile = TilesAt(cell, area);
+            if (tile == null || groups == null)
+            {
+                return false;
+            }
+            for (int i = 0; i < tile.Count; i++)
+            {
+                MapObject candidate = tile[i];
+                bool isCharacter = candidate.Type == MapObjectType.Character;
+                if ((isCharacter && !IsInPlay(candidate)) || (!isCharacter && candidate.IsHidden))
+                {
+                    continue;
+                }
+                bool inGroup = false;
+                for (int g = 0; g < groups.Length; g++)
+                {
+                    switch (groups[g])
+                    {
+                        case TargetGroupId.Character: inGroup |= isCharacter; break;
+                        case TargetGroupId.Hero: inGroup |= isCharacter && candidate.CharacterType == CharacterTypeId.Hero; break;
+                        case TargetGroupId.Monster: inGroup |= isCharacter && candidate.CharacterType == CharacterTypeId.Monster; break;
+                        case TargetGroupId.Object:
+                            inGroup |= !isCharacter && candidate.Type != MapObjectType.Floor && candidate.Type != MapObjectType.Wall && candidate.Type != MapObjectType.Decor;
+                            break;
+                    }
+                }
+                bool aligned = alignments == null;
+                for (int a = 0; alignments != null && a < alignments.Length; a++)
+                {
+                    switch (alignments[a])
+                    {
+                        case TargetAlignmentId.Any: aligned = true; break;
+                        case TargetAlignmentId.Self: aligned |= candidate == activator; break;
+                        case TargetAlignmentId.Friend: aligned |= candidate != activator && AreFriends(candidate.Team, activator.Team); break;
+                        case TargetAlignmentId.Enemy: aligned |= AreEnemies(activator, candidate); break;
+                    }
+                }
+                if (inGroup && aligned)
+                {
+                    target = candidate;
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        static bool IsInSpellRange(MapObject caster, GridCell target, SpecialPowerComponent power)
+        {
+            return AreCellsWithinMaxRange(caster.Position, target, Math.Max(power.MaxRange, 0), power.CanTargetDiagonally) &&
+                (!power.LineofSight || IsInLineOfSight(caster.MapAreaRef, caster.Position, target));
+        }
+
+        /// <summary>
+        /// Casts the power of the holder: on the caster for an OnSelf power, else on the targets,
+        /// which must be in range and sight unless the range is ignored. A target out of range
+        /// makes the caster walk until it is in range, and the power is cast from there. A cast
+        /// uses a charge, takes the power's action points (a projectile's session takes its action
+        /// when it ends) and raises the power's OnCast script with the caster as Activator and the
+        /// targets in the target slots. False when the power was not cast now.
+        /// </summary>
+        public static bool CastSpell(MapObject caster, GridCell[] targets, SpecialPowerComponent power, ItemHolder holder, bool ignoreRange)
+        {
+            GameSessionData data = AppData.Session.Data;
+            bool wasWalkingToCast = data.SpellToCast == power;
+            if (power.Charges <= 0)
+            {
+                ScriptComponent.CharacterTalk(caster, "I already used this power once!");
+                return false;
+            }
+            if (targets == null || power.Cast == SpellCastMethod.OnSelf)
+            {
+                targets = new GridCell[] { caster.Position };
+            }
+            if (!ignoreRange)
+            {
+                for (int i = 0; i < targets.Length; i++)
+                {
+                    if (IsInSpellRange(caster, targets[i], power))
+                    {
+                        continue;
+                    }
+                    List<PathFinderNode> path = null;
+                    if (!wasWalkingToCast && FindAStarPathBetweenTiles(caster.MapAreaRef, caster, targets[i], caster.Position, false, caster.MovesRemaining, true, ref path) == FunctionResultId.Succesfull)
+                    {
+                        data.SpellToCast = power;
+                        data.SpellHolderToCast = holder;
+                        data.SpellTargets = targets;
+                        data.ActiveMapObjectMovementPath = new List<GridCell>();
+                        for (int n = 1; n < path.Count; n++)
+                        {
+                            data.ActiveMapObjectMovementPath.Add(new GridCell(caster.MapAreaRef.X + path[n].X, caster.MapAreaRef.Y + path[n].Y));
+                        }
+                        data.MovementWaypointIndex = 0;
+                        data.ActiveMapObject = caster;
+                        data.HeroesMovingThisTurn.Clear();
+                        AppData.Session.State = InGameStateId.MoveHero;
+                        return false;
+                    }
+                    ScriptComponent.CharacterTalk(caster, "The taget is too far away!");
+                    return false;
+                }
+            }
+
+            data.SpellToCast = null;
+            data.SpellTargets = null;
+            data.SpellHolderToCast = holder;
+            data.ActiveMapObject = caster;
+            data.IsSpellSession = true;
+            power.Charges--;
+            if (power.Charges <= 0 && holder.Stack > 1)
+            {
+                holder.Stack--;
+                power.Charges = AppData.Templates.CreateGameObject(holder.Object.Id).GetComponent<SpecialPowerComponent>().Charges;
+            }
+            if (holder.Object.Id == "spellElixirLife" && AppData.Checkpoint != null)
+            {
+                AppData.Checkpoint.TutorialHasUsedElixir = true;
+            }
+            if (holder.Object.Id == "spellDisarmTrap" && AppData.Checkpoint != null)
+            {
+                AppData.Checkpoint.TutorialHasDisarmedTrap = true;
+            }
+            if (power.TypeId == SpecialPowerTypeId.DetectTraps)
+            {
+                ScriptComponent.DetectTraps(caster);
+            }
+            ScriptComponent script = holder.Object.GetComponent<ScriptComponent>();
+            if (script != null)
+            {
+                script.ClearValues(caster, caster.MapAreaRef);
+                script.TargetLocations.AddRange(targets);
+                script.RaiseEvent(AdvancedScriptEventId.OnCast);
+            }
+            if (!wasWalkingToCast && AppData.Session.State != InGameStateId.Projectiles)
+            {
+                for (int i = 0; i < power.ActionPoints; i++)
+                {
+                    ReduceActionPoint(caster);
+                }
+            }
+            return true;
+        }
+
+        #endregion
+
         #region Artificial intelligence
 
         /// <summary>
@@ -1687,9 +1860,5 @@ namespace DarkQuestSilverlight
 
         #endregion
 
-        public static bool CastSpell(MapObject caster, GridCell[] targets, SpecialPowerComponent power, ItemHolder holder, bool ignoreRange) { throw new NotImplementedException(); }
-        public static int GetChargesForItemOnHero(string id, MapObject hero) { throw new NotImplementedException(); }
-        public static bool GetValidTargetFromTile(MapObject activator, GridCell cell, MapArea area, TargetAlignmentId[] alignments, TargetGroupId[] groups, out MapObject target) { throw new NotImplementedException(); }
-        public static bool IsAbleToCastSpells(MapObject character) { throw new NotImplementedException(); }
     }
 }

@@ -71,7 +71,34 @@ public static class GameRun
         float reverse = System.Windows.Application.Current.ScaleFactorReverse;
         float screenX = ((x + 0.5f) * scale + map.MapScrolling.X) / reverse;
         float screenY = ((y + 0.5f) * scale + map.MapScrolling.Y) / reverse;
+        // The map reads the cell under the pointer when the pointer moves, so a click at the very
+        // point of the last one is nudged by a pixel.
+        if (screenX == lastClickX && screenY == lastClickY)
+        {
+            screenX++;
+        }
+        lastClickX = screenX;
+        lastClickY = screenY;
         Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", screenX, screenY));
+    }
+
+    static float lastClickX, lastClickY;
+
+    /// <summary>Runs frames until nothing is running in the dungeon, then a second more.</summary>
+    public static void WaitIdle()
+    {
+        for (int i = 0; i < 900 && DarkQuestSilverlight.AppData.Session.State != DarkQuestSilverlight.InGameStateId.None; i++)
+        {
+            Run("wait 0.034");
+        }
+        Run("wait 1");
+    }
+
+    /// <summary>A click at the centre of a shown element that has no name.</summary>
+    public static void ClickElement(System.Windows.Controls.UIElement element)
+    {
+        var box = element.ScreenCoordinates;
+        Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", box.X + box.Width / 2, box.Y + box.Height / 2));
     }
 
     /// <summary>Runs Player script lines.</summary>

@@ -646,6 +646,7 @@ namespace DarkQuestSilverlight.Controls
         {
             // Each activation replaces the whole quad tree. The two cheat presentators are
             // re-added to the Effects layer of the new tree.
+            this.LastMapUpdated = mapArea;
             this.QuadTreePresentation = new QuadTreePresentationList();
             this.QuadTreePresentation.Build(mapArea.X, mapArea.Y, mapArea.Width, mapArea.Height);
             this.QuadTreePresentation.DrawLayers[(int)DrawLayerId.Effects].Add(this.DeathCheatPresentator);

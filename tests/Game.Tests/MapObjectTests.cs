@@ -1,0 +1,168 @@
+using System.IO;
+using System.Windows;
+using System.Linq;
+using DarkQuestSilverlight;
+using Xunit;
+
+public class MapObjectTests
+{
+    static MapObject Barbarian => AppData.Session.HeroRefs.First(h => h.Id == "Barbarian");
+
+    static MapObject Named(string id) => Barbarian.MapAreaRef.MapObjects.First(o => o.Id == id || o.Name == id);
+
+    /// <summary>Puts the Barbarian on the cell, ready to act.</summary>
+    static void Ready(int x, int y)
+    {
+        GameRun.WaitIdle();
+        AppSupportFunctions.AlterPosition(Barbarian, new GridCell(x, y));
+        Barbarian.SetVisualPositionFromGridPosition();
+        Barbarian.ActionsRemaining = 1;
+        Barbarian.MovesRemaining = 5;
+        AppData.Session.HeroTurnRef = Barbarian;
+        AppData.Session.Data.ActiveMapObject = Barbarian;
+        AppFunctionsManager.ComputeHeroVisibility(Barbarian.MapAreaRef);
+        System.Windows.App.Singleton.MainPage.GameControl.MapControl.CenterToObject(Barbarian, CenterAnimationId.Instant);
+        GameRun.Run("wait 1");
+    }
+
+    static void UseCell(int x, int y)
+    {
+        GameRun.ClickCell(x, y);
+        GameRun.WaitIdle();
+    }
+
+    [Fact]
+    public void DoorsOpenChestsPayOutSearchesRevealAndPickupsAreTaken()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        int gold = AppData.Session.PartyGold;
+
+        Ready(7, 3);
+        UseCell(8, 3);
+        Assert.True(Named("Door").IsOpen);
+        Assert.False(AppSupportFunctions.IsTilePathBlocked(Barbarian.MapAreaRef, new GridCell(8, 3)));
+        Assert.True(Named("Goblin").IsMonsterAwake);
+        AppSupportFunctions.KillCharacter(Named("Goblin"));
+
+        Ready(6, 2);
+        UseCell(6, 1);
+        Assert.True(Named("Chest").IsOpen);
+        Assert.InRange(AppData.Session.PartyGold - gold, 15, 30);
+        Assert.Contains(Barbarian.Items, i => i.Object.Id == "spellHeroismPotion" && i.Slot == EquipedSlot.Belt);
+        gold = AppData.Session.PartyGold;
+
+        Ready(1, 5);
+        UseCell(1, 6);
+        Assert.True(Named("Bookshelf").HasSearched);
+        Assert.False(Named("SecretDoor").IsHidden);
+
+        Ready(2, 4);
+        UseCell(2, 5);
+        Assert.Equal(gold + 20, AppData.Session.PartyGold);
+        Assert.True(Named("GoldCoins").IsHidden);
+
+        Ready(4, 4);
+        UseCell(4, 5);
+        Assert.Equal(2, Barbarian.Items.Count(i => i.Object.Id == "spellElixirLife"));
+
+        Ready(5, 5);
+        UseCell(5, 6);
+        Assert.True(Named("Barrel").IsBroken);
+    }
+
+    [Fact]
+    public void ATrapSpringsOnceAndStopsTheHeroThere()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        MapObject trap = Named("SpikeTrap");
+        Barbarian.SaveVsTraps = 0;
+        Ready(2, 6);
+
+        UseCell(4, 6);
+        GameRun.Run("wait 2");
+
+        Assert.Equal(trap.Position, Barbarian.Position);
+        Assert.True(trap.HasTriggered);
+        Assert.False(trap.IsHidden);
+        Assert.Equal(8 - trap.Attack, Barbarian.Health);
+        Assert.False(AppSupportFunctions.TriggerTrapsOnMapObjectPosition(Barbarian));
+    }
+
+    [Fact]
+    public void DetectTrapsShowsTheHiddenTrapAndDisarmTrapRemovesIt()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        MapObject trap = Named("SpikeTrap");
+        Ready(2, 5);
+        ItemHolder detect = AppSupportFunctions.CreateHolderPower("spellDetectTraps", Barbarian);
+        GameRun.Run("wait 0.2");
+
+        GameRun.ClickElement(App.Singleton.MainPage.GameControl.BeltIconsPanel.Children[detect.Index]);
+        Assert.False(trap.IsHidden);
+        Assert.Equal(1, detect.Object.GetComponent<SpecialPowerComponent>().Charges);
+
+        Ready(2, 6);
+        AppSupportFunctions.CreateHolderPower("spellDisarmTrap", Barbarian);
+        UseCell(3, 6);
+        Assert.True(trap.IsDisarmed);
+        Assert.False(AppSupportFunctions.TriggerTrapsOnMapObjectPosition(trap));
+    }
+
+    [Fact]
+    public void ATeleporterMovesTheHeroStandingOnItToItsLinkedTile()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        Ready(4, 3);
+
+        UseCell(4, 3);
+
+        Assert.Equal(Named("TeleporterB").Position, Barbarian.Position);
+    }
+
+    [Fact]
+    public void TheSkullRollOfAPickupAppliesTheWizardsOutcome()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        Ready(6, 5);
+        AppData.Session.Azkallor.IntervetionTable.Clear();
+        AppData.Session.Azkallor.IntervetionTable.Add(AzkallorInterventionId.LoseGold);
+        AppData.Session.PartyGold = 100;
+
+        UseCell(7, 5);
+        GameRun.Run("wait 6");
+        Assert.Equal(InGameStateId.AzkallorInterventionRollSkull, AppData.Session.State);
+        GameRun.Run("click SkullRollHighlight2", "wait 3");
+
+        Assert.InRange(AppData.Session.PartyGold, 60, 80);
+        Assert.True(Named("FortuneTeller").IsUsed);
+    }
+
+    [Fact]
+    public void StairsTakeThePartyToTheLinkedAreaAndSaveThereTheVillageWayReturnsToTheVillage()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        Ready(10, 5);
+
+        UseCell(10, 6);
+        GameRun.Run("wait 2");
+
+        MapArea crypt = AppData.Session.Map.Areas.Single(a => a.Id == "Crypt");
+        Assert.Same(crypt, Barbarian.MapAreaRef);
+        Assert.Equal(crypt.MapObjects.First(o => o.Id == "StartLocation").Position, AppData.Session.HeroRefs[0].Position);
+        var saved = new CheckpointData { SaveFileName = GameRun.SlotFile(1) };
+        saved.LoadFromDisk();
+        Assert.Equal("Crypt", saved.MapAreaId);
+
+        MapObject village = crypt.MapObjects.Single(o => o.Id == "StairsVillage");
+        Ready(village.Position.X - 1, village.Position.Y);
+        UseCell(village.Position.X, village.Position.Y);
+        Assert.Equal(CutsceneId.AfterLongDayInDungeons, AppData.Cutscene);
+        Assert.True(AppData.Checkpoint.IsInVillage);
+    }
+}
