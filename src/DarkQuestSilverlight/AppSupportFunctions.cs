@@ -18,6 +18,7 @@ namespace DarkQuestSilverlight
         /// is the map script, Script children are the scripts map objects refer to by ScriptId,
         /// Counter children are the script counters, and each MapArea child holds MapObject
         /// elements naming a template by Id, whose other attributes override template fields.
+        /// Characters start at full health carrying their powers.
         /// </summary>
         public static Map CreateMap(XmlData xml)
         {
@@ -61,6 +62,7 @@ namespace DarkQuestSilverlight
                         {
                             mapObject.Health = GetAttributeValueFromMapObject(AttributeId.Life, mapObject);
                         }
+                        GivePowers(mapObject);
                         CreateScriptRefComponent(mapObject, map);
                     }
                 }
@@ -78,15 +80,20 @@ namespace DarkQuestSilverlight
             hero.Health = GetAttributeValueFromMapObject(AttributeId.Life, hero);
             hero.MovesRemaining = GetAttributeValueFromMapObject(AttributeId.Movement, hero);
             hero.ActionsRemaining = 1;
-            if (hero.PrimaryPowerId != null)
-            {
-                CreateHolderPower(hero.PrimaryPowerId, hero);
-            }
-            if (hero.SecondaryPowerId != null)
-            {
-                CreateHolderPower(hero.SecondaryPowerId, hero);
-            }
+            GivePowers(hero);
             return hero;
+        }
+
+        static void GivePowers(MapObject character)
+        {
+            if (character.PrimaryPowerId != null)
+            {
+                CreateHolderPower(character.PrimaryPowerId, character);
+            }
+            if (character.SecondaryPowerId != null)
+            {
+                CreateHolderPower(character.SecondaryPowerId, character);
+            }
         }
 
         /// <summary>
