@@ -881,9 +881,12 @@ public class GameScript : MonoBehaviour
         {
             var image = element as Image;
 
-            Texture2D texture = WhiteTexture;
-            // Falls back to the white texture only when the lookup leaves it unchanged.
-            DarkQuestSilverlight.PresentatorHelpers.TextureCache.TryGetValue(image.Source.UriSource.OriginalString, out texture);
+            Texture2D texture;
+            // Falls back to the white texture when the image is not in the cache.
+            if (!DarkQuestSilverlight.PresentatorHelpers.TextureCache.TryGetValue(image.Source.UriSource.OriginalString, out texture))
+            {
+                texture = WhiteTexture;
+            }
 
             var xnaColor = new UnityEngine.Color(1f, 1f, 1f, image.Opacity * parentAlpha);
             
