@@ -53,6 +53,7 @@ namespace DarkQuestSilverlight
             InitializeComponent();
 
             AppData.Settings.LoadFromDisk();
+            UpdateSoundMusicOnOff();
 
             KeyDown += MainPage_KeyDown;
             KeyUp += MainPage_KeyUp;
@@ -186,7 +187,7 @@ namespace DarkQuestSilverlight
                 App.Singleton.MainPage.TurntoBlack(4.0f);
                 this.Animator.PlayToMin();
             }
-            if (sender == skipLevelButton)
+            if (sender == skipLevelButton && AppData.State == AppState.Game)
             {
                 AppAudio.PlaySfx(SoundId.InterfaceClickNormal);
                 // Skipping marks the session as ended and jumps straight to the victory screen,

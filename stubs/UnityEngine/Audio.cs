@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: audio. Nothing is heard; playing a clip prints
-// "[audio] <clip name>".
+// "[audio] <clip name>", stopping a playing one "[audio] stop <clip name>".
 using System;
 
 namespace UnityEngine
@@ -35,6 +35,10 @@ namespace UnityEngine
 
         public void Stop()
         {
+            if (isPlaying && clip != null)
+            {
+                Console.WriteLine("[audio] stop " + clip.name);
+            }
             isPlaying = false;
         }
     }

@@ -1,0 +1,53 @@
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using DarkQuestSilverlight;
+using DarkQuestSilverlight.Controls;
+using Xunit;
+
+public class OptionsTests
+{
+    [Fact]
+    public void AToggleInTheMenuOptionsIsSavedAndReadBackAndGameOnlyButtonsDoNothing()
+    {
+        GameRun.ToMainMenu();
+        bool musicBefore = AppData.Settings.IsEnabled(GameSettingsOptionId.MusicEnabled);
+        GameRun.Run("click optionsButtonText", "wait 2", "click musicOnButton", "wait 1");
+        Assert.NotEqual(musicBefore, AppData.Settings.IsEnabled(GameSettingsOptionId.MusicEnabled));
+
+        var readBack = new GameSettings();
+        readBack.LoadFromDisk();
+        Assert.NotEqual(musicBefore, readBack.IsEnabled(GameSettingsOptionId.MusicEnabled));
+
+        // Skip level needs a running game; in the menu the click is ignored.
+        GameRun.Run("click skipLevelButton", "wait 1");
+        Assert.Equal(AppState.MainMenu, AppData.State);
+
+        GameRun.Run("click musicOnButton", "wait 1", "click resumeGameButton", "wait 2");
+        readBack.LoadFromDisk();
+        Assert.Equal(musicBefore, readBack.IsEnabled(GameSettingsOptionId.MusicEnabled));
+    }
+
+    [Fact]
+    public void TheEncyclopediaListsDiscoveriesAsNewUntilTheirCardIsOpened()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        GameControl game = App.Singleton.MainPage.GameControl;
+        Assert.Contains(TutorialEncyclopediaId.CharactersWizard, AppData.Checkpoint.EncyclopediaDiscovered);
+
+        GameRun.Run("click OpenEncyclopediaIcon", "wait 2");
+        Grid wizard = game.StackedEncylcopediaCanvas.Children.OfType<Grid>()
+            .Single(panel => (TutorialEncyclopediaId)panel.Tag == TutorialEncyclopediaId.CharactersWizard);
+        Assert.Equal("Wizard (NEW!)", ((TextBlock)wizard.Children[0]).Text);
+
+        GameRun.ClickElement(wizard.Children[0]);
+        GameRun.Run("wait 1");
+        Assert.Contains(game.StackedEncyCharacterInfo, game.StackedEncylcopediaCanvas.Children);
+        Assert.Contains(TutorialEncyclopediaId.CharactersWizard, AppData.Checkpoint.EncyclopediaRead);
+
+        GameRun.Run("click CloseEncyclopediaButton", "wait 1", "click OpenEncyclopediaIcon", "wait 2");
+        Assert.Equal("Wizard", ((TextBlock)wizard.Children[0]).Text);
+        GameRun.Run("click CloseEncyclopediaButton", "wait 1");
+    }
+}
