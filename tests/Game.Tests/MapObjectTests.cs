@@ -72,6 +72,21 @@ public class MapObjectTests
     }
 
     [Fact]
+    public void ALuckyStarAddsToTheScoreAndFillsAStarOnTheHud()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        int score = AppData.Session.Score;
+
+        Ready(11, 4);
+        UseCell(12, 4);
+        Assert.Equal(1, AppData.Session.LuckyStarsFound);
+        Assert.True(AppData.Session.Score >= score + 400);
+        Assert.Equal(Visibility.Visible, App.Singleton.MainPage.GameControl.StarRewardGrid1.Children[1].Visibility);
+        Assert.Equal(Visibility.Collapsed, App.Singleton.MainPage.GameControl.StarRewardGrid2.Children[1].Visibility);
+    }
+
+    [Fact]
     public void ATrapSpringsOnceAndStopsTheHeroThere()
     {
         GameRun.Start();
