@@ -159,4 +159,32 @@ public class PowerAndScriptTests
 
         Assert.Equal(rolled >= 4 ? gold + 20 : gold, AppData.Session.PartyGold);
     }
+
+    [Fact]
+    public void TheSealKillsTheAwakeMonstersAndAzkallorsLastWordsEndTheGame()
+    {
+        GameRun.Start();
+        var checkpoint = new CheckpointData { SaveFileName = GameRun.SlotFile(3), AdventureId = "SecondAdventure.xml", MapId = "dungeon2" };
+        checkpoint.Heroes.Add(new CheckpointHeroData { Id = "Barbarian", Health = 8 });
+        checkpoint.SaveToDisk();
+        GameRun.OpenSlot(2);
+        GameRun.Run("wait 4");
+        MapObject barbarian = Hero("Barbarian");
+        MapObject goblin = barbarian.MapAreaRef.MapObjects.First(o => o.Id == "Goblin" && o.Position == new GridCell(9, 2));
+        Ready(barbarian, 9, 1);
+        Assert.True(goblin.IsMonsterAwake);
+
+        GameRun.ClickCell(10, 1);
+        GameRun.Run("wait 2");
+        Assert.True(goblin.IsDead);
+        Assert.Equal(InGameStateId.Dialogue, AppData.Session.State);
+        Assert.True(AppData.Session.Data.GameEnded);
+        for (int i = 0; i < 7; i++)
+        {
+            GameRun.Run("wait 4", "key Escape");
+        }
+        GameRun.Run("wait 2");
+        Assert.Equal(InGameStateId.VictoryScreen, AppData.Session.State);
+        System.IO.File.Delete(GameRun.SlotFile(3));
+    }
 }
