@@ -5,16 +5,14 @@ using Xunit;
 
 public class CombatTests
 {
-    static MapObject Hero(string id) => AppData.Session.HeroRefs.First(h => h.Id == id);
-
-    static MapObject Goblin => Hero("Barbarian").MapAreaRef.MapObjects.First(o => o.Id == "Goblin");
+    static MapObject Goblin => GameRun.Hero("Barbarian").MapAreaRef.MapObjects.First(o => o.Id == "Goblin");
 
     [Fact]
     public void ClickingAnAdjacentMonsterFightsItWithDiceAndSpendsTheAction()
     {
         GameRun.Start();
         GameRun.NewGame(0);
-        MapObject barbarian = Hero("Barbarian");
+        MapObject barbarian = GameRun.Hero("Barbarian");
         MapObject goblin = Goblin;
         AppSupportFunctions.AlterPosition(goblin, new GridCell(2, 1));
         barbarian.Attack = 20;
@@ -37,7 +35,7 @@ public class CombatTests
     {
         GameRun.Start();
         GameRun.NewGame(0);
-        MapObject wizard = Hero("Wizard");
+        MapObject wizard = GameRun.Hero("Wizard");
         wizard.ActionsRemaining = 1;
         wizard.MovesRemaining = 5;
         AppSupportFunctions.AlterPosition(Goblin, new GridCell(wizard.Position.X + 3, wizard.Position.Y));
@@ -57,7 +55,7 @@ public class CombatTests
     {
         GameRun.Start();
         GameRun.NewGame(0);
-        MapObject barbarian = Hero("Barbarian");
+        MapObject barbarian = GameRun.Hero("Barbarian");
         MapObject goblin = Goblin;
         AppData.Session.Data.AttackDamageType = DamageType.Physical;
 
@@ -92,7 +90,7 @@ public class CombatTests
 
         GameRun.Run("click ReplayLevelButton", "wait 4");
         Assert.Equal(AppState.Game, AppData.State);
-        Assert.False(Hero("Barbarian").IsDead);
+        Assert.False(GameRun.Hero("Barbarian").IsDead);
         Assert.Equal(InGameStateId.None, AppData.Session.State);
     }
 
@@ -101,7 +99,7 @@ public class CombatTests
     {
         GameRun.Start();
         GameRun.NewGame(0);
-        Hero("Wizard").Health = 1;
+        GameRun.Hero("Wizard").Health = 1;
 
         GameRun.Run("key F8", "wait 4", "click TravelVillageTextButton", "wait 2");
 
@@ -116,12 +114,7 @@ public class CombatTests
     [Fact]
     public void AfterTheLastAdventureTheGameIsCompleted()
     {
-        GameRun.Start();
-        var checkpoint = new CheckpointData { SaveFileName = GameRun.SlotFile(3), AdventureId = "SecondAdventure.xml", MapId = "dungeon2", Score = 500 };
-        checkpoint.Heroes.Add(new CheckpointHeroData { Id = "Barbarian", Health = 8 });
-        checkpoint.SaveToDisk();
-        GameRun.OpenSlot(2);
-        GameRun.Run("wait 4");
+        GameRun.ContinueSecondAdventure(500);
         AppData.Session.Score = 120;
 
         GameRun.Run("key F8", "wait 4", "click TravelVillageTextButton", "wait 2");

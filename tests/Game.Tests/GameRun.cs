@@ -63,6 +63,38 @@ public static class GameRun
         Run("click HeroIntroAccepText", "wait 5");
     }
 
+    /// <summary>The hero of the party with that template id.</summary>
+    public static DarkQuestSilverlight.MapObject Hero(string id)
+    {
+        return System.Linq.Enumerable.First(DarkQuestSilverlight.AppData.Session.HeroRefs, h => h.Id == id);
+    }
+
+    /// <summary>Once nothing runs, puts the hero on the cell with its turn, an action and full moves.</summary>
+    public static void Ready(DarkQuestSilverlight.MapObject hero, int x, int y)
+    {
+        WaitIdle();
+        DarkQuestSilverlight.AppSupportFunctions.AlterPosition(hero, new DarkQuestSilverlight.GridCell(x, y), hero.MapAreaRef);
+        hero.SetVisualPositionFromGridPosition();
+        hero.ActionsRemaining = 1;
+        hero.MovesRemaining = 5;
+        DarkQuestSilverlight.AppData.Session.HeroTurnRef = hero;
+        DarkQuestSilverlight.AppData.Session.Data.ActiveMapObject = hero;
+        DarkQuestSilverlight.AppFunctionsManager.ComputeHeroVisibility(hero.MapAreaRef);
+        App.Singleton.MainPage.GameControl.MapControl.CenterToObject(hero, DarkQuestSilverlight.CenterAnimationId.Instant);
+        Run("wait 1");
+    }
+
+    /// <summary>Continues slot 3, saved with the Barbarian alone on the second adventure's map.</summary>
+    public static void ContinueSecondAdventure(int score)
+    {
+        Start();
+        var checkpoint = new DarkQuestSilverlight.CheckpointData { SaveFileName = SlotFile(3), AdventureId = "SecondAdventure.xml", MapId = "dungeon2", Score = score };
+        checkpoint.Heroes.Add(new DarkQuestSilverlight.CheckpointHeroData { Id = "Barbarian", Health = 8 });
+        checkpoint.SaveToDisk();
+        OpenSlot(2);
+        Run("wait 4");
+    }
+
     /// <summary>A click on a map cell, at the screen point the map shows it.</summary>
     public static void ClickCell(int x, int y)
     {

@@ -6,24 +6,9 @@ using Xunit;
 
 public class MapObjectTests
 {
-    static MapObject Barbarian => AppData.Session.HeroRefs.First(h => h.Id == "Barbarian");
+    static MapObject Barbarian => GameRun.Hero("Barbarian");
 
     static MapObject Named(string id) => Barbarian.MapAreaRef.MapObjects.First(o => o.Id == id || o.Name == id);
-
-    /// <summary>Puts the Barbarian on the cell, ready to act.</summary>
-    static void Ready(int x, int y)
-    {
-        GameRun.WaitIdle();
-        AppSupportFunctions.AlterPosition(Barbarian, new GridCell(x, y));
-        Barbarian.SetVisualPositionFromGridPosition();
-        Barbarian.ActionsRemaining = 1;
-        Barbarian.MovesRemaining = 5;
-        AppData.Session.HeroTurnRef = Barbarian;
-        AppData.Session.Data.ActiveMapObject = Barbarian;
-        AppFunctionsManager.ComputeHeroVisibility(Barbarian.MapAreaRef);
-        System.Windows.App.Singleton.MainPage.GameControl.MapControl.CenterToObject(Barbarian, CenterAnimationId.Instant);
-        GameRun.Run("wait 1");
-    }
 
     static void UseCell(int x, int y)
     {
@@ -38,35 +23,35 @@ public class MapObjectTests
         GameRun.NewGame(0);
         int gold = AppData.Session.PartyGold;
 
-        Ready(7, 3);
+        GameRun.Ready(Barbarian, 7, 3);
         UseCell(8, 3);
         Assert.True(Named("Door").IsOpen);
         Assert.False(AppSupportFunctions.IsTilePathBlocked(Barbarian.MapAreaRef, new GridCell(8, 3)));
         Assert.True(Named("Goblin").IsMonsterAwake);
         AppSupportFunctions.KillCharacter(Named("Goblin"));
 
-        Ready(6, 2);
+        GameRun.Ready(Barbarian, 6, 2);
         UseCell(6, 1);
         Assert.True(Named("Chest").IsOpen);
         Assert.InRange(AppData.Session.PartyGold - gold, 15, 30);
         Assert.Contains(Barbarian.Items, i => i.Object.Id == "spellHeroismPotion" && i.Slot == EquipedSlot.Belt);
         gold = AppData.Session.PartyGold;
 
-        Ready(1, 5);
+        GameRun.Ready(Barbarian, 1, 5);
         UseCell(1, 6);
         Assert.True(Named("Bookshelf").HasSearched);
         Assert.False(Named("SecretDoor").IsHidden);
 
-        Ready(2, 4);
+        GameRun.Ready(Barbarian, 2, 4);
         UseCell(2, 5);
         Assert.Equal(gold + 20, AppData.Session.PartyGold);
         Assert.True(Named("GoldCoins").IsHidden);
 
-        Ready(4, 4);
+        GameRun.Ready(Barbarian, 4, 4);
         UseCell(4, 5);
         Assert.Equal(2, Barbarian.Items.Count(i => i.Object.Id == "spellElixirLife"));
 
-        Ready(5, 5);
+        GameRun.Ready(Barbarian, 5, 5);
         UseCell(5, 6);
         Assert.True(Named("Barrel").IsBroken);
     }
@@ -78,7 +63,7 @@ public class MapObjectTests
         GameRun.NewGame(0);
         int score = AppData.Session.Score;
 
-        Ready(11, 4);
+        GameRun.Ready(Barbarian, 11, 4);
         UseCell(12, 4);
         Assert.Equal(1, AppData.Session.LuckyStarsFound);
         Assert.True(AppData.Session.Score >= score + 400);
@@ -93,7 +78,7 @@ public class MapObjectTests
         GameRun.NewGame(0);
         MapObject trap = Named("SpikeTrap");
         Barbarian.SaveVsTraps = 0;
-        Ready(2, 6);
+        GameRun.Ready(Barbarian, 2, 6);
 
         UseCell(4, 6);
         GameRun.Run("wait 2");
@@ -111,7 +96,7 @@ public class MapObjectTests
         GameRun.Start();
         GameRun.NewGame(0);
         MapObject trap = Named("SpikeTrap");
-        Ready(2, 5);
+        GameRun.Ready(Barbarian, 2, 5);
         ItemHolder detect = AppSupportFunctions.CreateHolderPower("spellDetectTraps", Barbarian);
         GameRun.Run("wait 0.2");
 
@@ -119,7 +104,7 @@ public class MapObjectTests
         Assert.False(trap.IsHidden);
         Assert.Equal(1, detect.Object.GetComponent<SpecialPowerComponent>().Charges);
 
-        Ready(2, 6);
+        GameRun.Ready(Barbarian, 2, 6);
         AppSupportFunctions.CreateHolderPower("spellDisarmTrap", Barbarian);
         UseCell(3, 6);
         Assert.True(trap.IsDisarmed);
@@ -131,7 +116,7 @@ public class MapObjectTests
     {
         GameRun.Start();
         GameRun.NewGame(0);
-        Ready(4, 3);
+        GameRun.Ready(Barbarian, 4, 3);
 
         UseCell(4, 3);
 
@@ -143,7 +128,7 @@ public class MapObjectTests
     {
         GameRun.Start();
         GameRun.NewGame(0);
-        Ready(6, 5);
+        GameRun.Ready(Barbarian, 6, 5);
         AppData.Session.Azkallor.IntervetionTable.Clear();
         AppData.Session.Azkallor.IntervetionTable.Add(AzkallorInterventionId.LoseGold);
         AppData.Session.PartyGold = 100;
@@ -162,7 +147,7 @@ public class MapObjectTests
     {
         GameRun.Start();
         GameRun.NewGame(0);
-        Ready(10, 5);
+        GameRun.Ready(Barbarian, 10, 5);
 
         UseCell(10, 6);
         GameRun.Run("wait 2");
@@ -175,7 +160,7 @@ public class MapObjectTests
         Assert.Equal("Crypt", saved.MapAreaId);
 
         MapObject village = crypt.MapObjects.Single(o => o.Id == "StairsVillage");
-        Ready(village.Position.X - 1, village.Position.Y);
+        GameRun.Ready(Barbarian, village.Position.X - 1, village.Position.Y);
         UseCell(village.Position.X, village.Position.Y);
         Assert.Equal(CutsceneId.AfterLongDayInDungeons, AppData.Cutscene);
         Assert.True(AppData.Checkpoint.IsInVillage);

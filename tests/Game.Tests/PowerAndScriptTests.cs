@@ -5,22 +5,6 @@ using Xunit;
 
 public class PowerAndScriptTests
 {
-    static MapObject Hero(string id) => AppData.Session.HeroRefs.First(h => h.Id == id);
-
-    static void Ready(MapObject hero, int x, int y)
-    {
-        GameRun.WaitIdle();
-        AppSupportFunctions.AlterPosition(hero, new GridCell(x, y), hero.MapAreaRef);
-        hero.SetVisualPositionFromGridPosition();
-        hero.ActionsRemaining = 1;
-        hero.MovesRemaining = 5;
-        AppData.Session.HeroTurnRef = hero;
-        AppData.Session.Data.ActiveMapObject = hero;
-        AppFunctionsManager.ComputeHeroVisibility(hero.MapAreaRef);
-        App.Singleton.MainPage.GameControl.MapControl.CenterToObject(hero, CenterAnimationId.Instant);
-        GameRun.Run("wait 1");
-    }
-
     static void ClickBelt(ItemHolder holder)
     {
         GameRun.ClickElement(App.Singleton.MainPage.GameControl.BeltIconsPanel.Children[holder.Index]);
@@ -32,7 +16,7 @@ public class PowerAndScriptTests
         AppData.Session.Data.NextArea = "Crypt";
         AppData.Session.State = InGameStateId.ShowNewArea;
         GameRun.WaitIdle();
-        MapArea crypt = Hero("Barbarian").MapAreaRef;
+        MapArea crypt = GameRun.Hero("Barbarian").MapAreaRef;
         foreach (MapObject monster in crypt.MapObjects.Where(o => o.CharacterType == CharacterTypeId.Monster).ToList())
         {
             AppSupportFunctions.KillCharacter(monster);
@@ -47,8 +31,8 @@ public class PowerAndScriptTests
     {
         GameRun.Start();
         GameRun.NewGame(0);
-        MapObject barbarian = Hero("Barbarian");
-        Ready(barbarian, 3, 2);
+        MapObject barbarian = GameRun.Hero("Barbarian");
+        GameRun.Ready(barbarian, 3, 2);
         barbarian.Health = 3;
         ItemHolder elixir = barbarian.Items.Single(i => i.Object.Id == "spellElixirLife");
 
@@ -70,10 +54,10 @@ public class PowerAndScriptTests
     {
         GameRun.Start();
         GameRun.NewGame(0);
-        MapObject wizard = Hero("Wizard");
-        MapObject goblin = Hero("Barbarian").MapAreaRef.MapObjects.First(o => o.Id == "Goblin");
+        MapObject wizard = GameRun.Hero("Wizard");
+        MapObject goblin = GameRun.Hero("Barbarian").MapAreaRef.MapObjects.First(o => o.Id == "Goblin");
         AppSupportFunctions.AlterPosition(goblin, new GridCell(6, 4));
-        Ready(wizard, 3, 4);
+        GameRun.Ready(wizard, 3, 4);
         ItemHolder bolt = wizard.Items.Single(i => i.Object.Id == "spellLightingBolt");
         var gameControl = App.Singleton.MainPage.GameControl;
 
@@ -101,8 +85,8 @@ public class PowerAndScriptTests
         GameRun.NewGame(0);
         MapArea crypt = GoToCrypt();
         MapObject lever = Named(crypt, "Lever");
-        MapObject barbarian = Hero("Barbarian");
-        Ready(barbarian, lever.Position.X - 1, lever.Position.Y);
+        MapObject barbarian = GameRun.Hero("Barbarian");
+        GameRun.Ready(barbarian, lever.Position.X - 1, lever.Position.Y);
         int gold = AppData.Session.PartyGold;
 
         GameRun.ClickCell(lever.Position.X, lever.Position.Y);
@@ -124,8 +108,8 @@ public class PowerAndScriptTests
         GameRun.NewGame(0);
         MapArea crypt = GoToCrypt();
         MapObject altar = Named(crypt, "Altar");
-        MapObject barbarian = Hero("Barbarian");
-        Ready(barbarian, altar.Position.X - 1, altar.Position.Y);
+        MapObject barbarian = GameRun.Hero("Barbarian");
+        GameRun.Ready(barbarian, altar.Position.X - 1, altar.Position.Y);
         int gold = AppData.Session.PartyGold;
 
         GameRun.ClickCell(altar.Position.X, altar.Position.Y);
@@ -148,8 +132,8 @@ public class PowerAndScriptTests
         GameRun.NewGame(0);
         MapArea crypt = GoToCrypt();
         MapObject well = Named(crypt, "Well");
-        MapObject barbarian = Hero("Barbarian");
-        Ready(barbarian, well.Position.X, well.Position.Y - 1);
+        MapObject barbarian = GameRun.Hero("Barbarian");
+        GameRun.Ready(barbarian, well.Position.X, well.Position.Y - 1);
         int gold = AppData.Session.PartyGold;
 
         GameRun.ClickCell(well.Position.X, well.Position.Y);
@@ -163,15 +147,10 @@ public class PowerAndScriptTests
     [Fact]
     public void TheSealKillsTheAwakeMonstersAndAzkallorsLastWordsEndTheGame()
     {
-        GameRun.Start();
-        var checkpoint = new CheckpointData { SaveFileName = GameRun.SlotFile(3), AdventureId = "SecondAdventure.xml", MapId = "dungeon2" };
-        checkpoint.Heroes.Add(new CheckpointHeroData { Id = "Barbarian", Health = 8 });
-        checkpoint.SaveToDisk();
-        GameRun.OpenSlot(2);
-        GameRun.Run("wait 4");
-        MapObject barbarian = Hero("Barbarian");
+        GameRun.ContinueSecondAdventure(0);
+        MapObject barbarian = GameRun.Hero("Barbarian");
         MapObject goblin = barbarian.MapAreaRef.MapObjects.First(o => o.Id == "Goblin" && o.Position == new GridCell(9, 2));
-        Ready(barbarian, 9, 1);
+        GameRun.Ready(barbarian, 9, 1);
         Assert.True(goblin.IsMonsterAwake);
 
         GameRun.ClickCell(10, 1);

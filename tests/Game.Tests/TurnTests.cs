@@ -4,16 +4,14 @@ using Xunit;
 
 public class TurnTests
 {
-    static MapObject Hero(string id) => AppData.Session.HeroRefs.First(h => h.Id == id);
-
-    static MapObject Goblin => Hero("Barbarian").MapAreaRef.MapObjects.First(o => o.Id == "Goblin");
+    static MapObject Goblin => GameRun.Hero("Barbarian").MapAreaRef.MapObjects.First(o => o.Id == "Goblin");
 
     [Fact]
     public void TheHourglassEndsTheTurnTheAwakeMonstersActAndANewTurnBegins()
     {
         GameRun.Start();
         GameRun.NewGame(0);
-        MapObject barbarian = Hero("Barbarian");
+        MapObject barbarian = GameRun.Hero("Barbarian");
         AppSupportFunctions.AlterPosition(barbarian, new GridCell(7, 2));
         Goblin.IsMonsterAwake = true;
         int turn = AppData.Session.Turn;
@@ -32,7 +30,7 @@ public class TurnTests
     {
         GameRun.Start();
         GameRun.NewGame(0);
-        MapObject barbarian = Hero("Barbarian");
+        MapObject barbarian = GameRun.Hero("Barbarian");
         MapObject goblin = Goblin;
         goblin.IsMonsterAwake = true;
         AppSupportFunctions.AlterPosition(goblin, new GridCell(6, 3));
@@ -52,7 +50,7 @@ public class TurnTests
     {
         GameRun.Start();
         GameRun.NewGame(0);
-        MapObject wizard = Hero("Wizard");
+        MapObject wizard = GameRun.Hero("Wizard");
         wizard.ActionsRemaining = 1;
         wizard.MovesRemaining = 5;
         AppData.Settings.Enable(GameSettingsOptionId.AutofollowEnabled);
@@ -67,7 +65,7 @@ public class TurnTests
             AppData.Settings.ToggleSetting(GameSettingsOptionId.AutofollowEnabled);
         }
 
-        GridCell leader = Hero("Barbarian").Position;
+        GridCell leader = GameRun.Hero("Barbarian").Position;
         Assert.Equal(1, System.Math.Abs(wizard.Position.X - leader.X) + System.Math.Abs(wizard.Position.Y - leader.Y));
     }
 
@@ -93,13 +91,13 @@ public class TurnTests
     {
         GameRun.Start();
         GameRun.NewGame(0);
-        MapObject wizard = Hero("Wizard");
+        MapObject wizard = GameRun.Hero("Wizard");
         GameRun.ClickCell(wizard.Position.X, wizard.Position.Y);
 
         GameRun.Run("click CharacterSheetButton");
         Assert.Same(wizard, AppData.Session.LeaderHeroRef);
 
         AppSupportFunctions.KillCharacter(wizard);
-        Assert.Same(Hero("Barbarian"), AppData.Session.LeaderHeroRef);
+        Assert.Same(GameRun.Hero("Barbarian"), AppData.Session.LeaderHeroRef);
     }
 }

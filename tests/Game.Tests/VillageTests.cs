@@ -9,8 +9,6 @@ public class VillageTests
 {
     static CutsceneControl Village => App.Singleton.MainPage.CutsceneControl;
 
-    static MapObject Hero(string id) => AppData.Session.HeroRefs.First(h => h.Id == id);
-
     /// <summary>A new game won at once, then travelled on to the village.</summary>
     static void ReachTheVillage()
     {
@@ -42,7 +40,7 @@ public class VillageTests
     {
         ReachTheVillage();
         Assert.Equal(CutsceneId.Village, AppData.Cutscene);
-        MapObject barbarian = Hero("Barbarian");
+        MapObject barbarian = GameRun.Hero("Barbarian");
         AppData.Session.PartyGold = 100;
 
         Talk("VillageSelectAlchemistNPCCanvas");
@@ -69,7 +67,7 @@ public class VillageTests
     public void AHeroAlreadyHoldingAPowerOrSixItemsCannotBuyMore()
     {
         ReachTheVillage();
-        MapObject barbarian = Hero("Barbarian");
+        MapObject barbarian = GameRun.Hero("Barbarian");
         AppData.Session.PartyGold = 1000;
         Talk("VillageSelectAlchemistNPCCanvas");
 
@@ -89,7 +87,7 @@ public class VillageTests
     public void ANightAtTheTavernCosts140GoldAndHealsTheParty()
     {
         ReachTheVillage();
-        MapObject barbarian = Hero("Barbarian");
+        MapObject barbarian = GameRun.Hero("Barbarian");
         barbarian.Health = 2;
         AppData.Session.PartyGold = 100;
 
