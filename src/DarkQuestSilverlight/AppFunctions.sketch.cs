@@ -2822,7 +2822,6 @@ namespace DarkQuestSilverlight
                         if (areaRef == map.Areas[0])
                         {
                             AppData.Session.Map.Script.MapAreaRef = areaRef;
-                            AppData.Session.Map.Script.RaiseEvent(AdvancedScriptEventId.OnStart);
                             AppData.Session.State = InGameStateId.FadingIn;
                         }
                         else

@@ -25,7 +25,9 @@ namespace DarkQuestSilverlight
             Map map = new Map();
             AppData.Templates.SetTemplateValuesOnObject(map, xml);
             map.XmlHeader = xml;
-            map.Script = new ScriptComponent { Scripts = new XmlData() };
+            // The map script's owner is no MapObject, so its PrintText prints at (0,0).
+            map.Script = new GameObject().AddComponent<ScriptComponent>();
+            map.Script.Scripts = new XmlData();
 
             for (int i = 0; i < xml.Children.Count; i++)
             {

@@ -10,7 +10,20 @@ public class SaveSlotTests
     public void ANewGameSavesTheBarbarianAndShowsHimOnTheFirstMap()
     {
         GameRun.Start();
-        GameRun.NewGame(0);
+        File.Delete(GameRun.SlotFile(1));
+        GameRun.OpenSlot(0);
+        GameRun.Run("click HeroIntroAccepText");
+        // The map script's OnStart prints its text once, when the fade-in ends.
+        var effects = App.Singleton.MainPage.GameControl.MapControl.TextEffectsInterface.Children;
+        int printed = 0, shown = 0;
+        for (int frame = 0; frame < 150; frame++)
+        {
+            GameRun.Run("wait 0.034");
+            int now = effects.Count(text => ((System.Windows.Controls.TextBlock)text).Text == "Find the way down!");
+            printed += System.Math.Max(0, now - shown);
+            shown = now;
+        }
+        Assert.Equal(1, printed);
 
         Assert.Equal(AppState.Game, AppData.State);
         MapObject barbarian = AppData.Session.HeroRefs.First(h => h.Id == "Barbarian");
