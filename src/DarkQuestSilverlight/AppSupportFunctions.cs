@@ -58,6 +58,11 @@ namespace DarkQuestSilverlight
                     {
                         XmlData objectXml = child.Children[o];
                         MapObject mapObject = AppData.Templates.CreateGameObjectFromTemplate<MapObject>(objectXml.GetValue("Id"));
+                        // A hero of the saved party is placed by the checkpoint load, not again here.
+                        if (mapObject.CharacterType == CharacterTypeId.Hero && AppData.Checkpoint.Heroes.Exists(hero => hero.Id == mapObject.Id))
+                        {
+                            continue;
+                        }
                         AppData.Templates.SetTemplateValuesOnObject(mapObject, objectXml);
                         AddToArea(mapObject, area);
                         if (mapObject.Health == 0)

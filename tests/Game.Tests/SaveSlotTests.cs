@@ -73,6 +73,30 @@ public class SaveSlotTests
     }
 
     [Fact]
+    public void AHeroWhoJoinedJoinsOnceAndIsNotOnTheMapAgainAfterAContinue()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        MapObject wizard = GameRun.Hero("Wizard");
+        GameRun.Ready(GameRun.Hero("Barbarian"), 10, 5);
+        GameRun.ClickCell(10, 6);
+        GameRun.Run("wait 0.5");
+        Assert.Equal("Crypt", wizard.MapAreaRef.Id);
+        Assert.Null(wizard.DialogueText);
+
+        GameRun.WaitIdle();
+        GameRun.OpenSlot(0);
+        GameRun.Run("wait 4");
+        GameRun.Ready(GameRun.Hero("Barbarian"), 21, 1);
+        GameRun.ClickCell(21, 2);
+        GameRun.WaitIdle();
+
+        Assert.Equal("Hall", GameRun.Hero("Barbarian").MapAreaRef.Id);
+        Assert.Equal(new[] { "Barbarian", "Wizard" }, AppData.Session.HeroRefs.Select(h => h.Id));
+        Assert.Single(AppData.Session.Map.Areas[0].MapObjects, o => o.Id == "Wizard");
+    }
+
+    [Fact]
     public void ContinuingASlotSavedInTheVillageOpensTheVillage()
     {
         GameRun.Start();
