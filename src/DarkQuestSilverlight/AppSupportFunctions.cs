@@ -1014,8 +1014,8 @@ namespace DarkQuestSilverlight
         /// <summary>
         /// What the character does with the cell from where it stands: switch to another hero on
         /// it, attack an enemy in reach and sight, cast the power waiting for this cell, or use an
-        /// object next to it (or under it, for a teleporter). Anything else is DoNothing, which
-        /// lets the character walk there.
+        /// object next to it (or under it, for a teleporter) while it has an action left. Anything
+        /// else is DoNothing, which lets the character walk there.
         /// </summary>
         public static TileInteractionId DetermineInteractionTypeWithTile(MapObject character, GridCell cell, ref MapObject target, ref bool isTargetVisible, ref bool isTargetInRange)
         {
@@ -1059,6 +1059,11 @@ namespace DarkQuestSilverlight
             {
                 MapObject mapObject = tile[i];
                 target = mapObject;
+                // With no action left, only traps and stairs still answer the character.
+                if (character.ActionsRemaining <= 0 && mapObject.Type != MapObjectType.Trap && mapObject.Type != MapObjectType.Stairs)
+                {
+                    continue;
+                }
                 if (mapObject.Type == MapObjectType.Teleporter && !mapObject.IsHidden && cell == character.Position)
                 {
                     return TileInteractionId.ActivateTeleporter;

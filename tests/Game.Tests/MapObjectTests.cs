@@ -57,6 +57,24 @@ public class MapObjectTests
     }
 
     [Fact]
+    public void AHeroWithNoActionLeftOpensNoChestAndSaysSo()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        int gold = AppData.Session.PartyGold;
+        GameRun.Ready(Barbarian, 6, 2);
+        Barbarian.ActionsRemaining = 0;
+        Barbarian.MovesRemaining = 0;
+        int tries = AppData.Session.WrongHeroTryToActCounter;
+
+        UseCell(6, 1);
+
+        Assert.False(Named("Chest").IsOpen);
+        Assert.Equal(gold, AppData.Session.PartyGold);
+        Assert.Equal(tries + 1, AppData.Session.WrongHeroTryToActCounter);
+    }
+
+    [Fact]
     public void ALuckyStarAddsToTheScoreAndFillsAStarOnTheHud()
     {
         GameRun.Start();
