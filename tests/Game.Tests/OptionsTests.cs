@@ -50,4 +50,24 @@ public class OptionsTests
         Assert.Equal("Wizard", ((TextBlock)wizard.Children[0]).Text);
         GameRun.Run("click CloseEncyclopediaButton", "wait 1");
     }
+
+    [Fact]
+    public void AnOpenCardKeepsTheEntryBelowItInPlaceAcrossAScrollThereAndBack()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        GameControl game = App.Singleton.MainPage.GameControl;
+        GameRun.Run("click OpenEncyclopediaIcon", "wait 2");
+        Grid Entry(TutorialEncyclopediaId id) => game.StackedEncylcopediaCanvas.Children.OfType<Grid>().Single(panel => (TutorialEncyclopediaId)panel.Tag == id);
+        GameRun.ClickElement(Entry(TutorialEncyclopediaId.CharactersWizard).Children[0]);
+        GameRun.Run("wait 1");
+        Grid leadership = Entry(TutorialEncyclopediaId.AdviceLeadership);
+        float below = leadership.ScreenCoordinates.Y;
+        Assert.Equal(game.StackedEncyCharacterInfo.ScreenCoordinates.Y + game.StackedEncyCharacterInfo.ActualHeight + 10, below, 1);
+
+        GameRun.Run("drag 250 400 250 300", "wait 1", "drag 250 300 250 400", "wait 1");
+
+        Assert.Equal(below, leadership.ScreenCoordinates.Y, 1);
+        GameRun.Run("click CloseEncyclopediaButton", "wait 1");
+    }
 }
