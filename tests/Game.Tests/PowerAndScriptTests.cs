@@ -116,12 +116,16 @@ public class PowerAndScriptTests
         GameRun.Run("wait 6");
         Assert.Equal(InGameStateId.AzkallorInterventionRollSkull, AppData.Session.State);
         Assert.True(GameRun.IsShown("SkullRollHighlight2"));
-        GameRun.Run("click SkullRollHighlight2", "wait 3");
+        GameRun.Run("click SkullRollHighlight2", "wait 1");
+        string outcome = App.Singleton.MainPage.GameControl.SkullRollNumber.Text;
+        Assert.True(GameRun.IsShown("SkullRollNumber"));
+        GameRun.Run("wait 2");
 
         bool hurt = barbarian.Health == 7;
         bool paid = AppData.Session.PartyGold == gold + 30;
         bool heroic = barbarian.ActionsRemaining >= 2;
         Assert.True(hurt ^ paid ^ heroic);
+        Assert.Equal(hurt ? "Lose 1 health!" : paid ? "Gain 30 gold!" : "You feel heroic!", outcome);
         Assert.NotEqual(InGameStateId.AzkallorInterventionRollSkull, AppData.Session.State);
     }
 
