@@ -328,7 +328,7 @@ namespace CyroRix
         public T CreateGameObjectFromTemplate<T>(string id)
         {
             // The element name is taken from T's name as returned by
-            // Helper.RemoveNamespaceFromString.
+            // AppHelpers.RemoveNamespaceFromString.
             string typeString = DarkQuestSilverlight.AppHelpers.RemoveNamespaceFromString(typeof(T).ToString());
             return (T)(CreateGameObjectFromTemplate<T>(typeString, id));
         }

@@ -31,9 +31,6 @@ namespace UnityEngine
                 Height = height;
                 Alpha = alpha;
             }
-
-            public override string ToString() =>
-                Texture + " " + X + "," + Y + " " + Width + "x" + Height + " alpha " + Alpha;
         }
 
         /// <summary>Seconds per frame (Time.deltaTime).</summary>
@@ -61,21 +58,8 @@ namespace UnityEngine
         /// <summary>Application.persistentDataPath (default "./save", created when read).</summary>
         public static string PersistentDataPath { get; set; } = "./save";
 
-        static string resourcesRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
-
-        /// <summary>
-        /// Where Resources.Load looks (default &lt;program folder&gt;/Resources). Setting it
-        /// forgets the assets loaded so far.
-        /// </summary>
-        public static string ResourcesRoot
-        {
-            get => resourcesRoot;
-            set
-            {
-                resourcesRoot = value;
-                Resources.ClearCache();
-            }
-        }
+        /// <summary>Where Resources.Load looks: &lt;program folder&gt;/Resources.</summary>
+        public static string ResourcesRoot { get; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
         /// <summary>The quads drawn in the last completed frame, in drawing order.</summary>
         public static IReadOnlyList<Quad> LastFrameQuads => lastFrameQuads;
@@ -176,41 +160,6 @@ namespace UnityEngine
                 lastFrameQuads = GL.frameQuads;
                 Input.ClearFrameFlags();
             }
-        }
-
-        /// <summary>Runs count frames, stopping early when QuitRequested.</summary>
-        public static void RunFrames(int count)
-        {
-            for (int i = 0; i < count && !QuitRequested; i++)
-            {
-                RunFrame();
-            }
-        }
-
-        /// <summary>
-        /// Back to the starting state: no behaviours, no camera, frame 0, no input, 1280x720
-        /// at 96 dpi, WindowsPlayer, Desktop, 1024 MB, "./save", no cached resources.
-        /// </summary>
-        public static void Reset()
-        {
-            behaviours.Clear();
-            Camera.current = null;
-            FrameCount = 0;
-            Time.deltaTime = 0f;
-            Time.time = 0f;
-            QuitRequested = false;
-            Platform = RuntimePlatform.WindowsPlayer;
-            Device = DeviceType.Desktop;
-            GraphicsMemorySize = 1024;
-            PersistentDataPath = "./save";
-            ResourcesRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
-            SetScreen(1280, 720);
-            Input.mouse = new Vector3(0f, 0f, 0f);
-            Input.ClearFrameFlags();
-            GL.ResetState();
-            GL.frameQuads = new List<Quad>();
-            lastFrameQuads = new List<Quad>();
-            Resources.ClearCache();
         }
 
         internal static void Register(MonoBehaviour behaviour)

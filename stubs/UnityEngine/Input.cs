@@ -7,20 +7,10 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None,
-        Backspace,
-        Tab,
-        Return,
         Escape,
         Space,
-        Delete,
-        UpArrow,
-        DownArrow,
-        RightArrow,
-        LeftArrow,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        C,
+        F5, F6, F7, F8,
     }
 
     public static class Input

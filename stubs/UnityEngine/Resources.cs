@@ -72,11 +72,6 @@ namespace UnityEngine
         {
         }
 
-        internal static void ClearCache()
-        {
-            loaded.Clear();
-        }
-
         /// <summary>
         /// The file Resources/&lt;path&gt;.&lt;extension&gt; with one of the known extensions
         /// (the first in the list when several exist), or null.

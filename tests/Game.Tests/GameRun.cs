@@ -20,7 +20,6 @@ public static class GameRun
             return;
         }
         started = true;
-        EngineLoop.Reset();
         SaveFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(SaveFolder);
         EngineLoop.PersistentDataPath = SaveFolder;
@@ -131,6 +130,29 @@ public static class GameRun
     {
         var box = element.ScreenCoordinates;
         Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", box.X + box.Width / 2, box.Y + box.Height / 2));
+    }
+
+    /// <summary>
+    /// Runs the Player in a process of its own, with those options and the script lines on its
+    /// standard input, in a fresh working folder; what it printed.
+    /// </summary>
+    public static string RunPlayer(string options, params string[] lines)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "game-player-" + System.Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        var start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + Path.Combine(System.AppContext.BaseDirectory, "Player.dll") + "\" " + options)
+        {
+            RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = folder,
+        };
+        using (var player = System.Diagnostics.Process.Start(start))
+        {
+            player.StandardInput.Write(string.Join("\n", lines) + "\n");
+            player.StandardInput.Close();
+            string output = player.StandardOutput.ReadToEnd();
+            player.WaitForExit();
+            Directory.Delete(folder, true);
+            return output;
+        }
     }
 
     /// <summary>Runs Player script lines.</summary>

@@ -28,6 +28,24 @@ public class MovementTests
     }
 
     [Fact]
+    public void TheHintArrowShowsTheFirstMoveThenTheNextThingToTry()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        var arrow = App.Singleton.MainPage.GameControl.MapControl.ArrowHelper1;
+        MapArea hall = Barbarian.MapAreaRef;
+        GridCell firstMove = Barbarian.Position + new GridCell(2, 0);
+        Assert.Equal(Visibility.Visible, arrow.Visibility);
+        Assert.Equal(AppSupportFunctions.TilesAt(firstMove, hall)[0].VisualPosition.X, arrow.Left);
+
+        GameRun.ClickCell(firstMove.X, firstMove.Y);
+        GameRun.WaitIdle();
+
+        Assert.True(AppData.Checkpoint.TutorialHasUsedMoveFirsTime);
+        Assert.Equal(hall.MapObjects.Single(o => o.Id == "Chest").VisualPosition.X, arrow.Left);
+    }
+
+    [Fact]
     public void ClickingTheOtherHeroMakesItTheActiveOneAndAClickOffTheMapIsRefused()
     {
         GameRun.Start();

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -10,6 +11,8 @@ public class OptionsTests
     [Fact]
     public void AToggleInTheMenuOptionsIsSavedAndReadBackAndGameOnlyButtonsDoNothing()
     {
+        GameRun.Start();
+        GameRun.NewGame(0);
         GameRun.ToMainMenu();
         bool musicBefore = AppData.Settings.IsEnabled(GameSettingsOptionId.MusicEnabled);
         GameRun.Run("click optionsButtonText", "wait 2", "click musicOnButton", "wait 1");
@@ -19,9 +22,9 @@ public class OptionsTests
         readBack.LoadFromDisk();
         Assert.NotEqual(musicBefore, readBack.IsEnabled(GameSettingsOptionId.MusicEnabled));
 
-        // Skip level needs a running game; in the menu the click is ignored.
+        // Skip level needs a running game; in the menu the click leaves the last session as it was.
         GameRun.Run("click skipLevelButton", "wait 1");
-        Assert.Equal(AppState.MainMenu, AppData.State);
+        Assert.False(AppData.Session.Data.GameEnded);
 
         GameRun.Run("click musicOnButton", "wait 1", "click resumeGameButton", "wait 2");
         readBack.LoadFromDisk();
@@ -69,5 +72,51 @@ public class OptionsTests
 
         Assert.Equal(below, leadership.ScreenCoordinates.Y, 1);
         GameRun.Run("click CloseEncyclopediaButton", "wait 1");
+    }
+
+    [Fact]
+    public void LastCheckpointReloadsTheMapAndQuitToMenuLeavesItFromThePausePanel()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        GameRun.ClickCell(5, 2);
+        GameRun.WaitIdle();
+        Assert.Equal(new GridCell(5, 2), GameRun.Hero("Barbarian").Position);
+
+        GameRun.Run("click MainMenuButton", "wait 2", "click lastCheckpointButton", "wait 5");
+        Assert.Equal(new GridCell(1, 1), GameRun.Hero("Barbarian").Position);
+        Assert.True(GameRun.IsShown("GameControl"));
+
+        GameRun.Run("click MainMenuButton", "wait 2", "click quitToMenuButton", "wait 3");
+        Assert.Equal(AppState.MainMenu, AppData.State);
+        Assert.True(GameRun.IsShown("PlayDemoText"));
+    }
+
+    [Fact]
+    public void F5SavesAScreenshotOfTheScreenSize()
+    {
+        GameRun.Start();
+        Directory.CreateDirectory("E:/Screenshots");
+        string[] before = Directory.GetFiles("E:/Screenshots");
+
+        GameRun.Run("key F5");
+
+        string shot = Directory.GetFiles("E:/Screenshots").Except(before).Single();
+        byte[] png = File.ReadAllBytes(shot);
+        File.Delete(shot);
+        Assert.EndsWith("_1280_720.png", shot);
+        Assert.Equal((1280, 720), (png[18] << 8 | png[19], png[22] << 8 | png[23]));
+    }
+
+    [Fact]
+    public void F6InTheDungeonCyclesTheResolutions()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        foreach (var (width, height) in new[] { (1024, 768), (960, 640), (1136, 640), (1280, 720) })
+        {
+            GameRun.Run("key F6", "wait 0.5");
+            Assert.Equal((width, height), (UnityEngine.Screen.width, UnityEngine.Screen.height));
+        }
     }
 }

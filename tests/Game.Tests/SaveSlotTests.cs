@@ -27,7 +27,7 @@ public class SaveSlotTests
 
         Assert.Equal(AppState.Game, AppData.State);
         MapObject barbarian = AppData.Session.HeroRefs.First(h => h.Id == "Barbarian");
-        Assert.Equal("Barbarian", barbarian.Id);
+        Assert.Same(barbarian, AppData.Session.LeaderHeroRef);
         MapObject start = barbarian.MapAreaRef.MapObjects.First(o => o.Id == "StartLocation");
         Assert.Equal(start.Position, barbarian.Position);
         Assert.Equal(barbarian.MapAreaRef, App.Singleton.MainPage.GameControl.MapControl.LastMapUpdated);

@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Windows;
 using DarkQuestSilverlight;
 using UnityEngine;
 using Xunit;
@@ -18,5 +21,63 @@ public class StartTests
         }
         Assert.False(GameRun.IsShown("leaderboardsButton"));
         Assert.Contains(EngineLoop.LastFrameQuads, quad => quad.Texture == "menuBackground");
+    }
+
+    [Fact]
+    public void CreditsSlideInAndTheirCloseButtonSlidesThemOut()
+    {
+        GameRun.ToMainMenu();
+        var credits = App.Singleton.MainPage.MainMenuControl.CreditsPanelHolder;
+
+        GameRun.Run("click CreditsButtonText", "wait 2");
+        Assert.Equal(0, credits.ScreenCoordinates.X, 1);
+
+        GameRun.Run("click CloseOptionsbutton", "wait 2");
+        Assert.True(credits.ScreenCoordinates.X + credits.ActualWidth <= 0);
+    }
+
+    [Fact]
+    public void TheStudioAndSocialLinksOpenTheirPagesAndStayVisitedInTheSettings()
+    {
+        GameRun.ToMainMenu();
+        var printed = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(printed);
+        try
+        {
+            GameRun.Run("click syriVioLogo", "click facebookButton", "click twitterButton", "wait 1");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+
+        Assert.Equal(new[] { "[url] http://www.studio.example", "[url] http://www.facebook.com/examplestudio", "[url] http://twitter.com/examplestudio" },
+            System.Linq.Enumerable.Where(printed.ToString().Split(Environment.NewLine), line => line.StartsWith("[url]")));
+        var saved = new GameSettings();
+        saved.LoadFromDisk();
+        Assert.True(saved.IsEnabled(GameSettingsOptionId.VisitedSyrivio));
+        Assert.True(saved.IsEnabled(GameSettingsOptionId.VisitedFacebook));
+        Assert.True(saved.IsEnabled(GameSettingsOptionId.VisitedTwitter));
+    }
+
+    [Fact]
+    public void ExitQuitsAfterTheFade()
+    {
+        string output = GameRun.RunPlayer("", "wait 7", "click exitGameButton", "wait 0.1", "screen", "wait 3", "screen");
+
+        Assert.Contains("[quit]", output);
+        Assert.True(output.IndexOf("screen 1280x720") < output.IndexOf("[quit]"));
+        Assert.Equal(-1, output.IndexOf("screen 1280x720", output.IndexOf("[quit]")));
+    }
+
+    [Fact]
+    public void OnAPhoneTheMenuOffersTheLeaderboardInsteadOfExit()
+    {
+        string output = GameRun.RunPlayer("--platform IPhonePlayer --size 960x640", "wait 7", "screen", "click leaderboardsButton", "wait 1");
+
+        Assert.Contains("\"Leaderboards\"", output);
+        Assert.DoesNotContain("\"Exit\"", output);
+        Assert.Contains("[social] leaderboard", output);
     }
 }
