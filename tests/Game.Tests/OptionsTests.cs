@@ -8,6 +8,10 @@ using Xunit;
 
 public class OptionsTests
 {
+    /// <summary>The encyclopedia list's closed entry for that id.</summary>
+    static Grid Entry(TutorialEncyclopediaId id) =>
+        App.Singleton.MainPage.GameControl.StackedEncylcopediaCanvas.Children.OfType<Grid>().Single(panel => (TutorialEncyclopediaId)panel.Tag == id);
+
     [Fact]
     public void AToggleInTheMenuOptionsIsSavedAndReadBackAndGameOnlyButtonsDoNothing()
     {
@@ -40,8 +44,7 @@ public class OptionsTests
         Assert.Contains(TutorialEncyclopediaId.CharactersWizard, AppData.Checkpoint.EncyclopediaDiscovered);
 
         GameRun.Run("click OpenEncyclopediaIcon", "wait 2");
-        Grid wizard = game.StackedEncylcopediaCanvas.Children.OfType<Grid>()
-            .Single(panel => (TutorialEncyclopediaId)panel.Tag == TutorialEncyclopediaId.CharactersWizard);
+        Grid wizard = Entry(TutorialEncyclopediaId.CharactersWizard);
         Assert.Equal("Wizard (NEW!)", ((TextBlock)wizard.Children[0]).Text);
 
         GameRun.ClickElement(wizard.Children[0]);
@@ -61,7 +64,6 @@ public class OptionsTests
         GameRun.NewGame(0);
         GameControl game = App.Singleton.MainPage.GameControl;
         GameRun.Run("click OpenEncyclopediaIcon", "wait 2");
-        Grid Entry(TutorialEncyclopediaId id) => game.StackedEncylcopediaCanvas.Children.OfType<Grid>().Single(panel => (TutorialEncyclopediaId)panel.Tag == id);
         GameRun.ClickElement(Entry(TutorialEncyclopediaId.CharactersWizard).Children[0]);
         GameRun.Run("wait 1");
         Grid leadership = Entry(TutorialEncyclopediaId.AdviceLeadership);
