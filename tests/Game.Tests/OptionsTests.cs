@@ -42,6 +42,7 @@ public class OptionsTests
         GameRun.NewGame(0);
         GameControl game = App.Singleton.MainPage.GameControl;
         Assert.Contains(TutorialEncyclopediaId.CharactersWizard, AppData.Checkpoint.EncyclopediaDiscovered);
+        Assert.Contains(game.UsedEncyclopediaPanels, panel => (TutorialEncyclopediaId)panel.Tag == TutorialEncyclopediaId.CharactersSkeleton);
 
         GameRun.Run("click OpenEncyclopediaIcon", "wait 2");
         Grid wizard = Entry(TutorialEncyclopediaId.CharactersWizard);
