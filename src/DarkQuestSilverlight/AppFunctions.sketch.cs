@@ -406,8 +406,7 @@ namespace DarkQuestSilverlight
             //action
             List<MapObject> mapObjects = new List<MapObject>();
             // Matches are collected first and removed afterwards, so the list is not changed while
-            // it is scanned. The per-tile Tiles index is not touched here, unlike in
-            // DestroyMapObject.
+            // it is scanned. They leave the per-tile Tiles index too, as in DestroyMapObject.
             for (int i = 0; i < currentArea.MapObjects.Count; ++i)
             {
                 if (currentArea.MapObjects[i].Position == targetCell)
@@ -417,6 +416,10 @@ namespace DarkQuestSilverlight
             }
             for (int i = 0; i < mapObjects.Count; ++i)
             {
+                if (currentArea.Tiles != null)
+                {
+                    currentArea.Tiles[AppHelpers.GetSingleMapRelativeIndex(mapObjects[i])].Remove(mapObjects[i]);
+                }
                 currentArea.MapObjects.Remove(mapObjects[i]);
                 mapObjects[i].MapAreaRef = null;
             }
@@ -552,6 +555,18 @@ namespace DarkQuestSilverlight
                 }
             }
 
+            // The new item needs a free inventory index from 0 to 5; without one nothing is
+            // consumed.
+            int freeIndex = 0;
+            while (freeIndex < 6 && AppSupportFunctions.FindItem(character.Items, EquipedSlot.Inventory, freeIndex) != null)
+            {
+                ++freeIndex;
+            }
+            if (freeIndex == 6)
+            {
+                return;
+            }
+
             int itemBonusValue = 0;
             //remove items used for crafting from character inventory and calculate bonus for new item using the bonus of the disolved items
             for (int i = 0; i < craftList.Count; ++i)
@@ -615,8 +630,8 @@ namespace DarkQuestSilverlight
             itemComponentNew.Gold = 100 + 100 * boostTotal * boostCount;
 
 
-            // The item goes to the first free inventory index from 0 to 5. When all six are taken,
-            // no holder is added.
+            // The item goes to the first free inventory index from 0 to 5, which was found free
+            // above.
             for (int i = 0; i < 6; ++i)
             {
                 if (AppSupportFunctions.FindItem(character.Items, EquipedSlot.Inventory, i) == null)
@@ -629,20 +644,22 @@ namespace DarkQuestSilverlight
         }
 
         /// <summary>
-        /// Returns the first free equipment index from 0 to 4 for Equipment items. It returns
-        /// false, with slotIndex 0, for any other item type or when all five are taken.
+        /// Returns the first free index from 0 to 4 in the slot of the item's type: Equipment,
+        /// Determination or Willpower. It returns false, with slotIndex 0, for an item of no type
+        /// or when all five are taken.
         /// </summary>
         public bool FindEmptySlotForEquipableItem(MapObject character, ItemComponent item, out int slotIndex)
         {
             slotIndex = 0;
-            if (item.Type == ItemType.Equipment)
+            EquipedSlot slot = item.Type == ItemType.Determination ? EquipedSlot.Determination : item.Type == ItemType.Willpower ? EquipedSlot.Willpower : EquipedSlot.Equipment;
+            if (item.Type != ItemType.None)
             {
                 for (int i = 0; i < 5; ++i)
                 {
                     bool isOccupied = false;
                     for (int j = 0; j < character.Items.Count; ++j)
                     {
-                        if (character.Items[j].Slot == EquipedSlot.Equipment && character.Items[j].Index == i)
+                        if (character.Items[j].Slot == slot && character.Items[j].Index == i)
                         {
                             isOccupied = true;
                         }
@@ -851,8 +868,9 @@ namespace DarkQuestSilverlight
             ItemComponent component1 = item1.Object.GetComponent<ItemComponent>();
             ItemComponent component2 = item2 != null ? item2.Object.GetComponent<ItemComponent>() : null;
 
-            // Only the destination slot is checked, against item1's kind, and both hands need a
-            // OneHand item. A rejection leaves both items untouched.
+            // The destination slot is checked against item1's kind, and both hands need a OneHand
+            // item; item1's slot is checked against item2's kind. A rejection leaves both items
+            // untouched.
             if (slot2 == EquipedSlot.Head && component1.Slot != ItemSlot.Head)
             {
                 resultOutput = FunctionResultId.YouCantEquipInThisSlot;
@@ -890,6 +908,13 @@ namespace DarkQuestSilverlight
                 return;
             }
             if (slot2 == EquipedSlot.Torso && component1.Slot != ItemSlot.Torso)
+            {
+                resultOutput = FunctionResultId.YouCantEquipInThisSlot;
+                return;
+            }
+            // item2 goes to item1's slot. Each body slot, Head to RightFinger, takes one kind of
+            // item, the kind of item1 that is there, so item2 must be of that kind too.
+            if (component2 != null && slot1 >= EquipedSlot.Head && slot1 <= EquipedSlot.RightFinger && component2.Slot != component1.Slot)
             {
                 resultOutput = FunctionResultId.YouCantEquipInThisSlot;
                 return;
@@ -2063,9 +2088,10 @@ namespace DarkQuestSilverlight
             MapObject character = (MapObject)variablesInput.ObjectSlot1;
             ItemHolder itemHolder = (ItemHolder)variablesInput.ObjectSlot2;
 
-            // The item's full Gold value goes to party gold. The item must have a
-            // SpecialPowerComponent.
-            AppData.Session.PartyGold += itemHolder.Object.GetComponent<SpecialPowerComponent>().Gold;
+            // The item's full Gold value goes to party gold, from its SpecialPowerComponent or,
+            // for a crafted item, its ItemComponent.
+            SpecialPowerComponent power = itemHolder.Object.GetComponent<SpecialPowerComponent>();
+            AppData.Session.PartyGold += power != null ? power.Gold : itemHolder.Object.GetComponent<ItemComponent>().Gold;
             character.Items.Remove(itemHolder);
         }
 
@@ -4416,7 +4442,7 @@ namespace DarkQuestSilverlight
 								}
                             }
 
-							if(foundFinalPath)
+							if(foundFinalPath && path.Count > 0)
                             {
                                 AppData.Session.Data.ActiveMapObject = monsterRef;
                                 AppData.Session.Data.ActiveMapObjectMovementPath = path;
@@ -4426,7 +4452,9 @@ namespace DarkQuestSilverlight
                             else
                             {
 
-                                // With no path at all, the turn goes to the next monster.
+                                // With no path at all, or one with no step left, such as
+                                // beside a hero it cannot attack, the turn goes to the next
+                                // monster.
                                 AppData.Session.State = InGameStateId.BeginMonstersTurn;
                                
                             }

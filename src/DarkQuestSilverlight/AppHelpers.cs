@@ -148,14 +148,14 @@ namespace DarkQuestSilverlight
         }
 
         /// <summary>
-        /// Maps a cell in the copied block to its rotated position. Example: width 5, cellX 2,
-        /// cellY 1, copyFromY 3 gives (5 - 1 - 1, 3 + 2) = (3, 5).
+        /// Maps a cell in the copied block to its rotated position. Example: height 5, cellX 2,
+        /// cellY 1, copyFromX 4, copyFromY 3 gives (4 + 5 - 1 - 1, 3 + 2) = (7, 5).
         /// </summary>
         public static GridCell RotateCell(int cellX, int cellY,
                                  int copyFromX, int copyFromY,
                                  int copyFromWidth, int copyFromHeight)
         {
-            int calcx = copyFromWidth - cellY - 1;
+            int calcx = copyFromX + copyFromHeight - cellY - 1;
             int calcy = copyFromY + cellX;
 
             return new GridCell(calcx, calcy);
@@ -546,7 +546,7 @@ namespace DarkQuestSilverlight
                     object objectvalue = member.GetValue(mapboject);
                     if (objectvalue != null)
                     {
-                        string membervalue = objectvalue.ToString();
+                        string membervalue = Convert.ToString(objectvalue, System.Globalization.CultureInfo.InvariantCulture);
 
                         // Arrays are joined with ", " so that the string[] branch of
                         // SetVariableFromField can split them back.

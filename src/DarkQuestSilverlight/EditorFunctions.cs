@@ -149,7 +149,7 @@ namespace DarkQuestSilverlight
             }
 
             // The edge walls run after the pattern and can close an exit that still has a door. On
-            // the right or bottom edge the door stays in specialTiles over a wall.
+            // the right or bottom edge that door is dropped with the exit.
             if (roomX == 0)
             {
                 baseTiles[3] = "DungeonWall";
@@ -163,11 +163,13 @@ namespace DarkQuestSilverlight
             if (roomX == totalRoomsX-1)
             {
                 baseTiles[5] = "DungeonWall";
+                specialTiles[5] = null;
             }
 
             if (roomY == totalRoomsY-1)
             {
                 baseTiles[7] = "DungeonWall";
+                specialTiles[7] = null;
             }
         }
 

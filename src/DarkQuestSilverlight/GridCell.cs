@@ -59,8 +59,8 @@ namespace DarkQuestSilverlight
 		{
 			double rmag = this.X * this.X + this.Y * this.Y;
 			double rm = 1d / System.Math.Sqrt(rmag);
-			this.X *= (int)rm;
-			this.Y *= (int)rm;
+			this.X = (int)System.Math.Round(this.X * rm);
+			this.Y = (int)System.Math.Round(this.Y * rm);
 			if (float.IsNaN((float)this.X))
 				this.X = 0;
 			if (float.IsNaN((float)this.Y))

@@ -417,7 +417,7 @@ namespace DarkQuestSilverlight
             if (AppData.State == AppState.Game)
             {
 
-                this.OnKeyDown(e.Key);
+                this.OnKeyUp(e.Key);
             }
         }
 
@@ -427,7 +427,7 @@ namespace DarkQuestSilverlight
 
             if (AppData.State == AppState.Game)
             {
-                this.OnKeyUp(e.Key);
+                this.OnKeyDown(e.Key);
 
             }
         }

@@ -91,7 +91,12 @@ namespace DarkQuestSilverlight
             }
 
             // This loop runs after the Roll branch. A Roll node's matching RollNumber branch
-            // therefore runs before any Function or Roll children it also holds directly.
+            // therefore runs before any Function or Roll children it also holds directly. A
+            // RandomEntry runs its own Function children, only when its chance roll succeeds.
+            if (function.GetValue("Id") == "RandomEntry")
+            {
+                return;
+            }
             for (int i = 0; i < function.Children.Count; i++)
             {
                 if (function.Children[i].Type == "Function" || function.Children[i].Type == "Roll")
@@ -1468,7 +1473,7 @@ namespace DarkQuestSilverlight
 
             if (actualDamageDone > 0 && defender.DeathCheatTimer > 0f)
             {
-                App.Singleton.MainPage.GameControl.MapControl.PlayNewTextEffect(string.Format("-{0} health!", amount), defender.Position);
+                App.Singleton.MainPage.GameControl.MapControl.PlayNewTextEffect(string.Format("-{0} health!", actualDamageDone), defender.Position);
                 defender.HurtTimer = 0.75f;
             }
         }

@@ -117,9 +117,9 @@ namespace DarkQuestSilverlight
                     if (deltaTime >= Speed)
                     {
                         CurrentWord += TextToType[CharacterIndex];
-                        // A lone space is dropped here because the space after a word is appended
-                        // as part of the line instead.
-                        if (CurrentWord == " ")//standalone spaces should be counted as words
+                        // A lone space or newline is dropped here because the separator after a
+                        // word is appended as part of the line instead.
+                        if (CurrentWord == " " || CurrentWord == "\n")//standalone spaces should be counted as words
                             CurrentWord = string.Empty;
 
                         CharacterIndex++;

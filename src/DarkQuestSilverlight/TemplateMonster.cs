@@ -86,14 +86,15 @@ namespace DarkQuestSilverlight
 			FieldInfo[] fields = generalobject.GetType().GetFields();
 			for (int i=1; i < nameValuePair.Length-1; i++)//skip the first because its the type of object we already know, otherwise the last "/>"
 			{
-				// Splitting on '=' and '"' turns Hp="10" into "Hp" and "10".
+				// Splitting on '=' and '"' turns Hp="10" into "Hp" and "10", and Name="" into "Name"
+				// alone, an empty value.
 				var pairValues = nameValuePair[i].Split(new char[] { '=', '"' }, StringSplitOptions.RemoveEmptyEntries);
 				
 				foreach(FieldInfo archetype in fields)
 				{
 					if (pairValues[0]==archetype.Name)//match	
 					{
-						AppHelpers.SetVariableFromField(archetype, generalobject, pairValues[1]);
+						AppHelpers.SetVariableFromField(archetype, generalobject, pairValues.Length > 1 ? pairValues[1] : string.Empty);
 					}
 				}
 			}
@@ -157,9 +158,10 @@ namespace DarkQuestSilverlight
 						}
 						else if (childnode.Type == "ScriptVariableGroup")
 						{
-							// Appends the group's children to this script node. The loop rereads
-							// Count, so those nodes are processed in the same pass.
-							XmlData group = AppHelpers.FindXmlNodeWithTypeAndId("ScriptVariableGroup", "RandomRoomsVariableGroup", template.Root);
+							// Appends the children of the group of this node's Id to this script
+							// node. The loop rereads Count, so those nodes are processed in the
+							// same pass.
+							XmlData group = AppHelpers.FindXmlNodeWithTypeAndId("ScriptVariableGroup", childnode.GetValue("Id"), template.Root);
 							for (int g=0; g < group.Children.Count; g++)
 							{
 								child.Children.Add(group.Children[g]);
@@ -256,7 +258,7 @@ namespace DarkQuestSilverlight
 			{
 				for (int c = 0; c < template.Children.Count; c++)
 				{
-					if (template.Children[c].Type == "ItemComponent")
+					if (template.Children[c].Type == type)
 					{
 						return true;
 					}

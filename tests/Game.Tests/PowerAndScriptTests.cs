@@ -96,7 +96,11 @@ public class PowerAndScriptTests
         GameRun.Run("wait 3");
         Assert.StartsWith("The lever moved", barbarian.DialogueText);
 
-        GameRun.Run("key Escape", "wait 4", "key Escape", "wait 1");
+        string speech = "Fools!\nYou have opened my treasury.";
+        AppData.Session.Data.DialogueSpeeches[1].Text = speech;
+        GameRun.Run("key Escape", "wait 4");
+        Assert.Equal(speech, AppData.Session.Data.TextTyper.TextTyped);
+        GameRun.Run("key Escape", "wait 1");
         Assert.NotEqual(InGameStateId.Dialogue, AppData.Session.State);
         Assert.Null(barbarian.DialogueText);
     }
@@ -146,6 +150,25 @@ public class PowerAndScriptTests
         GameRun.Run("wait 2");
 
         Assert.Equal(rolled >= 4 ? gold + 20 : gold, AppData.Session.PartyGold);
+    }
+
+    [Fact]
+    public void ARandomEntryRunsItsFunctionsOnceWhenItsChanceComesUpAndNeverOtherwise()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        MapObject barbarian = GameRun.Hero("Barbarian");
+        foreach (int chance in new[] { 0, 100 })
+        {
+            string xml = "<ScriptComponent><Event Id=\"OnTrigger\"><Function Id=\"RandomEntry\"><Variable Id=\"entryChance\" Value=\"" + chance + "\"/>"
+                + "<Function Id=\"GainGold\"><Variable Id=\"amount\" Value=\"5\"/><Variable Id=\"character\" Value=\"Activator\"/></Function></Function></Event></ScriptComponent>";
+            var script = new ScriptComponent { Scripts = AppHelpers.LoadXmlDataFromFileContents(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml))) };
+            script.ClearValues(barbarian, barbarian.MapAreaRef);
+            int gold = AppData.Session.PartyGold;
+
+            script.RaiseEvent(AdvancedScriptEventId.OnTrigger);
+            Assert.Equal(gold + chance / 20, AppData.Session.PartyGold);
+        }
     }
 
     [Fact]

@@ -46,6 +46,27 @@ public class TurnTests
     }
 
     [Fact]
+    public void AMonsterBesideAHeroItCannotAttackHandsTheTurnOn()
+    {
+        GameRun.Start();
+        GameRun.NewGame(0);
+        MapObject goblin = Goblin;
+        goblin.IsMonsterAwake = true;
+        AppSupportFunctions.AlterPosition(GameRun.Hero("Barbarian"), new GridCell(2, 3));
+        AppSupportFunctions.AlterPosition(goblin, new GridCell(3, 3));
+        goblin.ActionsRemaining = 0;
+        goblin.MovesRemaining = goblin.Movement;
+        int turn = AppData.Session.Turn;
+
+        AppData.Session.Data.ActiveMapObject = goblin;
+        AppData.Session.State = InGameStateId.CalculateNextMonsterAI;
+        GameRun.Run("wait 8");
+
+        Assert.Equal(new GridCell(3, 3), goblin.Position);
+        Assert.Equal(turn + 1, AppData.Session.Turn);
+    }
+
+    [Fact]
     public void WithAutoFollowTheCompanionsWalkUpToTheLeader()
     {
         GameRun.Start();
