@@ -253,8 +253,8 @@ public class GameScript : MonoBehaviour
             previousHeight = Screen.height;
             previousScaleFactorReverse = Application.Current.ScaleFactorReverse;
             
-            int newWidth = 0;
-            int newHeight = 0;
+            int newWidth = 1024;
+            int newHeight = 768;
          
             if (Screen.width == 1024 && Screen.height == 768)
             {
@@ -276,8 +276,7 @@ public class GameScript : MonoBehaviour
                 newWidth = 1024;
                 newHeight = 768;
             }
-            // Any other current size leaves newWidth and newHeight at 0, and that is what gets
-            // passed to SetResolution.
+            // Any other current size starts the cycle at 1024x768.
             hasChangedResolution = true;
             Screen.SetResolution(newWidth, newHeight, false);
         }
@@ -966,10 +965,10 @@ public class GameScript : MonoBehaviour
 
                 // The four edges are drawn as filled strips inside the element bounds: top, left,
                 // right, bottom. Corners are drawn twice.
-                DrawRectangle(border.ScreenCoordinates.X, border.ScreenCoordinates.Y, border.ScreenCoordinates.Width, border.BorderThickness.Top, xnaBorderBrush.Color, border.Opacity);
-                DrawRectangle(border.ScreenCoordinates.X, border.ScreenCoordinates.Y, border.BorderThickness.Left, border.ScreenCoordinates.Height, xnaBorderBrush.Color, border.Opacity);
-                DrawRectangle(border.ScreenCoordinates.X + border.ScreenCoordinates.Width - border.BorderThickness.Right, border.ScreenCoordinates.Y, border.BorderThickness.Right, border.ScreenCoordinates.Height, xnaBorderBrush.Color, border.Opacity);
-                DrawRectangle(border.ScreenCoordinates.X, border.ScreenCoordinates.Y + border.ScreenCoordinates.Height - border.BorderThickness.Bottom, border.ScreenCoordinates.Width, border.BorderThickness.Bottom, xnaBorderBrush.Color, border.Opacity);
+                DrawRectangle(border.ScreenCoordinates.X, border.ScreenCoordinates.Y, border.ScreenCoordinates.Width, border.BorderThickness.Top, xnaBorderBrush.Color, border.Opacity * parentAlpha);
+                DrawRectangle(border.ScreenCoordinates.X, border.ScreenCoordinates.Y, border.BorderThickness.Left, border.ScreenCoordinates.Height, xnaBorderBrush.Color, border.Opacity * parentAlpha);
+                DrawRectangle(border.ScreenCoordinates.X + border.ScreenCoordinates.Width - border.BorderThickness.Right, border.ScreenCoordinates.Y, border.BorderThickness.Right, border.ScreenCoordinates.Height, xnaBorderBrush.Color, border.Opacity * parentAlpha);
+                DrawRectangle(border.ScreenCoordinates.X, border.ScreenCoordinates.Y + border.ScreenCoordinates.Height - border.BorderThickness.Bottom, border.ScreenCoordinates.Width, border.BorderThickness.Bottom, xnaBorderBrush.Color, border.Opacity * parentAlpha);
             }
             if (border.Background != null)
             {
@@ -1004,7 +1003,8 @@ public class GameScript : MonoBehaviour
         if(element is UserControl)
         {
             var userControl = element as UserControl;
-            DrawElement(userControl.Content, userControl.Opacity * parentAlpha);
+            if (userControl.Content != null)
+                DrawElement(userControl.Content, userControl.Opacity * parentAlpha);
         }
     }
 
@@ -1043,7 +1043,10 @@ public class GameScript : MonoBehaviour
         if (brush is System.Windows.Controls.ImageBrush)
         {
             var xnaBrush = brush as System.Windows.Controls.ImageBrush;
-            DarkQuestSilverlight.PresentatorHelpers.TextureCache.TryGetValue(xnaBrush.ImageSource.UriSource.OriginalString, out texture);
+            if (!DarkQuestSilverlight.PresentatorHelpers.TextureCache.TryGetValue(xnaBrush.ImageSource.UriSource.OriginalString, out texture))
+            {
+                texture = WhiteTexture;
+            }
             // Texture coordinates grow with the ratio of the element size to the texture size. For
             // example, a 200-pixel-wide element, a 100-pixel texture and offset 1 give 2..4. Fill
             // stretch resets them to 0..1.

@@ -41,10 +41,12 @@ namespace CyroRix
         public void PlayToMax()
         {
             State = StateId.RunningatMax;
+            LoopCounter = 0;
         }
         public void PlayToMin()
         {
             State = StateId.RunningAtMin;
+            LoopCounter = 0;
         }
         public float LerpValue;
         /// <summary>

@@ -125,17 +125,19 @@ namespace XNAClient {
                 }
             }
 
-            // Codes with no glyph keep a null entry, and MeasureString and DrawString throw
-            // NullReferenceException when they index one.
+            // Codes with no glyph keep a null entry, and MeasureString and DrawString skip them.
             int CharacterIndexTrack = (int)' ';
 
             for (int i = 0; i < CharacterLines.Count; ++i) {
                 bool CurrentPixelIsTransparent = true;
 
                 for (int x = 0; x < fontTexture.width; ++x) {
-                    // Glyph columns are read only on the row's first pixel row, so a glyph with no
-                    // opaque pixel on that row is not detected and every later code shifts by one.
+                    // A glyph column is one with an opaque pixel on any pixel row of the line, so a
+                    // glyph such as a hyphen, with nothing on the line's first pixel row, is found.
                     Color pixel = Pixels[CharacterLines[i].Top * fontTexture.width + x];
+                    for (int y = CharacterLines[i].Top + 1; y < CharacterLines[i].Bottom && pixel.r == 0.0f && pixel.g == 0.0f && pixel.b == 0.0f && pixel.a == 0.0f; ++y) {
+                        pixel = Pixels[y * fontTexture.width + x];
+                    }
 
                     //Pixel is transparent
                     if (pixel.r == 0.0f && pixel.g == 0.0f && pixel.b == 0.0f && pixel.a == 0.0f) {
@@ -187,8 +189,8 @@ namespace XNAClient {
         public float LineHeightFactor = 1.0f;
 
         /// <summary>
-        /// These buffers are shared by every font and hold 4 vertices per drawn character, so a
-        /// single DrawString call can emit at most 250 non-newline characters.
+        /// These buffers are shared by every font and hold 4 vertices per drawn character. They
+        /// grow when a DrawString call has more characters than they hold.
         /// </summary>
         private static UnityEngine.Vector2[] BufferTextureCoordinates = new UnityEngine.Vector2[1000];
         private static Vector3[] BufferPositions = new Vector3[1000];
@@ -222,8 +224,7 @@ namespace XNAClient {
                     }
 
                     X = 0;
-                } else {
-                    // A char above 254 indexes past the array and throws.
+                } else if (text[i] < CharacterSizes.Length && CharacterSizes[text[i]] != null) {
                     CharacterSizeData CharacterInfo = CharacterSizes[text[i]];
 
                     // Advance per character is Width × percent + flat. Example: width 8, percent
@@ -254,6 +255,11 @@ namespace XNAClient {
             float X = 0;
             float Y = 0;
 
+            if (BufferPositions.Length < text.Length * 4) {
+                BufferTextureCoordinates = new UnityEngine.Vector2[text.Length * 4];
+                BufferPositions = new Vector3[text.Length * 4];
+            }
+
             for (int i = 0; i < text.Length; ++i) {
                 //Invalid characters
                 if (text[i] == '\r') {
@@ -266,7 +272,7 @@ namespace XNAClient {
                     // match drawn sizes only at scale 1.
                     Y += CharacterSizes[' '].Height * LineHeightFactor * scale;
                     X = 0;
-                } else {
+                } else if (text[i] < CharacterSizes.Length && CharacterSizes[text[i]] != null) {
                     CharacterSizeData CharacterInfo = CharacterSizes[text[i]];
 
                     // UVs divide by the render texture's size, which is why it must match the font

@@ -37,6 +37,28 @@ public class StartTests
     }
 
     [Fact]
+    public void ACreditsParagraphOfMoreThan250LettersWithATabAndASignTheFontLacksIsDrawnWhole()
+    {
+        GameRun.ToMainMenu();
+        var paragraph = (System.Windows.Controls.TextBlock)((System.Windows.Controls.StackPanel)App.Singleton.MainPage.MainMenuControl.CreditsPanelHolder.Children[0]).Children[1];
+        string text = paragraph.Text;
+        paragraph.Text = string.Concat(System.Linq.Enumerable.Repeat("Heroes\tfight for gold, 5\u20ac a day. ", 10));
+        try
+        {
+            GameRun.Run("click CreditsButtonText", "wait 2");
+
+            var box = paragraph.ScreenCoordinates;
+            Assert.Equal(paragraph.Text.Length - 20, System.Linq.Enumerable.Count(EngineLoop.LastFrameQuads,
+                quad => quad.Texture == "RenderMyriadProBold30NoShadow" && quad.X < box.X + box.Width && quad.Y >= box.Y - 1 && quad.Y < box.Y + box.Height));
+        }
+        finally
+        {
+            paragraph.Text = text;
+            GameRun.Run("click CloseOptionsbutton", "wait 2");
+        }
+    }
+
+    [Fact]
     public void TheStudioAndSocialLinksOpenTheirPagesAndStayVisitedInTheSettings()
     {
         GameRun.ToMainMenu();

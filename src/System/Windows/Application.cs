@@ -396,16 +396,16 @@ namespace System.Windows
                             {
                                 CornerRadius t = new CornerRadius();
                                 String[] strSplit = nameValue.Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                                // Values are taken in the order bottom-left, bottom-right,
-                                // top-left, top-right. Missing ones stay 0.
+                                // Values are taken in the order top-left, top-right,
+                                // bottom-right, bottom-left. Missing ones stay 0.
                                 if (strSplit.Length > 0)
-                                    t.BottomLeft = ParseCultureFloat(strSplit[0]);
+                                    t.TopLeft = ParseCultureFloat(strSplit[0]);
                                 if (strSplit.Length > 1)
-                                    t.BottomRight = ParseCultureFloat(strSplit[1]);
+                                    t.TopRight = ParseCultureFloat(strSplit[1]);
                                 if (strSplit.Length > 2)
-                                    t.TopLeft = ParseCultureFloat(strSplit[2]);
+                                    t.BottomRight = ParseCultureFloat(strSplit[2]);
                                 if (strSplit.Length > 3)
-                                    t.TopRight = ParseCultureFloat(strSplit[3]);
+                                    t.BottomLeft = ParseCultureFloat(strSplit[3]);
                                 p.SetValue(instance, t, null);
                             }
                             else if (p.PropertyType == typeof(Color))
@@ -797,7 +797,7 @@ namespace System.Windows
 
             UserControl userControl = element as UserControl;
 
-            if (userControl != null)
+            if (userControl != null && userControl.Content != null)
             {
                 CalculatePosition((FrameworkElement)userControl.Content, userControl, userControl.Scale * parentScale);
             }
@@ -1010,13 +1010,14 @@ namespace System.Windows
             float screenWidth = width;
             float screenHeight = height;
 
-            // For a Uniform image, one side is rescaled from the source aspect ratio. Example: a
-            // 200×100 slot with a 100×100 source gives a height of 100 × 1 × 2 = 200.
+            // For a Uniform image, the side with room to spare is shrunk to the source aspect ratio,
+            // so the image fits inside the slot. Example: a 200×100 slot with a 100×100 source
+            // gives a width of 200 × 1 × 0.5 = 100.
             if (image != null && image.Stretch == Controls.Stretch.Uniform)
             {
                 if(image.Source.PixelWidth != screenWidth || image.Source.PixelHeight != screenHeight)
                 {
-                    if (screenWidth >= screenHeight)
+                    if (screenWidth / screenHeight <= image.Source.PixelWidth / image.Source.PixelHeight)
                     {
                         float ratioByY = (float)image.Source.PixelHeight / (float)image.Source.PixelWidth;
                         float multiplierByY = screenWidth / screenHeight;
@@ -1108,7 +1109,7 @@ namespace System.Windows
                     CalculateSizeOfElement((FrameworkElement)panel.Children[i], false, 1.0f);
                 }
             }
-            if (userControl != null)
+            if (userControl != null && userControl.Content != null)
             {
                 CalculateSizeOfElement((FrameworkElement)userControl.Content, false, 1.0f);
             }
@@ -1141,7 +1142,7 @@ namespace System.Windows
                     CalculateAllSizes((FrameworkElement)panel.Children[i], panel.Scale * parentScale);
                 }
             }
-            if (userControl != null)
+            if (userControl != null && userControl.Content != null)
             {
                 CalculateAllSizes((FrameworkElement)userControl.Content, userControl.Scale * parentScale);
             }

@@ -67,7 +67,7 @@ namespace System.Windows.Controls
 
         public static UnityEngine.Color ToXnaColor(Color color)
         {
-            return new UnityEngine.Color((int)color.R, (int)color.G, (int)color.B, (int)color.A);
+            return new UnityEngine.Color(color.R / 255f, color.G / 255f, color.B / 255f, color.A / 255f);
         }
     }
 }
