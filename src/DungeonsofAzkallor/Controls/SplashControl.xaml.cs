@@ -7,10 +7,11 @@ namespace DungeonsofAzkallor.Controls
     public partial class SplashControl : UserControl
     {
         /// <summary>
-        /// Adds nothing to the base UserControl constructor.
+        /// Loads SplashControl.xaml into the control.
         /// </summary>
         public SplashControl()
         {
+            InitializeComponent();
         }
     }
 }
