@@ -193,8 +193,8 @@ namespace DarkQuestSilverlight
                     break;
                 case PresentationStateId.FadeoutBlack:
                     {
-                        // Also checks for opacity >= 1, the same condition as the loading states.
-                        if (App.Singleton.MainPage.BlackScreen.Opacity >= 1.0f)
+                        // Waits until the fade back has cleared the screen.
+                        if (App.Singleton.MainPage.BlackScreen.Opacity <= 0.0f)
                         {
                             PresentationData.State = PresentationStateId.None;
                         }

@@ -164,10 +164,13 @@ namespace DarkQuestSilverlight
             {
                 var bmp = LoadBitmap(path);
                 image.Source = bmp;
-                // The element is sized to the texture's pixel dimensions. A null bitmap would
-                // throw here.
-                image.Height = image.ActualHeight = bmp.PixelHeight;
-                image.Width = image.ActualWidth = bmp.PixelWidth;
+                // The element is sized to the texture's pixel dimensions. A missing texture gives
+                // no bitmap and leaves the size as it was.
+                if (bmp != null)
+                {
+                    image.Height = image.ActualHeight = bmp.PixelHeight;
+                    image.Width = image.ActualWidth = bmp.PixelWidth;
+                }
             }
         }
 
@@ -231,7 +234,7 @@ namespace DarkQuestSilverlight
         }
 
         /// <summary>
-        /// The position is scaled, but the size added in the left and top tests is not.
+        /// The position and the size added in the left and top tests are both scaled.
         /// </summary>
         public static bool IsMapObjectOnScreen(MapObject mapObject, Vector2 scrolling, double screenWidth, double screenHeight, float scale)
         {
@@ -249,11 +252,11 @@ namespace DarkQuestSilverlight
             {
                 return false;
             }
-            if (posX + mapObject.Size.X * AppConstants.GridWidth < 0)
+            if (posX + mapObject.Size.X * AppConstants.GridWidth * scale < 0)
             {
                 return false;
             }
-            if (posY + mapObject.Size.Y * AppConstants.GridHeight < 0)
+            if (posY + mapObject.Size.Y * AppConstants.GridHeight * scale < 0)
             {
                 return false;
             }

@@ -63,6 +63,14 @@ public class CombatTests
         Assert.Equal(1, goblin.Health);
         Assert.False(goblin.IsDead);
 
+        // Past the twenty damage numbers that can float at once, more are left out.
+        for (int i = 0; i < 21; i++)
+        {
+            goblin.Health = 2;
+            AppSupportFunctions.ProccessAttackResults(barbarian, goblin, 1, 0);
+        }
+        Assert.Equal(20, System.Windows.App.Singleton.MainPage.GameControl.MapControl.TextEffectsInterface.Children.Count);
+
         // Magic is stopped by a block charge, once.
         goblin.BlockMagicCharges = 1;
         Assert.Equal(0, AppSupportFunctions.ReceiveDamage(barbarian, goblin, 5, DamageType.Magical, false));

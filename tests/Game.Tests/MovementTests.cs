@@ -61,6 +61,13 @@ public class MovementTests
         Assert.Equal(InGameStateId.None, AppData.Session.State);
         Assert.Contains(App.Singleton.MainPage.GameControl.MapControl.TextEffectsInterface.Children,
             text => ((System.Windows.Controls.TextBlock)text).Text == "You can't walk there!");
+
+        // With no hero picked yet, a click off the map picks none and a click on a hero picks it.
+        AppData.Session.HeroTurnRef = null;
+        GameRun.ClickCell(-3, 1);
+        Assert.Null(AppData.Session.HeroTurnRef);
+        GameRun.ClickCell(wizard.Position.X, wizard.Position.Y);
+        Assert.Same(wizard, AppData.Session.HeroTurnRef);
     }
 
     [Fact]

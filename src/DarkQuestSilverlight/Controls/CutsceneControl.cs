@@ -2194,7 +2194,7 @@ namespace DarkQuestSilverlight.Controls
                         score += totalTrapsDisarmed * 10;
                         score += totalDoorsOpened * 10;
                         score += totalMonstersKilled * 10;
-                        score += totalSearchables * 10;
+                        score += totalSearchablesFound * 10;
                         score += totalTeleportFound * 10;
                         score += totalItemsFound * 10;
                         score += totalGold * 1;
@@ -2214,16 +2214,20 @@ namespace DarkQuestSilverlight.Controls
                         TextHeader texts = new TextHeader();
                         AppData.Templates.SetTemplateValuesOnObject(texts, data);
 
-                        TextTypedSoFar = "";
-                        CurrentLine = "";
-                        CurrentWord = "";
+                        // The typing starts over only when the speech is not yet being typed.
+                        if (TextToType != texts.Text)
+                        {
+                            TextTypedSoFar = "";
+                            CurrentLine = "";
+                            CurrentWord = "";
 
-                        TextToType = texts.Text;
-                        CharacterIndex = 0;
-                        IsCompleted = false;
-                        LastTimeTyped = 0.0f;
-                        Speed = 60;
-                        Scale = 1.0f;
+                            TextToType = texts.Text;
+                            CharacterIndex = 0;
+                            IsCompleted = false;
+                            LastTimeTyped = 0.0f;
+                            Speed = 60;
+                            Scale = 1.0f;
+                        }
                         if (!IsCompleted && TextToType != null)
                         {
                             float timeElapsedTotal = (timeElapsed / 1000.0f) - LastTimeTyped;

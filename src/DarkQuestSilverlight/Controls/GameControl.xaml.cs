@@ -890,7 +890,7 @@ namespace DarkQuestSilverlight.Controls
                 // The tile lookup uses the first hero's map area, so heroes in other areas cannot
                 // be picked this way.
                 List<MapObject> elements = AppSupportFunctions.TilesAt(this.MapControl.MouseGridPosition, AppData.Session.HeroRefs[0].MapAreaRef);
-                for (int i = 0; i < elements.Count; i++)
+                for (int i = 0; elements != null && i < elements.Count; i++)
                 {
                     if (elements[i].CharacterType == CharacterTypeId.Hero)
                     {
@@ -2104,7 +2104,7 @@ namespace DarkQuestSilverlight.Controls
             // These advice entries are unlocked by the hero standing on fixed cells. The first
             // also requires the map "treasuresOfKing", while the second checks the position on any
             // map. Adding each id to the discovered list makes the unlock happen only once.
-            if (!AppData.Checkpoint.EncyclopediaDiscovered.Contains(TutorialEncyclopediaId.AdviceSkipTurn) && AppData.Session.Map.Id == "treasuresOfKing")
+            if (!AppData.Checkpoint.EncyclopediaDiscovered.Contains(TutorialEncyclopediaId.AdviceSkipTurn) && AppData.Session.Map.Id == "treasuresOfKing" && AppData.Session.HeroTurnRef != null)
             {
                 if (AppData.Session.HeroTurnRef.Position == new GridCell(11, 0) || AppData.Session.HeroTurnRef.Position == new GridCell(12, 0))
                 {
@@ -2115,7 +2115,7 @@ namespace DarkQuestSilverlight.Controls
                     this.HasTriggerredClickHourglass = true;
                 }
             }
-            if (!AppData.Checkpoint.EncyclopediaDiscovered.Contains(TutorialEncyclopediaId.AdviceTime) && AppData.Session.HeroTurnRef.Position == new GridCell(-2, 11))
+            if (!AppData.Checkpoint.EncyclopediaDiscovered.Contains(TutorialEncyclopediaId.AdviceTime) && AppData.Session.HeroTurnRef != null && AppData.Session.HeroTurnRef.Position == new GridCell(-2, 11))
             {
                 AppData.Checkpoint.EncyclopediaDiscovered.Add(TutorialEncyclopediaId.AdviceTime);
                 App.Singleton.MainPage.GameControl.IsEncyclopediaAnimating = true;

@@ -610,7 +610,11 @@ namespace DarkQuestSilverlight.Controls
         {
             float scale = AppConstants.InterfaceScaleFactor;
 
-            // Get the last available TextBlock
+            // Get the last available TextBlock. While all pooled texts play, no new one starts.
+            if (this.AnimatedTextEffectsPool.Count == 0)
+            {
+                return;
+            }
             TextBlock textBlock = this.AnimatedTextEffectsPool[this.AnimatedTextEffectsPool.Count - 1];
             this.AnimatedTextEffectsPool.RemoveAt(this.AnimatedTextEffectsPool.Count - 1);
             textBlock.Text = text;

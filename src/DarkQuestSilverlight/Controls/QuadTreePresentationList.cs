@@ -435,7 +435,7 @@ namespace DarkQuestSilverlight.Controls
 							}
 
 							// Draw block magic icons
-							if (mapObject.BlockMagicCharges > 1)
+							if (mapObject.BlockMagicCharges > 0)
 							{
 								for (int j = 0; j < mapObject.BlockMagicCharges; j++)
 								{
@@ -713,7 +713,7 @@ namespace DarkQuestSilverlight.Controls
 						{
 							// During the battle attack, result and hurt states, weapon visibility
 							// is left unchanged.
-							if (AppData.Session.State == InGameStateId.BattleAttack || AppData.Session.State == InGameStateId.BattleResult || AppData.Session.State == InGameStateId.BattleShowHurt)
+							if (AppData.Session != null && (AppData.Session.State == InGameStateId.BattleAttack || AppData.Session.State == InGameStateId.BattleResult || AppData.Session.State == InGameStateId.BattleShowHurt))
 							{
 								
 							}
@@ -745,8 +745,8 @@ namespace DarkQuestSilverlight.Controls
 
 		/// <summary>
 		/// Must mirror Add: the same layer indices and the same rule for atlased floor tiles.
-		/// Because Add may have placed the object in any node, nodes with children pass removal on
-		/// to every child instead of searching their own layers.
+		/// Because Add may have placed the object in any node, nodes with children search their
+		/// own layers and then pass removal on to every child.
 		/// </summary>
 		public void Remove(MapobjectPresentator presentator)
 		{
@@ -755,7 +755,7 @@ namespace DarkQuestSilverlight.Controls
 			{
 				this.DrawLayers[16].Remove(presentator);
 			}
-			else if (this.Children == null)
+			else
 			{
 				// Draw Atlas is where all the tileset images go (atlasing improves performance slightly)
 				if (mapObject.Layer == MapLayerId.Floor && mapObject.AtlasImage != null)
@@ -793,7 +793,7 @@ namespace DarkQuestSilverlight.Controls
 					}
 				}
 			}
-			else
+			if (mapObject != null && this.Children != null)
 			{
 				for (int i = 0; i < this.Children.Length; i++)
 				{
