@@ -1306,7 +1306,7 @@ namespace DarkQuestSilverlight
 
             // This refusal is checked before the interaction type. A character with Attack 0
             // therefore never reaches the Attack branch when an enemy stands on the clicked cell.
-            if (Monster.Attack == 0 && AppSupportFunctions.TileHasEnemyUnity(Monster, target))
+            if (Monster.Attack == 0 && AppSupportFunctions.TileHasEnemyUnit(Monster, target))
             {
                 if (Monster.Id == "Wizard")
                 {
@@ -3862,7 +3862,7 @@ namespace DarkQuestSilverlight
                                 else
                                 {
                                     if (AppData.Session.Data.SpellToCast != null ||
-                                        (AppSupportFunctions.TileHasEnemyUnity(activeMapObjectRef, movementPath[movementPath.Count - 1]) && activeMapObjectRef.AttackType == AttackType.Ranged))
+                                        (AppSupportFunctions.TileHasEnemyUnit(activeMapObjectRef, movementPath[movementPath.Count - 1]) && activeMapObjectRef.AttackType == AttackType.Ranged))
                                     {
                                         if (!isTargetVisible)
                                         {

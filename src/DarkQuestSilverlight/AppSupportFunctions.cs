@@ -999,7 +999,7 @@ namespace DarkQuestSilverlight
             return null;
         }
 
-        public static bool TileHasEnemyUnity(MapObject character, GridCell cell)
+        public static bool TileHasEnemyUnit(MapObject character, GridCell cell)
         {
             return FindEnemyInTile(character, cell) != null;
         }

@@ -483,7 +483,7 @@ namespace DarkQuestSilverlight
             }
             else if (scriptFunctionId == "Multiply")
             {
-                returnResult = Mulitply(firstNumber, secondNumber);
+                returnResult = Multiply(firstNumber, secondNumber);
             }
             else if (scriptFunctionId == "Add")
             {
@@ -1066,7 +1066,7 @@ namespace DarkQuestSilverlight
         //creates a GridCell from the activator position forward in the direction of the target by 'offset' element.
         private GameObject SelectFromActivatorForwardOffset(int offset, MapObjectType type)
         {
-            GridCell direction, forwardOffset;
+            GridCell direction, forwardPosition;
             // Needs a non-null Activator and at least one TargetLocation, or this throws. Each
             // axis of the direction is clamped to -1..1, so diagonals are possible. For example, a
             // target at (5,2) from (2,2) gives direction (1,0), and offset 2 gives (4,2).
@@ -1089,10 +1089,10 @@ namespace DarkQuestSilverlight
                 direction.Y = -1;
             }
 
-            forwardOffset = Activator.Position + direction * offset;
+            forwardPosition = Activator.Position + direction * offset;
 
             //vector is executed, we need to check for objects at the new position
-            List<MapObject> tiles = AppSupportFunctions.TilesAt(forwardOffset, Activator.MapAreaRef);
+            List<MapObject> tiles = AppSupportFunctions.TilesAt(forwardPosition, Activator.MapAreaRef);
 
             // Returns the first object of the requested type on that cell, or null when none is
             // there.
@@ -1294,32 +1294,32 @@ namespace DarkQuestSilverlight
         public static void DetectTraps(MapObject hero)
         {
             List<GridCell> positions = new List<GridCell>();
-            List<MapObject> hiddentTraps = new List<MapObject>();
+            List<MapObject> traps = new List<MapObject>();
 
             AppSupportFunctions.TraverseFind(hero.MapAreaRef, hero.Position,
-                                            6, hero.Position, positions, hiddentTraps,
+                                            6, hero.Position, positions, traps,
                                             MapObjectType.Trap);
             bool trapFound = false;
 
-            for (int i = 0; i < hiddentTraps.Count; i++)
+            for (int i = 0; i < traps.Count; i++)
             {
-                if (hiddentTraps[i].IsDisarmed)
+                if (traps[i].IsDisarmed)
                     continue;
 
-                if (hiddentTraps[i].IsHidden == false)
+                if (traps[i].IsHidden == false)
                     continue;
 
                 //create relative search position from map position
-                int index = AppHelpers.GetSingleMapRelativeIndex(hiddentTraps[i]);
+                int index = AppHelpers.GetSingleMapRelativeIndex(traps[i]);
                 //get area containing the map positions
-                MapArea area = hiddentTraps[i].MapAreaRef;
+                MapArea area = traps[i].MapAreaRef;
 
                 //the item is outside of the discovered areas of the map
                 if (area.TilesDiscovered[index] == false)
                     continue;
 
-                hiddentTraps[i].IsHidden = false;
-                App.Singleton.MainPage.GameControl.MapControl.SignalAlpha(hiddentTraps[i]);
+                traps[i].IsHidden = false;
+                App.Singleton.MainPage.GameControl.MapControl.SignalAlpha(traps[i]);
                 trapFound = true;
             }
 
@@ -1556,12 +1556,12 @@ namespace DarkQuestSilverlight
             return AppSupportFunctions.GetAttributeValueFromMapObject(attributeId, character);
         }
 
-        private MapObject SelectFromTargetGroupAlignmentSlot(TargetGroupId[] groupId, TargetAlignmentId[] alignmentId, int slot)
+        private MapObject SelectFromTargetGroupAlignmentSlot(TargetGroupId[] targetGroupIds, TargetAlignmentId[] targetAlignmentIds, int slot)
         {
-            if (groupId == null)
+            if (targetGroupIds == null)
                 return null;
 
-            if (alignmentId == null)
+            if (targetAlignmentIds == null)
                 return null;
 
             // A slot must be below the target count. Out-of-range slots yield null rather than
@@ -1571,7 +1571,7 @@ namespace DarkQuestSilverlight
 
             MapObject selectTarget;
 
-            AppSupportFunctions.GetValidTargetFromTile(Activator, TargetLocations[slot], MapAreaRef, alignmentId, groupId, out selectTarget);
+            AppSupportFunctions.GetValidTargetFromTile(Activator, TargetLocations[slot], MapAreaRef, targetAlignmentIds, targetGroupIds, out selectTarget);
 
             return selectTarget;
         }
@@ -1600,7 +1600,7 @@ namespace DarkQuestSilverlight
             return TargetLocations[slot];
         }
 
-        private int Mulitply(int firstNumber, int secondNumber)
+        private int Multiply(int firstNumber, int secondNumber)
         {
             return firstNumber * secondNumber;
         }
@@ -1774,7 +1774,7 @@ namespace DarkQuestSilverlight
 
         public void LearnPower(string powerId, MapObject character)
         {
-            ItemHolder ih = AppSupportFunctions.CreateHolderPower(powerId, character);
+            AppSupportFunctions.CreateHolderPower(powerId, character);
         }
 
         public void DropItem(string powerId, GridCell position)
@@ -1833,12 +1833,12 @@ namespace DarkQuestSilverlight
             AppData.Session.Data.NextCharacterTurn = mapObject;
         }
 
-        private bool IsMapobjectEnemyWithTeam(MapObject mapObject, string newTeam)
+        private bool IsMapobjectEnemyWithTeam(MapObject mapObject, string teamName)
         {
             if (mapObject == null)
                 return false;
 
-            return AppSupportFunctions.AreEnemies(mapObject.Team, newTeam);
+            return AppSupportFunctions.AreEnemies(mapObject.Team, teamName);
         }
 
         private void JoinTeam(MapObject mapObject, string newTeam)
