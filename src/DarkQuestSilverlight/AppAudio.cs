@@ -26,11 +26,11 @@ namespace DarkQuestSilverlight {
         public static Dictionary<string, string> soundTableDynamicNames = new Dictionary<string, string>();
 
         static AppAudioShared() {
-            musicTableNames[3] = "dungeonV0.1";
-            musicTableNames[4] = "TownV0.1";
-            musicTableNames[5] = "hell";
-            musicTableNames[1] = "hqV0.6";
-            musicTableNames[2] = "Darktown";
+            musicTableNames[(int) AmbientMusicId.DungeonAmbient1] = "dungeonV0.1";
+            musicTableNames[(int) AmbientMusicId.DungeonAmbient2] = "TownV0.1";
+            musicTableNames[(int) AmbientMusicId.DungeonAmbient3] = "hell";
+            musicTableNames[(int) AmbientMusicId.Theme] = "hqV0.6";
+            musicTableNames[(int) AmbientMusicId.Town] = "Darktown";
 
             soundTableNames[(int) SoundId.ButtonUsed] = "Click";
             soundTableNames[(int) SoundId.ButtonInvalid] = "button2";
@@ -231,8 +231,8 @@ namespace DarkQuestSilverlight {
                 if(AudioSourceRefs[(int)SoundSources.Music].isPlaying == false) {
 
                     switch(MusicTrackPlayId) {
-                        case AmbientMusicId.Theme: AudioSourceRefs[(int)SoundSources.Music].clip = MusicClips[1]; AudioSourceRefs[(int)SoundSources.Music].Play(); break;
-                        case AmbientMusicId.Town: AudioSourceRefs[(int)SoundSources.Music].clip = MusicClips[2]; AudioSourceRefs[(int)SoundSources.Music].Play(); break;
+                        case AmbientMusicId.Theme: AudioSourceRefs[(int)SoundSources.Music].clip = MusicClips[(int)AmbientMusicId.Theme]; AudioSourceRefs[(int)SoundSources.Music].Play(); break;
+                        case AmbientMusicId.Town: AudioSourceRefs[(int)SoundSources.Music].clip = MusicClips[(int)AmbientMusicId.Town]; AudioSourceRefs[(int)SoundSources.Music].Play(); break;
 
 
                         case AmbientMusicId.RandomDungeonAmbient:

@@ -22,17 +22,17 @@ namespace DarkQuestSilverlight
 
 
         /// <summary>
-        /// Masking with 2147483647 keeps the low 31 bits of the tick count, so the seed is never
+        /// Masking with int.MaxValue keeps the low 31 bits of the tick count, so the seed is never
         /// negative.
         /// </summary>
-        public static System.Random Random = new System.Random((int)(DateTime.Now.Ticks & 2147483647L));
+        public static System.Random Random = new System.Random((int)(DateTime.Now.Ticks & int.MaxValue));
 
         /// <summary>
         /// Example: Percent(250f, 10) = 25f.
         /// </summary>
         public static float Percent(float value, int percent)
         {
-            return ((float)(percent) * value) / 100f;
+            return (percent * value) / 100f;
         }
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace DarkQuestSilverlight
 
         /// <summary>
         /// Builds an XmlData tree from elements and their attributes only; text, comments and other
-        /// node types are skipped. The first element read must be the root at depth 0, because node
+        /// node types are skipped. The first element read must be the root at depth 0, because parent
         /// stays null until root is set.
         /// </summary>
         public static XmlData LoadXmlDataFromFileContents(Stream stream)
@@ -212,7 +212,7 @@ namespace DarkQuestSilverlight
        
 
             XmlData root = null;
-            XmlData node = null; // Current parent node
+            XmlData parent = null; // Current parent node
             int previousDepth = 0;
             while (reader.Read())
             {
@@ -220,53 +220,53 @@ namespace DarkQuestSilverlight
                 {
                    
                     // A deeper element means the parent is now the element added last. On the
-                    // first step to depth 1 the root has no children yet, so node stays the root,
-                    // which is already the right parent. Example: <A><B><C/></B></A> gives node A
-                    // for B, then node B for C.
+                    // first step to depth 1 the root has no children yet, so parent stays the root,
+                    // which is already the right parent. Example: <A><B><C/></B></A> gives parent A
+                    // for B, then parent B for C.
                     if (reader.Depth > previousDepth)
                     {
                         previousDepth = reader.Depth;
-                        if (node.Children.Count > 0)
+                        if (parent.Children.Count > 0)
                         {
-                            node = node.Children[node.Children.Count - 1];
+                            parent = parent.Children[parent.Children.Count - 1];
                         }
                     }
 
 
 
-                    XmlData Node = new XmlData();
-                    Node.Type = reader.Name;
+                    XmlData element = new XmlData();
+                    element.Type = reader.Name;
                     // The root gets a null Parent, and only non-root nodes get Root set.
-                    Node.Parent = node;
+                    element.Parent = parent;
                     // Attributes must be read after Depth and Name, since MoveToNextAttribute
                     // moves the reader onto each attribute in turn.
                     for (int attCount = 0; attCount < reader.AttributeCount; attCount++)
                     {
                         reader.MoveToNextAttribute();
                        
-                        Node.NameValues.Add(new NameValuePair(reader.Name, reader.Value));
+                        element.NameValues.Add(new NameValuePair(reader.Name, reader.Value));
                     }
 
-                    if (node != null)
+                    if (parent != null)
                     {
-                        node.Children.Add(Node);
+                        parent.Children.Add(element);
                     }
 
                     if (root == null)
                     {
-                        root = Node;
-                        node = root;
+                        root = element;
+                        parent = root;
                     }
                     else
                     {
-                        Node.Root = root;
+                        element.Root = root;
                     }
                 
                 }
                 else if (reader.NodeType == XmlNodeType.EndElement && reader.Depth < previousDepth) // Ending Element</>
                 {
                     previousDepth = reader.Depth;
-                    node = node.Parent;
+                    parent = parent.Parent;
                 }
             }
             reader.Close();
@@ -283,15 +283,12 @@ namespace DarkQuestSilverlight
         /// </summary>
         public static XmlData LoadXmlFromPackagedContents(string name)
         {
-            Stream stream = null;
-
-
             name = name.Remove(name.Length - 4);//Remove .xml
 
 
 
             var assetAtPath = Resources.Load(name) as TextAsset;
-            stream = new System.IO.MemoryStream(assetAtPath.bytes);
+            Stream stream = new System.IO.MemoryStream(assetAtPath.bytes);
 
 
             XmlData xml = LoadXmlDataFromFileContents(stream);
@@ -308,12 +305,10 @@ namespace DarkQuestSilverlight
         public static XmlData LoadMapFromPackagedContents(string mapName)
         {
 
-            Stream stream = null;
-
             string path = string.Format("Content/Maps/{0}", mapName);
 
             var assetAtPath = Resources.Load(path) as TextAsset;
-            stream = new System.IO.MemoryStream(assetAtPath.bytes);
+            Stream stream = new System.IO.MemoryStream(assetAtPath.bytes);
 
 
 
@@ -333,13 +328,13 @@ namespace DarkQuestSilverlight
             byte[] tempData = new byte[1024];
             byte[] integerbytes = new byte[4];
             List<string> data = new List<string>();
-            int result = stream.Read(integerbytes, 0, 4);
+            stream.Read(integerbytes, 0, 4);
             int numgroups = BitConverter.ToInt32(integerbytes, 0);
             for (int x = 0; x < numgroups; x++)
             {
-                result = stream.Read(integerbytes, 0, 4);
+                stream.Read(integerbytes, 0, 4);
                 int stringlength = BitConverter.ToInt32(integerbytes, 0);
-                result = stream.Read(tempData, 0, stringlength);
+                stream.Read(tempData, 0, stringlength);
                 string tempstring = System.Text.Encoding.UTF8.GetString(tempData, 0, stringlength);
                 data.Add(tempstring);
 
@@ -567,8 +562,7 @@ namespace DarkQuestSilverlight
 
                         if (membervalue != "0" && membervalue != "False")
                         {
-                            string row = "#" + member.Name + "=\"" + membervalue + "\"";
-                            rows += row;
+                            rows += "#" + member.Name + "=\"" + membervalue + "\"";
                         }
                     }
 
@@ -662,16 +656,16 @@ namespace DarkQuestSilverlight
                                                         // item, matching the ", " join in
                                                         // CreateMapObjectStringXml. Example: "a, b" gives
                                                         // ["a", "b"]; "a,  b" keeps " b".
-                                                        string[] numlist = value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                                                        for (int x = 0; x < numlist.Length; x++)
+                                                        string[] itemlist = value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                                                        for (int x = 0; x < itemlist.Length; x++)
                                                         {
-                                                            if (numlist[x][0] == ' ')
+                                                            if (itemlist[x][0] == ' ')
                                                             {
-                                                                numlist[x] = numlist[x].Substring(1, numlist[x].Length - 1);
+                                                                itemlist[x] = itemlist[x].Substring(1, itemlist[x].Length - 1);
                                                             }
                                                         }
 
-                                                        member.SetValue(theobject, numlist);
+                                                        member.SetValue(theobject, itemlist);
                                                     }
 
                                                     else
@@ -682,12 +676,7 @@ namespace DarkQuestSilverlight
                                                         else
                                                             if (member.FieldType == typeof(MultiTreasure))
                                                             {
-
-
-                                                                MultiTreasure treasure = new MultiTreasure(value);
-
-
-                                                                member.SetValue(theobject, treasure);
+                                                                member.SetValue(theobject, new MultiTreasure(value));
                                                             }
                                                             else
                                                                 if (member.FieldType == typeof(DoubleValue))
@@ -768,12 +757,12 @@ namespace DarkQuestSilverlight
                                                                                 if (member.FieldType == typeof(TargetGroupId[]))
                                                                                 {
                                                                                     string[] namelist = value.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                                                                                    TargetGroupId[] tempalignments = new TargetGroupId[namelist.Length];
-                                                                                    for (int groupsCount = 0; groupsCount < tempalignments.Length; groupsCount++)
+                                                                                    TargetGroupId[] tempgroups = new TargetGroupId[namelist.Length];
+                                                                                    for (int groupsCount = 0; groupsCount < tempgroups.Length; groupsCount++)
                                                                                     {
-                                                                                        tempalignments[groupsCount] = (TargetGroupId)Enum.Parse(typeof(TargetGroupId), namelist[groupsCount], true);
+                                                                                        tempgroups[groupsCount] = (TargetGroupId)Enum.Parse(typeof(TargetGroupId), namelist[groupsCount], true);
                                                                                     }
-                                                                                    member.SetValue(theobject, tempalignments);
+                                                                                    member.SetValue(theobject, tempgroups);
                                                                                 }
         }
 
@@ -937,16 +926,16 @@ namespace DarkQuestSilverlight
 
         public static List<MapObject> FindMapbojectInTeamAndType(MapArea map, string team, MapObjectType type)
         {
-            List<MapObject> array = new List<MapObject>();
-            List<MapObject> m = map.MapObjects;
-            for (int objectCount = 0; objectCount < m.Count; objectCount++)
+            List<MapObject> found = new List<MapObject>();
+            List<MapObject> objects = map.MapObjects;
+            for (int objectCount = 0; objectCount < objects.Count; objectCount++)
             {
-                if (m[objectCount].Team == team && m[objectCount].Type == type)
+                if (objects[objectCount].Team == team && objects[objectCount].Type == type)
                 {
-                    array.Add(m[objectCount]);
+                    found.Add(objects[objectCount]);
                 }
             }
-            return array;
+            return found;
         }
 
         /// <summary>
@@ -955,31 +944,31 @@ namespace DarkQuestSilverlight
         /// </summary>
         public static List<MapObject> FindAllTeamEnemiesInRange(MapArea map, string team, MapObject excludeSelf)
         {
-            List<MapObject> array = new List<MapObject>();
-            List<MapObject> m = map.MapObjects;
-            for (int objectCount = 0; objectCount < m.Count; objectCount++)
+            List<MapObject> found = new List<MapObject>();
+            List<MapObject> objects = map.MapObjects;
+            for (int objectCount = 0; objectCount < objects.Count; objectCount++)
             {
 
 
-                if (m[objectCount].Type != MapObjectType.Character)
+                if (objects[objectCount].Type != MapObjectType.Character)
                 {
                     continue;
                 }
                 if (excludeSelf != null)
                 {
-                    if (excludeSelf == m[objectCount])
+                    if (excludeSelf == objects[objectCount])
                     {
                         continue;
                     }
                 }
 
-                if (AppSupportFunctions.AreEnemies(m[objectCount].Team, team) ||
-               (m[objectCount].IsCharmedThisTurn == true && AppSupportFunctions.AreFriends(m[objectCount].Team, team)))
+                if (AppSupportFunctions.AreEnemies(objects[objectCount].Team, team) ||
+               (objects[objectCount].IsCharmedThisTurn == true && AppSupportFunctions.AreFriends(objects[objectCount].Team, team)))
                 {
-                    array.Add(m[objectCount]);
+                    found.Add(objects[objectCount]);
                 }
             }
-            return array;
+            return found;
         }
 
         /// <summary>
@@ -988,55 +977,55 @@ namespace DarkQuestSilverlight
         /// </summary>
         public static List<MapObject> FindAllTeamFriendsInRange(MapArea map, string team, MapObject excludeSelf)
         {
-            List<MapObject> array = new List<MapObject>();
-            List<MapObject> m = map.MapObjects;
-            for (int objectCount = 0; objectCount < m.Count; objectCount++)
+            List<MapObject> found = new List<MapObject>();
+            List<MapObject> objects = map.MapObjects;
+            for (int objectCount = 0; objectCount < objects.Count; objectCount++)
             {
 
-                if (m[objectCount].Type != MapObjectType.Character)
+                if (objects[objectCount].Type != MapObjectType.Character)
                 {
                     continue;
                 }
                 if (excludeSelf != null)
                 {
-                    if (excludeSelf == m[objectCount])
+                    if (excludeSelf == objects[objectCount])
                     {
                         continue;
                     }
                 }
-                if (AppSupportFunctions.AreFriends(m[objectCount].Team, team))
+                if (AppSupportFunctions.AreFriends(objects[objectCount].Team, team))
                 {
-                    array.Add(m[objectCount]);
+                    found.Add(objects[objectCount]);
                 }
             }
-            return array;
+            return found;
         }
 
 
         public static List<MapObject> FindMapbojectInTeam(MapArea map, string team)
         {
-            List<MapObject> array = new List<MapObject>();
-            List<MapObject> m = map.MapObjects;
-            for (int objectCount = 0; objectCount < m.Count; objectCount++)
+            List<MapObject> found = new List<MapObject>();
+            List<MapObject> objects = map.MapObjects;
+            for (int objectCount = 0; objectCount < objects.Count; objectCount++)
             {
-                if (m[objectCount].Team == team)
+                if (objects[objectCount].Team == team)
                 {
-                    array.Add(m[objectCount]);
+                    found.Add(objects[objectCount]);
                 }
             }
-            return array;
+            return found;
         }
 
 
 
         public static Condition FindConditionWithName(Map map, string name)
         {
-            List<Condition> m = map.Conditions;
-            for (int objectCount = 0; objectCount < m.Count; objectCount++)
+            List<Condition> conditions = map.Conditions;
+            for (int conditionCount = 0; conditionCount < conditions.Count; conditionCount++)
             {
-                if (m[objectCount].Name == name)
+                if (conditions[conditionCount].Name == name)
                 {
-                    return m[objectCount];
+                    return conditions[conditionCount];
                 }
             }
 
@@ -1050,22 +1039,22 @@ namespace DarkQuestSilverlight
         /// </summary>
         public static List<MapObject> FindMapbojectsOnTile(MapArea map, int x, int y)
         {
-            List<MapObject> array = new List<MapObject>();
-            List<MapObject> m = map.MapObjects;
-            for (int objectCount = 0; objectCount < m.Count; objectCount++)
+            List<MapObject> found = new List<MapObject>();
+            List<MapObject> objects = map.MapObjects;
+            for (int objectCount = 0; objectCount < objects.Count; objectCount++)
             {
-                int tx = m[objectCount].Position.X;
-                int ty = m[objectCount].Position.Y;
+                int tx = objects[objectCount].Position.X;
+                int ty = objects[objectCount].Position.Y;
 
 
-                if ((x >= tx && x < tx + m[objectCount].Size.X) &&
-                     (y >= ty && y < ty + m[objectCount].Size.Y) &&
-                     !array.Contains(m[objectCount]))
+                if ((x >= tx && x < tx + objects[objectCount].Size.X) &&
+                     (y >= ty && y < ty + objects[objectCount].Size.Y) &&
+                     !found.Contains(objects[objectCount]))
                 {
-                    array.Add(m[objectCount]);
+                    found.Add(objects[objectCount]);
                 }
             }
-            return array;
+            return found;
         }
 
 
@@ -1074,24 +1063,24 @@ namespace DarkQuestSilverlight
         /// </summary>
         public static List<MapObject> FindGlobalMapObjectsWithId(Map map, string id)
         {
-            List<MapObject> array = new List<MapObject>();
+            List<MapObject> found = new List<MapObject>();
             for (int a = 0; a < map.Areas.Count; a++)
             {
-                FindGlobalMapObjectsWithId(map.Areas[a], id, array);
+                FindGlobalMapObjectsWithId(map.Areas[a], id, found);
             }
-            return array;
+            return found;
         }
 
         public static void FindGlobalMapObjectsWithId(MapArea map, string id, List<MapObject> list)
         {
-            List<MapObject> objectlist = map.MapObjects;
+            List<MapObject> objects = map.MapObjects;
 
         
-            for (int f = 0; f < objectlist.Count; f++)
+            for (int objectCount = 0; objectCount < objects.Count; objectCount++)
             {
-                if (objectlist[f].Id == id)
+                if (objects[objectCount].Id == id)
                 {
-                    list.Add(objectlist[f]);
+                    list.Add(objects[objectCount]);
                 }
             }
         }
@@ -1099,16 +1088,16 @@ namespace DarkQuestSilverlight
 
         public static List<MapObject> FindMapObjectsWithId(MapArea map, string id)
         {
-            List<MapObject> array = new List<MapObject>();
-            List<MapObject> objectlist = map.MapObjects;
-            for (int f = 0; f < objectlist.Count; f++)
+            List<MapObject> found = new List<MapObject>();
+            List<MapObject> objects = map.MapObjects;
+            for (int objectCount = 0; objectCount < objects.Count; objectCount++)
             {
-                if (objectlist[f].Id == id)
+                if (objects[objectCount].Id == id)
                 {
-                    array.Add(objectlist[f]);
+                    found.Add(objects[objectCount]);
                 }
             }
-            return array;
+            return found;
         }
 
         /// <summary>
@@ -1131,12 +1120,12 @@ namespace DarkQuestSilverlight
 
         public static MapObject FindFirstMapObjectWithName(MapArea map, string name)
         {
-            List<MapObject> m = map.MapObjects;
-            for (int objectCount = 0; objectCount < m.Count; objectCount++)
+            List<MapObject> objects = map.MapObjects;
+            for (int objectCount = 0; objectCount < objects.Count; objectCount++)
             {
-                if (m[objectCount].Name == name)
+                if (objects[objectCount].Name == name)
                 {
-                    return m[objectCount];
+                    return objects[objectCount];
                 }
             }
             return null;

@@ -192,12 +192,12 @@ namespace DarkQuestSilverlight
             roomTiles[7] = "DungeonFloor";
             roomTiles[8] = "DungeonWall";
 
-            int screenX = 15;
-            int screenY = 10;
+            int totalRoomsX = 15;
+            int totalRoomsY = 10;
 
-            for (int j = 0; j < screenY; j++)
+            for (int j = 0; j < totalRoomsY; j++)
             {
-                for (int i = 0; i < screenX; i++)
+                for (int i = 0; i < totalRoomsX; i++)
                 {
                    // The new GridCell is never stored, so any effect comes from its constructor
                    // alone.

@@ -118,7 +118,7 @@ namespace DarkQuestSilverlight {
         /// <summary>
         /// Nine slots, all null until assigned.
         /// </summary>
-        public ValueModifier[] Attributes = new ValueModifier[9];
+        public ValueModifier[] Attributes = new ValueModifier[(int)AttributeId.Count];
 
         public string Description;
 

@@ -57,13 +57,13 @@ namespace DarkQuestSilverlight
 
 		public void Normalize()
 		{
-			double rmag = this.X * this.X + this.Y * this.Y;
-			double rm = 1d / System.Math.Sqrt(rmag);
-			this.X = (int)System.Math.Round(this.X * rm);
-			this.Y = (int)System.Math.Round(this.Y * rm);
-			if (float.IsNaN((float)this.X))
+			double lengthSquared = this.X * this.X + this.Y * this.Y;
+			double inverseLength = 1d / System.Math.Sqrt(lengthSquared);
+			this.X = (int)System.Math.Round(this.X * inverseLength);
+			this.Y = (int)System.Math.Round(this.Y * inverseLength);
+			if (float.IsNaN(this.X))
 				this.X = 0;
-			if (float.IsNaN((float)this.Y))
+			if (float.IsNaN(this.Y))
 				this.Y = 0;
 		}
 
@@ -83,14 +83,12 @@ namespace DarkQuestSilverlight
 		/// </summary>
 		public static float Distance(GridCell value1, GridCell value2)
 		{
-			float v1 = value1.X - value2.X;
-			float v2 = value1.Y - value2.Y;
+			float dx = value1.X - value2.X;
+			float dy = value1.Y - value2.Y;
 			
-			float v3 = v1 * v1 + v2 * v2;
+			float distanceSquared = dx * dx + dy * dy;
 			
-			float result = (float)System.Math.Sqrt((double)v3);
-			
-			return result;
+			return (float)System.Math.Sqrt(distanceSquared);
 		}
 		
 		public static bool operator ==(GridCell a, GridCell b)

@@ -41,7 +41,7 @@ namespace DarkQuestSilverlight
 
         private AppState LastStateUpdated;
 
-        private float BlackScreenAnimationValue;
+        private float BlackScreenFadeDirection;
         public bool IsBlackScreenAnimating;
         private float mSpeed;
 
@@ -281,7 +281,7 @@ namespace DarkQuestSilverlight
             IsBlackScreenAnimating = true;
             // +1 means fade toward black; -1 in TurntoWhite means fade toward clear. Starting
             // opacity is forced so that each call restarts the fade from its end point.
-            BlackScreenAnimationValue = 1;
+            BlackScreenFadeDirection = 1;
             this.BlackScreen.Visibility = Visibility.Visible;
             this.BlackScreen.Opacity = 0;
             mSpeed = speed;
@@ -290,7 +290,7 @@ namespace DarkQuestSilverlight
         public void TurntoWhite(float speed)
         {
             IsBlackScreenAnimating = true;
-            BlackScreenAnimationValue = -1;
+            BlackScreenFadeDirection = -1;
             this.BlackScreen.Visibility = Visibility.Visible;
             this.BlackScreen.Opacity = 1;
             mSpeed = speed;
@@ -515,16 +515,16 @@ namespace DarkQuestSilverlight
                 // Opacity moves by elapsed time × direction (+1 or -1) × speed. At speed 4.0, a
                 // full 0→1 fade takes about 0.25 s. There is no clamp, so opacity can overshoot 0
                 // or 1 by up to one frame's step before the checks below stop the fade.
-                BlackScreen.Opacity += timeElapsed * BlackScreenAnimationValue * mSpeed;
+                BlackScreen.Opacity += timeElapsed * BlackScreenFadeDirection * mSpeed;
                 // Fading to white collapses the overlay when it finishes, so it stops blocking
                 // input and the click guard. Fading to black leaves it visible at full opacity
                 // until InstantWhite or TurntoWhite is called.
-                if (BlackScreenAnimationValue < 0 && BlackScreen.Opacity <= 0)
+                if (BlackScreenFadeDirection < 0 && BlackScreen.Opacity <= 0)
                 {
                     IsBlackScreenAnimating = false;
                     BlackScreen.Visibility = Visibility.Collapsed;
                 }
-                else if (BlackScreenAnimationValue > 0 && BlackScreen.Opacity >= 1)
+                else if (BlackScreenFadeDirection > 0 && BlackScreen.Opacity >= 1)
                 {
                     IsBlackScreenAnimating = false;
                 }

@@ -192,7 +192,6 @@ namespace DarkQuestSilverlight
         {
             if (RacialAbilities == null)
                 return false;
-            bool ret = false;
             for (int i = 0; i < RacialAbilities.Length; i++)
             {
                 if (RacialAbilities[i] == id)
@@ -240,8 +239,8 @@ namespace DarkQuestSilverlight
         public void SetVisualPositionFromGridPosition(float x, float y)
         {
             VisualPosition = new Vector2(
-                (float)(x * AppConstants.GridWidth),
-                (float)(y * AppConstants.GridHeight));
+                x * AppConstants.GridWidth,
+                y * AppConstants.GridHeight);
 
             if (Presentator != null)
                 Presentator.RenderingHasChanged = true;

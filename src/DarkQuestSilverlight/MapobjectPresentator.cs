@@ -79,7 +79,7 @@ namespace DarkQuestSilverlight
         /// start around the sprite centre, are scaled by Scale, are rotated about RotationCenter
         /// (0..1 of the size), then are moved to the grid position.
         /// </summary>
-        public void CalculateFinalDrawCoordinates(float totalScaleFActor, float screenWidth, float screenHeight)
+        public void CalculateFinalDrawCoordinates(float totalScaleFactor, float screenWidth, float screenHeight)
         {
             //First get the vertex positions
             RenderingHasChanged = false;
@@ -87,11 +87,11 @@ namespace DarkQuestSilverlight
             float width = this.Width;
             float height = this.Height;
 
-            float midXpixel = (width / 2) * totalScaleFActor;
-            float midYpixel = (height / 2) * totalScaleFActor;
+            float midXpixel = (width / 2) * totalScaleFactor;
+            float midYpixel = (height / 2) * totalScaleFactor;
 
-            float widthPixels = width * totalScaleFActor;
-            float heightPixels = height * totalScaleFActor;
+            float widthPixels = width * totalScaleFactor;
+            float heightPixels = height * totalScaleFactor;
 
             // Corner order is bottom-left, top-left, top-right, bottom-right, with y growing by
             // height. With Width 64, Height 32 and factor 1, corner 0 is (-32, 16) and corner 2 is
@@ -103,18 +103,18 @@ namespace DarkQuestSilverlight
 
             //Here we also calculate the rotation so we shouldn't need to do it at the draw cycle
             //this.X and this.Y is in grid coordinates
-            float X = this.X * totalScaleFActor + widthPixels / 2;
+            float centerX = this.X * totalScaleFactor + widthPixels / 2;
             // The centre is the grid position plus half the scaled size. With X 10, factor 2 and
             // Width 64, this gives 20 + 64 = 84.
-            float Y = this.Y * totalScaleFActor + heightPixels / 2;
+            float centerY = this.Y * totalScaleFactor + heightPixels / 2;
 
             // RotationAngle is in degrees; Math.Sin and Math.Cos take radians.
             float rotation = (float)(Math.PI / 180) * this.RotationAngle;
 
             for (int i = 0; i < this.DrawVertexPositions.Length; i++)
             {
-                this.DrawVertexPositions[i].x *= (float)this.Scale;
-                this.DrawVertexPositions[i].y *= (float)this.Scale;
+                this.DrawVertexPositions[i].x *= this.Scale;
+                this.DrawVertexPositions[i].y *= this.Scale;
 
                 // Shifts the pivot to the origin. A RotationCenter of 0.5 cancels the mid offset,
                 // so the sprite rotates about its own centre.
@@ -128,8 +128,8 @@ namespace DarkQuestSilverlight
                 this.DrawVertexPositions[i].x = cx - midXpixel + widthPixels * this.RotationCenterX;
                 this.DrawVertexPositions[i].y = cy - midYpixel + heightPixels * this.RotationCenterY;
 
-                this.DrawVertexPositions[i].x += X;
-                this.DrawVertexPositions[i].y += Y;
+                this.DrawVertexPositions[i].x += centerX;
+                this.DrawVertexPositions[i].y += centerY;
             }
         }
     }

@@ -72,7 +72,7 @@ namespace DarkQuestSilverlight
             Scale = scale;
             mWaitToReadStarted = false;
             if( useDelay)
-                mWaitToReadTimer = 1 + (float)text.Length * 0.02f;// Length specific delay assuming 50wpm
+                mWaitToReadTimer = 1 + text.Length * 0.02f;// Length specific delay assuming 50wpm
             else
                 mWaitToReadTimer = 0;
         }
@@ -124,23 +124,23 @@ namespace DarkQuestSilverlight
 
                         CharacterIndex++;
 
-                        bool endOfLine = false;
+                        bool endOfWord = false;
 
                         if (CharacterIndex < TextToType.Length)
                         {
                             if (TextToType[CharacterIndex] == ' ' || TextToType[CharacterIndex] == '\n')
-                                endOfLine = true;
+                                endOfWord = true;
                         }
                         else
                         {
                             // Last character reached: switch to the reading-delay phase and record
                             // the finish time.
                             mWaitToReadStarted = true;
-                            endOfLine = true;
+                            endOfWord = true;
                             TimeFinished = elapsedTimeStart;
                         }
 
-                        if (endOfLine)
+                        if (endOfWord)
                         {
                             // A word is committed to the line at a space, newline or text end; the
                             // separator itself is appended next.

@@ -90,11 +90,11 @@ namespace DarkQuestSilverlight
 				// alone, an empty value.
 				var pairValues = nameValuePair[i].Split(new char[] { '=', '"' }, StringSplitOptions.RemoveEmptyEntries);
 				
-				foreach(FieldInfo archetype in fields)
+				foreach(FieldInfo field in fields)
 				{
-					if (pairValues[0]==archetype.Name)//match	
+					if (pairValues[0]==field.Name)//match	
 					{
-						AppHelpers.SetVariableFromField(archetype, generalobject, pairValues.Length > 1 ? pairValues[1] : string.Empty);
+						AppHelpers.SetVariableFromField(field, generalobject, pairValues.Length > 1 ? pairValues[1] : string.Empty);
 					}
 				}
 			}
@@ -142,10 +142,10 @@ namespace DarkQuestSilverlight
 					
 					result.Add(script);
 					
-					List<XmlData> removeithemlater = new List<XmlData>();
+					List<XmlData> removeThemLater = new List<XmlData>();
 					//if this child has children, then we need to add them
 					//but we need to removed them from this child archetype since it has other data too.
-					List<ScriptVariable> variableNodes = new List<ScriptVariable>();
+					List<ScriptVariable> variables = new List<ScriptVariable>();
 					for (int j = 0; j < child.Children.Count; j++)
 					{
 						
@@ -154,7 +154,7 @@ namespace DarkQuestSilverlight
 						{
 							ScriptVariable variable = new ScriptVariable();
 							AppData.Templates.SetTemplateValuesOnObject(variable, childnode);
-							variableNodes.Add(variable);
+							variables.Add(variable);
 						}
 						else if (childnode.Type == "ScriptVariableGroup")
 						{
@@ -167,7 +167,7 @@ namespace DarkQuestSilverlight
 								child.Children.Add(group.Children[g]);
 							}
 							
-							removeithemlater.Add(childnode);
+							removeThemLater.Add(childnode);
 						}
 						else if (childnode.Type == "Script")
 						{
@@ -185,16 +185,16 @@ namespace DarkQuestSilverlight
 						}
 					}
 					//Remove them
-					for (int ii = 0; ii < removeithemlater.Count; ii++)
+					for (int ii = 0; ii < removeThemLater.Count; ii++)
 					{
 						// Removal waits until the loop ends so that indexes do not shift during
 						// iteration.
-						child.Children.Remove(removeithemlater[ii]);
+						child.Children.Remove(removeThemLater[ii]);
 					}
 					
-					if (variableNodes.Count > 0)
+					if (variables.Count > 0)
 					{
-						script.Variables = variableNodes.ToArray();
+						script.Variables = variables.ToArray();
 					}
 					script.Subscripts = CreateNestedScriptFromTemplate(child);
 				}
@@ -220,8 +220,7 @@ namespace DarkQuestSilverlight
 			{
 				// Only checks that the template exists. No values are copied. Returns default(T)
 				// when the template is missing.
-				T gameobject = Activator.CreateInstance<T>();
-				return gameobject;
+				return Activator.CreateInstance<T>();
 			}
 			else
 			{
@@ -299,7 +298,7 @@ namespace DarkQuestSilverlight
 						// Fills Attributes slots 0 to 8 from entries named after the matching
 						// AttributeId. The first match wins, and missing names leave the slot
 						// unchanged.
-						for (int i = 0; i < 9; i++)
+						for (int i = 0; i < (int)AttributeId.Count; i++)
 						{
 							for (int n = 0; n < template.Children[c].NameValues.Count; n++)
 							{
