@@ -323,8 +323,8 @@ namespace DarkQuestSilverlight
         {
             variablesOutput = null;
             resultOutput = FunctionResultId.Unknown;
-            MapObject heroAreaRef = (MapObject)variablesInput.ObjectSlot1;
-            MapObject monsterAreaRef = (MapObject)variablesInput.ObjectSlot2;
+            MapObject heroRef = (MapObject)variablesInput.ObjectSlot1;
+            MapObject monsterRef = (MapObject)variablesInput.ObjectSlot2;
 		}
 
 		/// <summary>
@@ -339,11 +339,11 @@ namespace DarkQuestSilverlight
             resultOutput = FunctionResultId.Unknown;
 
             //script action params
-            MapObject heroAreaRef = (MapObject)variablesInput.ObjectSlot1;
-            MapObject monsterAreaRef = (MapObject)variablesInput.ObjectSlot2;
+            MapObject heroRef = (MapObject)variablesInput.ObjectSlot1;
+            MapObject monsterRef = (MapObject)variablesInput.ObjectSlot2;
             NpcInteractionId interactionId = (NpcInteractionId)variablesInput.Byte1;
 
-            App.Singleton.MainPage.GameControl.MapControl.PlayNewTextEffect(string.Format("Stay awhile and listen!"), heroAreaRef.Position);
+            App.Singleton.MainPage.GameControl.MapControl.PlayNewTextEffect(string.Format("Stay awhile and listen!"), heroRef.Position);
 
         }
 
@@ -558,11 +558,11 @@ namespace DarkQuestSilverlight
             // The new item needs a free inventory index from 0 to 5; without one nothing is
             // consumed.
             int freeIndex = 0;
-            while (freeIndex < 6 && AppSupportFunctions.FindItem(character.Items, EquipedSlot.Inventory, freeIndex) != null)
+            while (freeIndex < AppConstants.MaxInventoryItems && AppSupportFunctions.FindItem(character.Items, EquipedSlot.Inventory, freeIndex) != null)
             {
                 ++freeIndex;
             }
-            if (freeIndex == 6)
+            if (freeIndex == AppConstants.MaxInventoryItems)
             {
                 return;
             }
@@ -632,7 +632,7 @@ namespace DarkQuestSilverlight
 
             // The item goes to the first free inventory index from 0 to 5, which was found free
             // above.
-            for (int i = 0; i < 6; ++i)
+            for (int i = 0; i < AppConstants.MaxInventoryItems; ++i)
             {
                 if (AppSupportFunctions.FindItem(character.Items, EquipedSlot.Inventory, i) == null)
                 {
@@ -654,7 +654,7 @@ namespace DarkQuestSilverlight
             EquipedSlot slot = item.Type == ItemType.Determination ? EquipedSlot.Determination : item.Type == ItemType.Willpower ? EquipedSlot.Willpower : EquipedSlot.Equipment;
             if (item.Type != ItemType.None)
             {
-                for (int i = 0; i < 5; ++i)
+                for (int i = 0; i < AppConstants.MaxEquipedItems; ++i)
                 {
                     bool isOccupied = false;
                     for (int j = 0; j < character.Items.Count; ++j)
@@ -1276,49 +1276,49 @@ namespace DarkQuestSilverlight
         {
             variablesOutput		= null;
             resultOutput		= FunctionResultId.Unknown;
-            // Monster is the character carrying out this click on target. The interaction type
+            // character carries out this click on target. The interaction type
             // decides which branch runs, and only the first matching branch does anything.
             GridCell target      = variablesInput.GridCellSlot1;
-            MapObject Monster    = (MapObject)variablesInput.ObjectSlot1;
+            MapObject character  = (MapObject)variablesInput.ObjectSlot1;
             byte    setMyIndex  = variablesInput.Byte1;
 
-            App.Singleton.MainPage.GameControl.MapControl.CreateScaleSignalOnTiles(target, Monster);
+            App.Singleton.MainPage.GameControl.MapControl.CreateScaleSignalOnTiles(target, character);
 			// A click handled here is player control, so the companion-AI flag set by the
 			// companion logic is cleared before anything else.
 			AppData.Session.Data.IsHeroAIControlled = false;
 
 			//found action type
-			MapObject heroToChange = null;
-            // heroToChange is filled in by the interaction lookup. The ChangeCharacter branch
+			MapObject destinationObject = null;
+            // destinationObject is filled in by the interaction lookup. The ChangeCharacter branch
             // relies on it being the hero to select.
-            TileInteractionId interaction = AppSupportFunctions.DetermineInteractionTypeWithTile(Monster, target, ref heroToChange);
-            // detectTrapsHolder is the character's spellDisarmTrap item, if it has one. Whether it
+            TileInteractionId interaction = AppSupportFunctions.DetermineInteractionTypeWithTile(character, target, ref destinationObject);
+            // disarmTrapHolder is the character's spellDisarmTrap item, if it has one. Whether it
             // is present decides if DisarmTrap can run or only produces a complaint.
-            ItemHolder detectTrapsHolder = null;
-            for (int i = 0; i < Monster.Items.Count; ++i)
+            ItemHolder disarmTrapHolder = null;
+            for (int i = 0; i < character.Items.Count; ++i)
             {
-                if (Monster.Items[i].Object.Id == "spellDisarmTrap")
+                if (character.Items[i].Object.Id == "spellDisarmTrap")
                 {
-                    detectTrapsHolder = Monster.Items[i];
+                    disarmTrapHolder = character.Items[i];
                     break;
                 }
             }
 
             // This refusal is checked before the interaction type. A character with Attack 0
             // therefore never reaches the Attack branch when an enemy stands on the clicked cell.
-            if (Monster.Attack == 0 && AppSupportFunctions.TileHasEnemyUnit(Monster, target))
+            if (character.Attack == 0 && AppSupportFunctions.TileHasEnemyUnit(character, target))
             {
-                if (Monster.Id == "Wizard")
+                if (character.Id == "Wizard")
                 {
-                    ScriptComponent.CharacterTalk(Monster, "You should use my spells instead!");
+                    ScriptComponent.CharacterTalk(character, "You should use my spells instead!");
                 }
-                else if (Monster.Id == "DwarfHero")
+                else if (character.Id == "DwarfHero")
                 {
-                    ScriptComponent.CharacterTalk(Monster, "Call somebody else for that, will ya?");
+                    ScriptComponent.CharacterTalk(character, "Call somebody else for that, will ya?");
                 }
                 else
                 {
-                    App.Singleton.MainPage.GameControl.MapControl.PlayNewTextEffect("I can't attack", Monster.Position);
+                    App.Singleton.MainPage.GameControl.MapControl.PlayNewTextEffect("I can't attack", character.Position);
                 }
             }
             else if (interaction == TileInteractionId.ChangeCharacter)
@@ -1326,13 +1326,13 @@ namespace DarkQuestSilverlight
                 // Switching heroes is free: no action point is spent and no score is given. The
                 // tutorial flags are only set when a checkpoint exists.
                 AppData.Session.WrongHeroTryToActCounter = 0;
-                AppData.Session.HeroTurnRef = heroToChange;
-                AppData.Session.Data.ActiveMapObject = heroToChange;
-                if (heroToChange.Id == "Wizard" && AppData.Checkpoint != null)
+                AppData.Session.HeroTurnRef = destinationObject;
+                AppData.Session.Data.ActiveMapObject = destinationObject;
+                if (destinationObject.Id == "Wizard" && AppData.Checkpoint != null)
                 {
                     AppData.Checkpoint.TutorialHasSelectedWizard = true;
                 }
-                if (heroToChange.Id == "DwarfHero" && AppData.Checkpoint != null)
+                if (destinationObject.Id == "DwarfHero" && AppData.Checkpoint != null)
                 {
                     AppData.Checkpoint.TutorialHasSelectedThief = true;
                 }
@@ -1341,13 +1341,13 @@ namespace DarkQuestSilverlight
             {
                 // Using a teleporter is a full action. Visibility for the character's current area
                 // is recomputed, one action point is spent and the move ends.
-                AppSupportFunctions.PerformActionOnTile(Monster, target, heroToChange, interaction);
-                AppFunctionsManager.ComputeHeroVisibility(Monster.MapAreaRef);
-                AppSupportFunctions.ReduceActionPoint(Monster);
-                AppSupportFunctions.CharacterHasMadeHisMove(Monster);
+                AppSupportFunctions.PerformActionOnTile(character, target, destinationObject, interaction);
+                AppFunctionsManager.ComputeHeroVisibility(character.MapAreaRef);
+                AppSupportFunctions.ReduceActionPoint(character);
+                AppSupportFunctions.CharacterHasMadeHisMove(character);
                 // Every branch that acts gives 15 score, but only when the actor is not the leader
                 // hero.
-                if (AppData.Session.LeaderHeroRef != Monster)
+                if (AppData.Session.LeaderHeroRef != character)
                 {
                     AppData.Session.Score += 15;
                 }
@@ -1364,9 +1364,9 @@ namespace DarkQuestSilverlight
                 // These interactions spend no action point here; any cost they have is left to
                 // AppSupportFunctions.PerformActionOnTile. Visibility is recomputed afterwards
                 // because a door or pickup can open new sight lines.
-                AppSupportFunctions.PerformActionOnTile(Monster, target, heroToChange, interaction);
-                AppFunctionsManager.ComputeHeroVisibility(Monster.MapAreaRef);
-                if (AppData.Session.LeaderHeroRef != Monster)
+                AppSupportFunctions.PerformActionOnTile(character, target, destinationObject, interaction);
+                AppFunctionsManager.ComputeHeroVisibility(character.MapAreaRef);
+                if (AppData.Session.LeaderHeroRef != character)
                 {
                     AppData.Session.Score += 15;
                 }
@@ -1376,72 +1376,72 @@ namespace DarkQuestSilverlight
                 // An attack click by a hero with no actions left only produces a complaint. Each
                 // such click raises the wrong-hero counter, and Next(0, 4) gives 0 to 3, one value
                 // per line below.
-                if (Monster.ActionsRemaining <= 0)
+                if (character.ActionsRemaining <= 0)
                 {
                     AppData.Session.WrongHeroTryToActCounter++;
                     int random = AppData.Session.Random.Next(0, 4);
                     if (random == 0)
                     {
-                        ScriptComponent.CharacterTalk(Monster, "I am done for this turn!");
+                        ScriptComponent.CharacterTalk(character, "I am done for this turn!");
                     }
                     else if (random == 1)
                     {
-                        ScriptComponent.CharacterTalk(Monster, "I can do only 1 action per turn!");
+                        ScriptComponent.CharacterTalk(character, "I can do only 1 action per turn!");
                     }
                     else if (random == 2)
                     {
-                        ScriptComponent.CharacterTalk(Monster, "I used my action for this turn!");
+                        ScriptComponent.CharacterTalk(character, "I used my action for this turn!");
                     }
                     else if (random == 3)
                     {
-                        ScriptComponent.CharacterTalk(Monster, "Choose another character to play!");
+                        ScriptComponent.CharacterTalk(character, "Choose another character to play!");
                     }
                 }
                 else
                 {
-                    AppSupportFunctions.PerformActionOnTile(Monster, target, heroToChange, interaction);
-                    if (AppData.Session.LeaderHeroRef != Monster)
+                    AppSupportFunctions.PerformActionOnTile(character, target, destinationObject, interaction);
+                    if (AppData.Session.LeaderHeroRef != character)
                     {
                         AppData.Session.Score += 15;
                     }
                 }
             }
-			else if(!(Monster.Position == target && interaction == TileInteractionId.DoNothing)) //not cast healing spell
+			else if(!(character.Position == target && interaction == TileInteractionId.DoNothing)) //not cast healing spell
 			{
                 // Without the disarm item, only a complaint is shown and nothing is spent. Next(0,
                 // 3) gives 0 to 2.
-                if (interaction == TileInteractionId.DisarmTrap && detectTrapsHolder == null)
+                if (interaction == TileInteractionId.DisarmTrap && disarmTrapHolder == null)
                 {
                     int random = AppData.Session.Random.Next(0, 3);
                     if (random == 0)
                     {
-                        ScriptComponent.CharacterTalk(Monster, "I can't disarm traps!");
+                        ScriptComponent.CharacterTalk(character, "I can't disarm traps!");
                     }
                     else if (random == 1)
                     {
-                        ScriptComponent.CharacterTalk(Monster, "I don't have the skills for that!");
+                        ScriptComponent.CharacterTalk(character, "I don't have the skills for that!");
                     }
                     else if (random == 2)
                     {
-                        ScriptComponent.CharacterTalk(Monster, "I don't know anything about disarming traps!");
+                        ScriptComponent.CharacterTalk(character, "I don't know anything about disarming traps!");
                     }
                 }
                 else if (interaction == TileInteractionId.DisarmTrap)
                 {
                     // The disarm spell is cast on the clicked cell from wherever the character
                     // stands; the character does not walk there first.
-                    AppSupportFunctions.CastSpell(Monster, new GridCell[]{target}, detectTrapsHolder.Object.GetComponent<SpecialPowerComponent>(), detectTrapsHolder, true);
-                    if (AppData.Session.LeaderHeroRef != Monster)
+                    AppSupportFunctions.CastSpell(character, new GridCell[]{target}, disarmTrapHolder.Object.GetComponent<SpecialPowerComponent>(), disarmTrapHolder, true);
+                    if (AppData.Session.LeaderHeroRef != character)
                     {
                         AppData.Session.Score += 15;
                     }
                 }
 				//move action 
 				//then destination tile action for aligned tiles
-				else if(AppSupportFunctions.IsAbleToMove(Monster))	
+				else if(AppSupportFunctions.IsAbleToMove(character))	
 				{
 					//if desination tile is set and on same tle perform action on tile if it is not cast healing spell
-					if(Monster.Position == target)
+					if(character.Position == target)
 					{
 						// Clicking the cell the character already stands on does nothing.
 						return;
@@ -1450,70 +1450,70 @@ namespace DarkQuestSilverlight
 					{
 						// Walking is refused only when both the action and the move counters are
 						// used up.
-						if(Monster.ActionsRemaining <= 0 && Monster.MovesRemaining <= 0)
+						if(character.ActionsRemaining <= 0 && character.MovesRemaining <= 0)
 						{
 							AppData.Session.WrongHeroTryToActCounter++;
 							int random = AppHelpers.Random.Next(0, 4);
 							if (random == 0)
 							{
-								ScriptComponent.CharacterTalk(Monster, "I am done for this turn!");
+								ScriptComponent.CharacterTalk(character, "I am done for this turn!");
 							}
 							else if (random == 1)
 							{
-								ScriptComponent.CharacterTalk(Monster, "I can do only 1 action per turn!");
+								ScriptComponent.CharacterTalk(character, "I can do only 1 action per turn!");
 							}
 							else if (random == 2)
 							{
-								ScriptComponent.CharacterTalk(Monster, "I used my action for this turn!");
+								ScriptComponent.CharacterTalk(character, "I used my action for this turn!");
 							}
 							else if (random == 3)
 							{
-								ScriptComponent.CharacterTalk(Monster, "Choose another character to play!");
+								ScriptComponent.CharacterTalk(character, "Choose another character to play!");
 							}
 						}
 						else
 						{
 							//walkin in obstacle? no i cant
-							List<MapObject> tilesInArea = AppSupportFunctions.TilesAt(target, Monster.MapAreaRef);
+							List<MapObject> tilesInArea = AppSupportFunctions.TilesAt(target, character.MapAreaRef);
 							// The move is refused when the cell has no object list at all, or when
 							// it is an adjacent cell with an empty list. An empty cell further
 							// away still goes on to pathfinding.
-							if (tilesInArea == null || (tilesInArea.Count == 0 && AppSupportFunctions.AreCellsWithinMaxRange(target, Monster.Position, 1, false)))
+							if (tilesInArea == null || (tilesInArea.Count == 0 && AppSupportFunctions.AreCellsWithinMaxRange(target, character.Position, 1, false)))
 							{
-								App.Singleton.MainPage.GameControl.MapControl.PlayNewTextEffect(string.Format("You can't walk there!"), Monster.Position);
+								App.Singleton.MainPage.GameControl.MapControl.PlayNewTextEffect(string.Format("You can't walk there!"), character.Position);
 							}
 							else
 							{
                                 // Score is given as soon as the move is accepted, before any path
                                 // has been found.
-                                if (AppData.Session.LeaderHeroRef != Monster)
+                                if (AppData.Session.LeaderHeroRef != character)
                                 {
                                     AppData.Session.Score += 15;
                                 }
                                 //find path
-                                MapObject resultFindEnemy = AppSupportFunctions.FindEnemyInTile(Monster, target);
+                                MapObject enemyOnTarget = AppSupportFunctions.FindEnemyInTile(character, target);
                                 // When an enemy stands on the target, the candidates are its four
                                 // orthogonal neighbours that are not path-blocked. Otherwise the
                                 // only candidate is the target itself.
                                 List<GridCell> cellList = new List<GridCell>();
-								if(resultFindEnemy != null)
+								if(enemyOnTarget != null)
 								{
-									if(!AppSupportFunctions.IsTilePathBlocked(Monster.MapAreaRef, target + new GridCell(-1, 0) ))
+									if(!AppSupportFunctions.IsTilePathBlocked(character.MapAreaRef, target + new GridCell(-1, 0) ))
 									{
 										cellList.Add(target + new GridCell(-1, 0));
 									}
 
-									if(!AppSupportFunctions.IsTilePathBlocked(Monster.MapAreaRef, target + new GridCell(1, 0) ))
+									if(!AppSupportFunctions.IsTilePathBlocked(character.MapAreaRef, target + new GridCell(1, 0) ))
 									{
 										cellList.Add(target + new GridCell(1, 0));
 									}
 
-									if(!AppSupportFunctions.IsTilePathBlocked(Monster.MapAreaRef, target + new GridCell(0, 1) ))
+									if(!AppSupportFunctions.IsTilePathBlocked(character.MapAreaRef, target + new GridCell(0, 1) ))
 									{
 										cellList.Add(target + new GridCell(0, 1));
 									}
 
-									if(!AppSupportFunctions.IsTilePathBlocked(Monster.MapAreaRef, target + new GridCell(0, -1) ))
+									if(!AppSupportFunctions.IsTilePathBlocked(character.MapAreaRef, target + new GridCell(0, -1) ))
 									{
 										cellList.Add(target + new GridCell(0, -1));
 									}
@@ -1533,7 +1533,7 @@ namespace DarkQuestSilverlight
 									GridCell closestGridCell = new GridCell(0, 0);
 									for(int i = 0; i < cellList.Count; ++i)
 									{
-										float distanceNew = GridCell.Distance(cellList[i], Monster.Position);
+										float distanceNew = GridCell.Distance(cellList[i], character.Position);
 										if(distanceNew < distance)
 										{
 											closestGridCell = cellList[i];
@@ -1556,9 +1556,9 @@ namespace DarkQuestSilverlight
 									// The first candidate with a path that fits the remaining
 									// moves is used. The target is appended after the candidates,
 									// so for an empty target cell it is tried twice.
-									FunctionResultId aStarResult = AppSupportFunctions.FindAStarPathBetweenTiles(Monster.MapAreaRef,
-											Monster, cellListClosest[i], Monster.Position, false, 
-                                            Monster.MovesRemaining, false, true, ref pathNodes, false);
+									FunctionResultId aStarResult = AppSupportFunctions.FindAStarPathBetweenTiles(character.MapAreaRef,
+											character, cellListClosest[i], character.Position, false, 
+                                            character.MovesRemaining, false, true, ref pathNodes, false);
 									if(aStarResult == FunctionResultId.Succesfull)
 									{
                                         foundPath = true;
@@ -1569,9 +1569,8 @@ namespace DarkQuestSilverlight
                                 //if no path found try aligning to target and get a path to a cell near target
                                 if (foundPath == false)
                                 {
-                                    FunctionResultId aStarResult;
-                                    aStarResult = AppSupportFunctions.FindAStarPathBetweenTiles(Monster.MapAreaRef,
-                                               Monster, target, Monster.Position, false, Monster.MovesRemaining,
+                                    FunctionResultId aStarResult = AppSupportFunctions.FindAStarPathBetweenTiles(character.MapAreaRef,
+                                               character, target, character.Position, false, character.MovesRemaining,
                                                true, ref pathNodes, false);
 
                                     // The fallback search counts only if its first step,
@@ -1582,9 +1581,9 @@ namespace DarkQuestSilverlight
                                     GridCell pathEnd = new GridCell(0, 0);
                                     if (aStarResult == FunctionResultId.Succesfull)
                                     {
-                                        pathEnd = new GridCell(Monster.MapAreaRef.X + pathNodes[1].X, Monster.MapAreaRef.Y + pathNodes[1].Y);
+                                        pathEnd = new GridCell(character.MapAreaRef.X + pathNodes[1].X, character.MapAreaRef.Y + pathNodes[1].Y);
                                     }
-                                    if (aStarResult == FunctionResultId.Succesfull && !AppSupportFunctions.IsTilePathBlocked(Monster.MapAreaRef, pathEnd, false, true, Monster))
+                                    if (aStarResult == FunctionResultId.Succesfull && !AppSupportFunctions.IsTilePathBlocked(character.MapAreaRef, pathEnd, false, true, character))
                                     {
                                         foundPath = true;
                                     }
@@ -1597,7 +1596,7 @@ namespace DarkQuestSilverlight
 									// than one cell on the target is tried. The first reachable
 									// cell replaces target, so the path-end checks below compare
 									// against it. Single-cell objects get no try here.
-									List<MapObject> tiles = AppSupportFunctions.TilesAt(target, Monster.MapAreaRef);
+									List<MapObject> tiles = AppSupportFunctions.TilesAt(target, character.MapAreaRef);
 									if(tiles != null)
 									{
 										for(int i = 0; i < tiles.Count; ++i)
@@ -1608,9 +1607,9 @@ namespace DarkQuestSilverlight
                                                 {
                                                     for (int x = 0; x < tiles[i].Size.X; ++x)
                                                     {
-                                                        FunctionResultId aStarResult = AppSupportFunctions.FindAStarPathBetweenTiles(Monster.MapAreaRef,
-                                                            Monster, tiles[i].Position + new GridCell(x, y), Monster.Position, false,
-                                                            Monster.MovesRemaining, false, true, ref pathNodes, false);
+                                                        FunctionResultId aStarResult = AppSupportFunctions.FindAStarPathBetweenTiles(character.MapAreaRef,
+                                                            character, tiles[i].Position + new GridCell(x, y), character.Position, false,
+                                                            character.MovesRemaining, false, true, ref pathNodes, false);
                                                         if (aStarResult == FunctionResultId.Succesfull)
                                                         {
                                                             target = tiles[i].Position + new GridCell(x, y);
@@ -1635,30 +1634,28 @@ namespace DarkQuestSilverlight
 								{
                                     // pathEnd is the last node in map coordinates, the cell the
                                     // found path really reaches.
-                                    GridCell pathEnd = new GridCell(pathNodes[pathNodes.Count - 1].X + Monster.MapAreaRef.X, pathNodes[pathNodes.Count - 1].Y + Monster.MapAreaRef.Y);
+                                    GridCell pathEnd = new GridCell(pathNodes[pathNodes.Count - 1].X + character.MapAreaRef.X, pathNodes[pathNodes.Count - 1].Y + character.MapAreaRef.Y);
 
                                      //additional check - found good path, but is more moves than needed, can we avoid unnecessary additional move?
-                                     if (pathNodes.Count - 1 > Monster.MovesRemaining)
+                                     if (pathNodes.Count - 1 > character.MovesRemaining)
                                      {
                                          // pathNodes includes the start cell, so Count - 1 is the
                                          // number of steps. Example: 6 nodes are 5 steps; with 3
                                          // moves left the path cannot be finished this turn, so a
                                          // second search is tried.
                                          List<PathFinderNode> pathNodesNew = new List<PathFinderNode>();
-                                         FunctionResultId aStarResult;
-
-                                         aStarResult = AppSupportFunctions.FindAStarPathBetweenTiles(Monster.MapAreaRef,
-                                                         Monster, target, Monster.Position, false, Monster.MovesRemaining,
+                                         FunctionResultId aStarResult = AppSupportFunctions.FindAStarPathBetweenTiles(character.MapAreaRef,
+                                                         character, target, character.Position, false, character.MovesRemaining,
                                                          true, true, ref pathNodesNew, false);
 
                                          if (aStarResult == FunctionResultId.Succesfull)
                                          {
-                                             GridCell pathEndNew = new GridCell(pathNodesNew[pathNodesNew.Count - 1].X + Monster.MapAreaRef.X, pathNodesNew[pathNodesNew.Count - 1].Y + Monster.MapAreaRef.Y);
+                                             GridCell pathEndNew = new GridCell(pathNodesNew[pathNodesNew.Count - 1].X + character.MapAreaRef.X, pathNodesNew[pathNodesNew.Count - 1].Y + character.MapAreaRef.Y);
                                              float distOldToTarget = GridCell.Distance(pathEnd, target);
                                              float distNewToTarget = GridCell.Distance(pathEndNew, target);
 
                                              //accept offset path from target only if the final result would be a move shorter than a move
-                                             if (pathNodesNew.Count < Monster.MovesRemaining || distNewToTarget < distOldToTarget)
+                                             if (pathNodesNew.Count < character.MovesRemaining || distNewToTarget < distOldToTarget)
                                              {
                                                  // The new path replaces the old one if it has fewer
                                                  // nodes than the remaining moves, or if it ends
@@ -1679,7 +1676,7 @@ namespace DarkQuestSilverlight
 									// as the last waypoint and reads the interaction from it.
 									for(int i = 1; i < pathNodes.Count; ++i)
 									{
-                                        path.Add(new GridCell(pathNodes[i].X + Monster.MapAreaRef.X, pathNodes[i].Y + Monster.MapAreaRef.Y));
+                                        path.Add(new GridCell(pathNodes[i].X + character.MapAreaRef.X, pathNodes[i].Y + character.MapAreaRef.Y));
 									}
 									if(path[path.Count-1] != target)
 									{
@@ -1689,7 +1686,7 @@ namespace DarkQuestSilverlight
 									// LastPathHeroMoved keeps the start cell in front of the
 									// steps, so it holds one more cell than the movement path.
 									AppData.Session.Data.LastPathHeroMoved.Clear();
-									AppData.Session.Data.LastPathHeroMoved.Add(new GridCell(Monster.MapAreaRef.X + pathNodes[0].X, Monster.MapAreaRef.Y + pathNodes[0].Y));
+									AppData.Session.Data.LastPathHeroMoved.Add(new GridCell(character.MapAreaRef.X + pathNodes[0].X, character.MapAreaRef.Y + pathNodes[0].Y));
 									AppData.Session.Data.LastPathHeroMoved.AddRange(path);
 									// MoveHero picks the move up from waypoint 0 on the next
 									// update.
@@ -1708,7 +1705,7 @@ namespace DarkQuestSilverlight
                                 }
                                 else
 								{
-									ScriptComponent.CharacterTalk(Monster, "Can't move there, my path is blocked!");
+									ScriptComponent.CharacterTalk(character, "Can't move there, my path is blocked!");
 								}
 							}
 						}
@@ -1764,17 +1761,17 @@ namespace DarkQuestSilverlight
             }
 
             // Vision comes only from Character objects in teams HeroesA to HeroesD; characters of
-            // any other team give no sight. The list named monsters holds all of them.
+            // any other team give no sight. The list heroes holds all of them.
             List<MapObject> heroesA = AppHelpers.FindMapbojectInTeamAndType(mapArea, "HeroesA", MapObjectType.Character);
             List<MapObject> heroesB = AppHelpers.FindMapbojectInTeamAndType(mapArea, "HeroesB", MapObjectType.Character);
             List<MapObject> heroesC = AppHelpers.FindMapbojectInTeamAndType(mapArea, "HeroesC", MapObjectType.Character);
             List<MapObject> heroesD = AppHelpers.FindMapbojectInTeamAndType(mapArea, "HeroesD", MapObjectType.Character);
 
-            List<MapObject> monsters = new List<MapObject>();
-            monsters.AddRange(heroesA);
-            monsters.AddRange(heroesB);
-            monsters.AddRange(heroesC);
-            monsters.AddRange(heroesD);
+            List<MapObject> heroes = new List<MapObject>();
+            heroes.AddRange(heroesA);
+            heroes.AddRange(heroesB);
+            heroes.AddRange(heroesC);
+            heroes.AddRange(heroesD);
 
             // The three scratch arrays are static and shared by every call. They are reallocated
             // only when this area's tile count differs from the one they were sized for; otherwise
@@ -1817,12 +1814,12 @@ namespace DarkQuestSilverlight
             }
 
             //from all heroes, try to deduce what is visible
-            for(int i = 0; i < monsters.Count; ++i)
+            for(int i = 0; i < heroes.Count; ++i)
             {
 		        // The hero's own cell is marked directly because the ray loop never visits a ray's
 		        // start cell. rPos is relative to the area, and both flag arrays are indexed row *
 		        // Width + column.
-		        GridCell rPos = AppHelpers.GetRelativePosition(monsters[i]);
+		        GridCell rPos = AppHelpers.GetRelativePosition(heroes[i]);
 		        mapArea.TilesDiscovered[rPos.Y * mapArea.Width + rPos.X] = true;
 		        mapArea.TilesVisible[rPos.Y * mapArea.Width + rPos.X] = true;
 
@@ -1870,7 +1867,7 @@ namespace DarkQuestSilverlight
                         if(p1.Y < p2.Y) ystep = 1; else ystep = -1;
                         int xstep;
                         if(p1.X < p2.X) xstep = 1; else xstep = -1;
-                        int py, px;
+                        int column, row;
                         // The start cell is never visited by this loop; it is marked before the
                         // scan. If both points are the same cell, the loop does not run at all.
                         while(x1 != p2.X) //For each pixel or 'rotated' pixel, X1 to X2
@@ -1884,20 +1881,19 @@ namespace DarkQuestSilverlight
                             }
                             if(steep)
                             { 
-					            py = y2;
-					            px = x1;
+					            column = y2;
+					            row = x1;
                             }
                             else
                             { 
-					            py = x1;
-					            px = y2;
+					            column = x1;
+					            row = y2;
                             }
 						            
-                            // At this point px holds the row and py the column, so px * Width + py
-                            // is row * Width + column. That is the same layout used when the
+                            // At this point row * Width + column is the same layout used when the
                             // hero's own cell is marked, and it undoes the diagonal mirror applied
                             // to steep lines.
-                            int mapTilesIndex = (px * mapArea.Width + py);
+                            int mapTilesIndex = (row * mapArea.Width + column);
                             // A cell counts as new only if no earlier ray in this call or before
                             // had discovered it. The hero recorded is the one whose ray got there
                             // first; later rays see TilesDiscovered already set and leave the
@@ -1905,7 +1901,7 @@ namespace DarkQuestSilverlight
                             if(mapArea.TilesDiscovered[mapTilesIndex] == false)
 				            {
 					            computeVisNewTilesVisible[mapTilesIndex] = true;
-					            computeVisExploredBy[mapTilesIndex] = monsters[i];
+					            computeVisExploredBy[mapTilesIndex] = heroes[i];
 				            }
 
                             // This method only switches these flags on; nothing here turns
@@ -2009,15 +2005,15 @@ namespace DarkQuestSilverlight
         {
             variablesOutput = null;
             resultOutput = FunctionResultId.Unknown;
-            MapObject myObject = (MapObject)variablesInput.ObjectSlot1;
+            MapObject teleporter = (MapObject)variablesInput.ObjectSlot1;
 			// The linked object is looked up by name across the whole map and then unhidden. If it
 			// is not found, nothing happens.
-			MapObject linkedObject = AppHelpers.FindGlobalMapObjectWithName(myObject.MapAreaRef.MapRef, myObject.LinkToObject);
+			MapObject linkedObject = AppHelpers.FindGlobalMapObjectWithName(teleporter.MapAreaRef.MapRef, teleporter.LinkToObject);
 			if (linkedObject != null)
 			{
 				linkedObject.IsHidden = false;
 
-				List<MapObject> mapobjects = AppHelpers.FindMapbojectsOnTile(myObject.MapAreaRef, myObject.Position.X, myObject.Position.Y);
+				List<MapObject> mapobjects = AppHelpers.FindMapbojectsOnTile(teleporter.MapAreaRef, teleporter.Position.X, teleporter.Position.Y);
 				for (int i = 0; i < mapobjects.Count; ++i)
 				{
 					// Only Character objects of team "HeroesA" standing on the teleporter's cell
@@ -2690,7 +2686,7 @@ namespace DarkQuestSilverlight
                     {
                         string advPath = string.Empty;
                         string mapPath = string.Empty;
-                        string mapArea = string.Empty;
+                        string mapAreaId = string.Empty;
                         // Multiplayer always loads the same packaged adventure and keeps the
                         // heroes already in the session. Single player reads the adventure, map
                         // and area from the checkpoint.
@@ -2698,13 +2694,13 @@ namespace DarkQuestSilverlight
                         {
                              advPath = "OrcFortressAdventure.xml";
                              mapPath = "orcfortress";
-                             mapArea = string.Empty;
+                             mapAreaId = string.Empty;
                         }
                         else
                         {
                              advPath = AppData.Checkpoint.AdventureId;
                              mapPath = AppData.Checkpoint.MapId;
-                             mapArea = AppData.Checkpoint.MapAreaId;
+                             mapAreaId = AppData.Checkpoint.MapAreaId;
                         }
 
                         XmlData xmlAdventure = AppHelpers.LoadXmlFromPackagedContents("Content/Adventures/" + advPath);
@@ -2767,18 +2763,17 @@ namespace DarkQuestSilverlight
                         // An empty area id means the first area, and an id that matches no area
                         // also leaves the first area selected.
                         MapArea areaRef = map.Areas[0];
-                        if (mapArea == string.Empty)
+                        if (mapAreaId == string.Empty)
                         {
-                            mapArea = map.Areas[0].Id;
+                            mapAreaId = map.Areas[0].Id;
                         }
                         int heroIndex = 0;
 
                         for (int i = 0; i < map.Areas.Count; ++i)
                         {
-                            MapArea mapAreaRef = map.Areas[i];
-                            if (mapArea != null && map.Areas[i].Id == mapArea)
+                            if (mapAreaId != null && map.Areas[i].Id == mapAreaId)
                             {
-                                areaRef = mapAreaRef;
+                                areaRef = map.Areas[i];
                                 break;
                             }
                         }
@@ -3353,13 +3348,13 @@ namespace DarkQuestSilverlight
                         // faces defender i during slice i. Example: 3 defenders get about 0.367 s
                         // each.
                         float attackCycleTime = 1.1f; //it needs this time to be able to finish attack animation
-                        float attackCycleTimeTotal = attackCycleTime / AppData.Session.Data.Defenders.Count;
+                        float attackCycleTimePerDefender = attackCycleTime / AppData.Session.Data.Defenders.Count;
                         float elapsedInAttack = elapsedTimeStart - LastTimeStateChanged;
                         int xOffset = 0;
                         int yOffset = 0;
                         for (int i = 0; i < AppData.Session.Data.Defenders.Count; ++i)
                         {
-                            if (elapsedInAttack >= i * attackCycleTimeTotal && elapsedInAttack < (i + 1) * attackCycleTimeTotal)
+                            if (elapsedInAttack >= i * attackCycleTimePerDefender && elapsedInAttack < (i + 1) * attackCycleTimePerDefender)
                             {
                                 //switch attack target
                                 
@@ -3554,12 +3549,12 @@ namespace DarkQuestSilverlight
 					    // places. The drawn position is clamped at 1, but the step only ends at
 					    // 1.8. Example: at 10.5 the character arrives after about 0.095 s and the
 					    // step ends after about 0.171 s; at 6 these are 0.167 s and 0.3 s.
-					    float animation_length = 10.5f;
+					    float blendSpeed = 10.5f;
                         if (AppData.Session.Data.SwapCharacter != null)
 					    {
-						     animation_length = 6.0f;
+						     blendSpeed = 6.0f;
 					    }
-                        AppData.Session.Data.MovementAnimationBlend += elapsedTime * animation_length;
+                        AppData.Session.Data.MovementAnimationBlend += elapsedTime * blendSpeed;
 
 				        //animate the character from point A to P
                         float blendAmount = AppData.Session.Data.MovementAnimationBlend;
@@ -3578,13 +3573,13 @@ namespace DarkQuestSilverlight
                         // moving from SwapPosition to its new Position.
                         if (AppData.Session.Data.SwapCharacter != null)
 					    {
-						    float posXsl = AppHelpers.Lerp(AppData.Session.Data.SwapPosition.X,
+						    float swapPosX = AppHelpers.Lerp(AppData.Session.Data.SwapPosition.X,
 												    AppData.Session.Data.SwapCharacter.Position.X,
 												    blendAmount);
-						    float posYsl = AppHelpers.Lerp(AppData.Session.Data.SwapPosition.Y,
+						    float swapPosY = AppHelpers.Lerp(AppData.Session.Data.SwapPosition.Y,
 												    AppData.Session.Data.SwapCharacter.Position.Y,
 												    blendAmount);
-						    AppData.Session.Data.SwapCharacter.SetVisualPositionFromGridPosition(posXsl, posYsl);
+						    AppData.Session.Data.SwapCharacter.SetVisualPositionFromGridPosition(swapPosX, swapPosY);
 					    }
 
 				        //check if transition finished  
@@ -3656,12 +3651,12 @@ namespace DarkQuestSilverlight
                 case InGameStateId.MoveObjectAnimationBacktrack:
 					// The backtrack animation uses the same speeds but skips visibility. A hero
 					// goes back to MoveHeroBacktrack unless a trap triggers.
-					float animation_length2 = 10.5f;
+					float blendSpeed2 = 10.5f;
 					if (AppData.Session.Data.SwapCharacter != null)
 					{
-						animation_length2 = 6.0f;
+						blendSpeed2 = 6.0f;
 					}
-					AppData.Session.Data.MovementAnimationBlend += elapsedTime * animation_length2;
+					AppData.Session.Data.MovementAnimationBlend += elapsedTime * blendSpeed2;
 
 				    //animate the character from point A to P
                     float blendAmount2 = AppData.Session.Data.MovementAnimationBlend;
@@ -3731,10 +3726,10 @@ namespace DarkQuestSilverlight
 
                 case InGameStateId.MoveHeroAsGroupAnimation:
                     {
-                        float animationLength = 10.5f;
+                        float blendSpeed = 10.5f;
                         if (AppData.Session.Data.SwapCharacter != null)
                         {
-                            animationLength = 6.0f;
+                            blendSpeed = 6.0f;
                         }
                         // All heroes in the group animate together, and the group step ends as
                         // soon as any one hero's blend reaches 1.8.
@@ -3746,7 +3741,7 @@ namespace DarkQuestSilverlight
                             int waypointIndex = AppData.Session.Data.HeroesMovingThisTurn[j].WaypointIndex;
 
 
-                            AppData.Session.Data.HeroesMovingThisTurn[j].MovementAnimationBlend += elapsedTime * animationLength;
+                            AppData.Session.Data.HeroesMovingThisTurn[j].MovementAnimationBlend += elapsedTime * blendSpeed;
 
                             //animate the character from point A to P
                             float blendAmount = AppData.Session.Data.HeroesMovingThisTurn[j].MovementAnimationBlend;
@@ -3880,12 +3875,12 @@ namespace DarkQuestSilverlight
 
                         if (okToContinueMovement == true)
                         {
-                            ItemHolder detectTrapsHolder = null;
+                            ItemHolder disarmTrapHolder = null;
                             for (int i = 0; i < activeMapObjectRef.Items.Count; ++i)
                             {
                                 if (activeMapObjectRef.Items[i].Object.Id == "spellDisarmTrap")
                                 {
-                                    detectTrapsHolder = activeMapObjectRef.Items[i];
+                                    disarmTrapHolder = activeMapObjectRef.Items[i];
                                     break;
                                 }
                             }
@@ -3911,7 +3906,7 @@ namespace DarkQuestSilverlight
                                     AppSupportFunctions.CharacterHasMadeHisMove(activeMapObjectRef);
                                 } 
                             }
-                            else if (interactionId == TileInteractionId.DisarmTrap && detectTrapsHolder == null)
+                            else if (interactionId == TileInteractionId.DisarmTrap && disarmTrapHolder == null)
                             {
                                 // Without the disarm item, the hero complains and the action is
                                 // still spent. Next(0, 3) gives 0 to 2.
@@ -4394,11 +4389,11 @@ namespace DarkQuestSilverlight
                         {
 					        //find closest path
                             List<GridCell> cellList = new List<GridCell>();
-							List<MapObject> mapObjectList = new List<MapObject>();
+							List<MapObject> heroes = new List<MapObject>();
 							// FindBestSpotToAttackAHero fills two parallel lists: cellList[i] is
-							// an attack spot for mapObjectList[i]. The target changes to the hero
+							// an attack spot for heroes[i]. The target changes to the hero
 							// whose spot is reached first.
-							AppSupportFunctions.FindBestSpotToAttackAHero(monsterRef, cellList, mapObjectList);
+							AppSupportFunctions.FindBestSpotToAttackAHero(monsterRef, cellList, heroes);
 
                             FunctionResultId aStarResult;
 					        List<GridCell> path = null;
@@ -4418,7 +4413,7 @@ namespace DarkQuestSilverlight
                                     {
                                         path.Add(new GridCell(pathNodes[j].X + monsterRef.MapAreaRef.X, pathNodes[j].Y + monsterRef.MapAreaRef.Y));
                                     }
-									AppData.Session.Data.HeroToBeAttackedByMonster = mapObjectList[i];
+									AppData.Session.Data.HeroToBeAttackedByMonster = heroes[i];
 									foundFinalPath = true;
 									break;
 								}
