@@ -68,8 +68,8 @@ namespace CyroRix
                     float t = (elapsedTimeStart - TimeStarted) / interval;
                     // Clamped so the angle never passes Cycles*90, even when updates run late.
                     DarkQuestSilverlight.AppHelpers.Clamp(ref t, 0.0f, 1.0f);
-                    float totalCycleRad = DarkQuestSilverlight.AppHelpers.Lerp(0, Cycles * 90, t);
-                    LerpValue = (float)Math.Sin(DarkQuestSilverlight.AppHelpers.ToRadians(totalCycleRad));
+                    float totalCycleDegrees = DarkQuestSilverlight.AppHelpers.Lerp(0, Cycles * 90, t);
+                    LerpValue = (float)Math.Sin(DarkQuestSilverlight.AppHelpers.ToRadians(totalCycleDegrees));
                     // The animator goes Idle once the sine reaches 1, for example at t=1 with
                     // Cycles 1.
                     if (LerpValue >= 1.0f)

@@ -248,14 +248,14 @@ namespace CyroRix
                 // For example, Hp="10" splits to ["Hp", "10"]. Each entry needs a non-empty value,
                 // or indexing [1] throws. Names with no matching public field are ignored.
                 string[] nameValue = nameValuePair[a].Split(new char[] { '=', '"' }, StringSplitOptions.RemoveEmptyEntries);
-                string member = nameValue[0];
+                string name = nameValue[0];
                 string value = nameValue[1];
 
-                foreach (FieldInfo member2 in theFields)
+                foreach (FieldInfo field in theFields)
                 {
-                    if (member == member2.Name)
+                    if (name == field.Name)
                     {
-                        SetVariableFromField(member2, generalobject, value);
+                        SetVariableFromField(field, generalobject, value);
                     }
                 }
             }
@@ -303,14 +303,14 @@ namespace CyroRix
             {
                 // For example, "a, b,,c" becomes ["a", "b", "c"]. Only one leading space is
                 // removed from each item.
-                string[] sary = value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                for (int a = 0; a < sary.Length; a++)
+                string[] items = value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                for (int a = 0; a < items.Length; a++)
                 {
-                    if (sary[a][0] == ' ')
-                        sary[a] = sary[a].Substring(1, sary[a].Length - 1);
+                    if (items[a][0] == ' ')
+                        items[a] = items[a].Substring(1, items[a].Length - 1);
                 }
 
-                member.SetValue(theobject, sary);
+                member.SetValue(theobject, items);
             }
         }
 
@@ -330,7 +330,7 @@ namespace CyroRix
             // The element name is taken from T's name as returned by
             // AppHelpers.RemoveNamespaceFromString.
             string typeString = DarkQuestSilverlight.AppHelpers.RemoveNamespaceFromString(typeof(T).ToString());
-            return (T)(CreateGameObjectFromTemplate<T>(typeString, id));
+            return CreateGameObjectFromTemplate<T>(typeString, id);
         }
 
         /// <summary>

@@ -4,17 +4,15 @@ namespace XNAClient {
     using System.Text;
     using UnityEngine;
     using Color = UnityEngine.Color;
-    using Rectangle = UnityEngine.Rect;
-    using CustomFontReference = XNAClient.CustomFont;
     using Vector2 = DarkQuestSilverlight.Vector2;
 
     public sealed class CustomFont {
-        public static CustomFontReference Font;
-        public static CustomFontReference FontNoShadowItalic;
-        public static CustomFontReference FontNoShadow;
-        public static CustomFontReference FontItalic;
-        public static CustomFontReference FontUnderline;
-        public static CustomFontReference TextEffect;
+        public static CustomFont Font;
+        public static CustomFont FontNoShadowItalic;
+        public static CustomFont FontNoShadow;
+        public static CustomFont FontItalic;
+        public static CustomFont FontUnderline;
+        public static CustomFont TextEffect;
 
         private Texture2D Texture;
 
@@ -200,7 +198,7 @@ namespace XNAClient {
         /// </summary>
         /// <param name="text">The StringBuilder to measure.</param>
         public Vector2 MeasureString(StringBuilder text) {
-            Vector2 length = new Vector2(0.0f, 0.0f);
+            Vector2 size = new Vector2(0.0f, 0.0f);
 
             float X = 0;
             // Height starts at one line even for empty text, so "" measures as (0, space height ×
@@ -219,8 +217,8 @@ namespace XNAClient {
                     // row its characters come from.
                     Y += CharacterSizes[' '].Height * LineHeightFactor;
 
-                    if (length.X < X) {
-                        length.X = X;
+                    if (size.X < X) {
+                        size.X = X;
                     }
 
                     X = 0;
@@ -229,17 +227,17 @@ namespace XNAClient {
 
                     // Advance per character is Width × percent + flat. Example: width 8, percent
                     // 1.0, flat 2 gives 10 units, and "ab" at width 8 each measures 20.
-                    X += (float)(CharacterInfo.Width * CharacterWidthPercentSpaceFactor) + CharacterWidthFlatSpaceFactor;
+                    X += CharacterInfo.Width * CharacterWidthPercentSpaceFactor + CharacterWidthFlatSpaceFactor;
                 }
             }
 
-            if (length.X < X) {
-                length.X = X;
+            if (size.X < X) {
+                size.X = X;
             }
 
-            length.Y = Y;
+            size.Y = Y;
 
-            return length;
+            return size;
         }
 
         /// <summary>
@@ -304,7 +302,7 @@ namespace XNAClient {
 
                     // Unlike the quad size, the advance includes the spacing factors, so glyphs
                     // may overlap or spread apart while each glyph keeps its sheet size.
-                    X += ((float)(CharacterInfo.Width * CharacterWidthPercentSpaceFactor) + CharacterWidthFlatSpaceFactor) * scale;
+                    X += (CharacterInfo.Width * CharacterWidthPercentSpaceFactor + CharacterWidthFlatSpaceFactor) * scale;
 
                     Count += 4;
                 }

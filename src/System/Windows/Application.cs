@@ -37,8 +37,7 @@ namespace System.Windows
             // Keeps only the part after the last ';' and drops its first ten characters. For
             // example, "/Asm;component/Page.xaml" becomes "Page.xaml". A locator with no ';' is
             // returned unchanged.
-            String file = splitResourceLocator[splitResourceLocator.Length - 1].Remove(0, 10);
-            return file;
+            return splitResourceLocator[splitResourceLocator.Length - 1].Remove(0, 10);
         }
 
         /// <summary>
@@ -48,11 +47,11 @@ namespace System.Windows
         /// </summary>
         public static void LoadComponent(object component, Uri resourceLocator)
         {
-            String xFile = ConvertSilverlightToNormal(resourceLocator.OriginalString);
+            String xamlFile = ConvertSilverlightToNormal(resourceLocator.OriginalString);
             String xamlDirectory = String.Empty; 
             try
             {
-                XmlData data = Current.LoadXmlDataFromFileContents(xamlDirectory + xFile);
+                XmlData data = Current.LoadXmlDataFromFileContents(xamlDirectory + xamlFile);
                 for (int i = 0; i < data.Children.Count; i++)
                 {
                     Current.BuildXaml((UIElement)component, data.Children[i]);
@@ -87,26 +86,26 @@ namespace System.Windows
 
             if (IsMouseInside(element.ScreenCoordinates, x, y))
             {
-                UserControl c = element as UserControl;
-                Panel without = element as Panel;
+                UserControl userControl = element as UserControl;
+                Panel panel = element as Panel;
                 Border border = element as Border;
                 bool isHitVisible = true;
 
                 // A UserControl or Panel with no Background is transparent to hits, but its
                 // children are still searched.
-                if (c != null)
+                if (userControl != null)
                 {
-                    if (c.Background == null)
+                    if (userControl.Background == null)
                         isHitVisible = false;
                 }
-                if (without != null)
+                if (panel != null)
                 {
-                    if (without.Background == null)
+                    if (panel.Background == null)
                         isHitVisible = false;
                 }
-                if (without != null)
+                if (panel != null)
                 {
-                    if (without.Background == null)
+                    if (panel.Background == null)
                         isHitVisible = false;
                 }
                 // Depth grows even for an element without a background. Its children then still
@@ -119,15 +118,15 @@ namespace System.Windows
                     currentTopControl = element;
                     maxdepth = currentDepth;
                 }
-                if (c != null)
-                    if (c.Content != null)
-                        TraverseTopControl(c.Content, x, y, ref currentTopControl, currentDepth, ref maxdepth);
+                if (userControl != null)
+                    if (userControl.Content != null)
+                        TraverseTopControl(userControl.Content, x, y, ref currentTopControl, currentDepth, ref maxdepth);
                 if (border != null)
                     if (border.Child != null)
                         TraverseTopControl(border.Child, x, y, ref currentTopControl, currentDepth, ref maxdepth);
-                if (without != null)
-                    for (int i = 0; i < without.Children.Count; i++)
-                        TraverseTopControl(without.Children[i], x, y, ref currentTopControl, currentDepth, ref maxdepth);
+                if (panel != null)
+                    for (int i = 0; i < panel.Children.Count; i++)
+                        TraverseTopControl(panel.Children[i], x, y, ref currentTopControl, currentDepth, ref maxdepth);
             }
         }
 
@@ -146,13 +145,13 @@ namespace System.Windows
             {
                 // The maximum depth starts at 0, so the first hit-visible element at depth 1 or
                 // more qualifies.
-                int zeroDepth = 0;
-                TraverseTopControl(App.Singleton.MainPage.pauseGrid, x, y, ref topUIElement, 0, ref zeroDepth);
+                int maxDepth = 0;
+                TraverseTopControl(App.Singleton.MainPage.pauseGrid, x, y, ref topUIElement, 0, ref maxDepth);
             }
             else
             {
-                int zeroDepth = 0;
-                TraverseTopControl(RootVisual, x, y, ref topUIElement, 0, ref zeroDepth);
+                int maxDepth = 0;
+                TraverseTopControl(RootVisual, x, y, ref topUIElement, 0, ref maxDepth);
             }
 
             MouseButtonEventArgs e = new MouseButtonEventArgs();
@@ -442,9 +441,9 @@ namespace System.Windows
 
         void BuildXaml(UIElement parent, XmlData xml)
         {
-            UserControl parentControlCS = parent as UserControl;
-            Panel childrenControlCS = parent as Panel;
-            Border borderCS = parent as Border;
+            UserControl parentUserControl = parent as UserControl;
+            Panel parentPanel = parent as Panel;
+            Border parentBorder = parent as Border;
             String typeString = xml.Type;
             object instance = null;
             if (xml.IsProperty)
@@ -471,10 +470,10 @@ namespace System.Windows
             else 
             {
 
-                Type controlInstance = Type.GetType(typeString);
-                if (controlInstance != null)
+                Type controlType = Type.GetType(typeString);
+                if (controlType != null)
                 {
-                    instance = Activator.CreateInstance(controlInstance);
+                    instance = Activator.CreateInstance(controlType);
                     UIElement uiInstance = instance as UIElement;
                     if (uiInstance != null)
                     {
@@ -489,21 +488,21 @@ namespace System.Windows
                     // and their own children are not built.
                     if (inline != null)
                         if (parent.GetType() == typeof(TextBlock))
-                            ((TextBlock)(object)parent).Inlines.Add(inline);
+                            ((TextBlock)parent).Inlines.Add(inline);
 
                     if (inline == null)
                     {
-                        if (parentControlCS != null)
+                        if (parentUserControl != null)
                         {
-                            parentControlCS.Content = (UIElement)instance;
+                            parentUserControl.Content = (UIElement)instance;
                         }
-                        else if (childrenControlCS != null)
+                        else if (parentPanel != null)
                         {
-                            childrenControlCS.Children.Add((UIElement)instance);
+                            parentPanel.Children.Add((UIElement)instance);
                         }
-                        else if (borderCS != null)
+                        else if (parentBorder != null)
                         {
-                            borderCS.Child = (UIElement)instance;
+                            parentBorder.Child = (UIElement)instance;
                         }
                         for (int i = 0; i < xml.Children.Count; i++)
                         {
@@ -561,17 +560,17 @@ namespace System.Windows
                                 // Namespaces are tried in this order and the first type that
                                 // resolves wins. A name that exists in two namespaces therefore
                                 // always maps to the earlier one.
-                                String[] trySystems = new String[]{ "System.Windows." + reader.Name,
+                                String[] candidateTypeNames = new String[]{ "System.Windows." + reader.Name,
                     "System.Windows.Controls." + reader.Name , "System.Windows.Documents." + reader.Name, 
                 "System.Windows.Shapes." + reader.Name, "System.Windows.Media." + reader.Name,
             "System.Windows.Media.Effects." + reader.Name};
 
-                                for (int i = 0; i < trySystems.Length; i++)
+                                for (int i = 0; i < candidateTypeNames.Length; i++)
                                 {
-                                    Type controlType = Type.GetType(trySystems[i]);
+                                    Type controlType = Type.GetType(candidateTypeNames[i]);
                                     if (controlType != null)
                                     {
-                                        xmlData.Type = trySystems[i];
+                                        xmlData.Type = candidateTypeNames[i];
                                         break;
                                     }
                                 }
@@ -752,7 +751,7 @@ namespace System.Windows
                         if (sp.Children[i].Visibility == Visibility.Collapsed)
                             continue;
                         counter += sp.Children[i].Margin.Top * ScaleFactor * parentScale;
-                        if ((object)sp.Children[i] == (object)frameworkElement)
+                        if (sp.Children[i] == frameworkElement)
                         {
                             currentScreenCoordinates.Y += counter - sp.Children[i].Margin.Top * ScaleFactor * parentScale;
                         }
@@ -768,7 +767,7 @@ namespace System.Windows
                         if (sp.Children[i].Visibility == Visibility.Collapsed)
                             continue;
                         counter += sp.Children[i].Margin.Left * ScaleFactor * parentScale;
-                        if ((object)sp.Children[i] == (object)frameworkElement)
+                        if (sp.Children[i] == frameworkElement)
                         {
                             currentScreenCoordinates.X += counter - sp.Children[i].Margin.Left * ScaleFactor * parentScale;
                         }
@@ -837,16 +836,16 @@ namespace System.Windows
             if (tb != null)
             {
                 // Marks the text for rebuild when the displayed Text differs from the
-                // StringBuilder contents in nullness, length or any character.
-                if (tb.Text == null && tb.StringBuilder.Length != 0)
+                // FormatedText contents in nullness, length or any character.
+                if (tb.Text == null && tb.FormatedText.Length != 0)
                     tb.RequiresRebuild = true;
-                else if (tb.Text != null && tb.Text.Length != tb.StringBuilder.Length)
+                else if (tb.Text != null && tb.Text.Length != tb.FormatedText.Length)
                     tb.RequiresRebuild = true;
                 else if (tb.Text != null)
                 {
                     for (int i = 0; i < tb.Text.Length; i++)
                     {
-                        if (tb.Text[i] != tb.StringBuilder[i])
+                        if (tb.Text[i] != tb.FormatedText[i])
                         {
                             tb.RequiresRebuild = true;
                             break;
@@ -1019,13 +1018,13 @@ namespace System.Windows
                 {
                     if (screenWidth / screenHeight <= image.Source.PixelWidth / image.Source.PixelHeight)
                     {
-                        float ratioByY = (float)image.Source.PixelHeight / (float)image.Source.PixelWidth;
+                        float ratioByY = image.Source.PixelHeight / image.Source.PixelWidth;
                         float multiplierByY = screenWidth / screenHeight;
                         screenHeight *= ratioByY * multiplierByY;
                     }
                     else
                     {
-                        float ratioByX = (float)image.Source.PixelWidth / (float)image.Source.PixelHeight;
+                        float ratioByX = image.Source.PixelWidth / image.Source.PixelHeight;
                         float multiplierByX = screenHeight / screenWidth;
                         screenWidth *= ratioByX * multiplierByX;
                     }
@@ -1052,21 +1051,21 @@ namespace System.Windows
         private void AutoGrowShrinkParent(UIElement element, float newChildWidth, float newChildHeight)
         {
             FrameworkElement frameworkElement = element as FrameworkElement;
-            StackPanel parentCurrentStackPanel = element as StackPanel;
-            StackPanel currentPanel = element.Parent as StackPanel;
+            StackPanel stackPanel = element as StackPanel;
+            StackPanel outerStackPanel = element.Parent as StackPanel;
             if (frameworkElement.AutoWidth)
             {
                 // A horizontal stack panel adds each child's width because children sit side by
                 // side. Other containers keep the largest child. Height works the same way for
                 // vertical panels.
-                if (parentCurrentStackPanel != null && parentCurrentStackPanel.Orientation == Orientation.Horizontal)
+                if (stackPanel != null && stackPanel.Orientation == Orientation.Horizontal)
                     frameworkElement.ScreenCoordinates.Width += newChildWidth;
                 else if (frameworkElement.ScreenCoordinates.Width < newChildWidth)
                     frameworkElement.ScreenCoordinates.Width = newChildWidth;
             }
             if (frameworkElement.AutoHeight)
             {
-                if (parentCurrentStackPanel != null && parentCurrentStackPanel.Orientation == Orientation.Vertical)
+                if (stackPanel != null && stackPanel.Orientation == Orientation.Vertical)
                     frameworkElement.ScreenCoordinates.Height += newChildHeight;
                 else if (frameworkElement.ScreenCoordinates.Height < newChildHeight)
                     frameworkElement.ScreenCoordinates.Height = newChildHeight;
@@ -1085,10 +1084,10 @@ namespace System.Windows
             // When a vertical stack panel sits inside another stack panel, only the child's
             // contribution is passed up. The panel's whole height would double-count what has
             // already been added.
-            if (parentCurrentStackPanel != null && parentCurrentStackPanel.Orientation == Orientation.Vertical && currentPanel != null)
+            if (stackPanel != null && stackPanel.Orientation == Orientation.Vertical && outerStackPanel != null)
                 growH = newChildHeight;
 
-            if (parentCurrentStackPanel != null && parentCurrentStackPanel.Orientation == Orientation.Horizontal && currentPanel != null)
+            if (stackPanel != null && stackPanel.Orientation == Orientation.Horizontal && outerStackPanel != null)
                 growW = newChildWidth;
 
             if (element.Parent != null)

@@ -65,7 +65,7 @@ namespace System.Windows.Controls
             return color;
         }
 
-        public static UnityEngine.Color ToXnaColor(Color color)
+        public static UnityEngine.Color ToUnityColor(Color color)
         {
             return new UnityEngine.Color(color.R / 255f, color.G / 255f, color.B / 255f, color.A / 255f);
         }

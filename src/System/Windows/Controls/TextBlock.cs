@@ -17,7 +17,7 @@ namespace System.Windows.Controls
     public class TextBlock : FrameworkElement
     {
         public List<Inline> Inlines = new List<Inline>();
-        public StringBuilder StringBuilder = new StringBuilder();
+        public StringBuilder FormatedText = new StringBuilder();
         public float FontSize { get; set; }
         public TextWrapping TextWrapping { get; set; }
         public TextAlignment TextAlignment { get; set; }
@@ -49,7 +49,7 @@ namespace System.Windows.Controls
         /// Reused for every word to avoid per-word allocation. It is cleared at the start of each
         /// word.
         /// </summary>
-        private StringBuilder TempBuilder = new StringBuilder(10000);
+        private StringBuilder WordBuilder = new StringBuilder(10000);
 
         public TextBlock()
         {
@@ -117,26 +117,26 @@ namespace System.Windows.Controls
                 int markedLen = builder.Length;
                 {
                     int wordEnd = 0;
-                    TempBuilder.Remove(0, TempBuilder.Length);
+                    WordBuilder.Remove(0, WordBuilder.Length);
 
                     if (GetNextWord(text, i, ref wordEnd))
                     {
-                        TempBuilder.Append(text, i, wordEnd - i);
+                        WordBuilder.Append(text, i, wordEnd - i);
                         // Leaves i on the delimiter. The loop's i++ then moves past it, and the
                         // delimiter itself was already appended.
                         i = i + (wordEnd - i);
                         if (i < text.Length)
                         {
-                            TempBuilder.Append(text[wordEnd]);
+                            WordBuilder.Append(text[wordEnd]);
                         }
                     } else
                     {
-                        TempBuilder.Append(text, i, text.Length - i);
+                        WordBuilder.Append(text, i, text.Length - i);
                         i = i + (text.Length - i);
                     }
                 }
 
-                builder.Append(TempBuilder);
+                builder.Append(WordBuilder);
                 // Measures the whole accumulated text, not just this word, so width reflects the
                 // current last line as the measurer lays it out.
                 Vector2 textSize = Application.Current.GetTextSize(
@@ -152,7 +152,7 @@ namespace System.Windows.Controls
                     builder.Remove(markedLen, builder.Length - markedLen);
                     builder.Append('\r');
                     builder.Append('\n');
-                    builder.Append(TempBuilder);
+                    builder.Append(WordBuilder);
                     textSize = Application.Current.GetTextSize(
                                                 builder,
                                                 FontType,
@@ -259,7 +259,7 @@ namespace System.Windows.Controls
         }
 
         /// <summary>
-        /// Wraps the text into the shared StringBuilder field using the element's current screen
+        /// Wraps the text into FormatedText using the element's current screen
         /// width and height as bounds. It rebuilds only when that size changed or a rebuild was
         /// requested.
         /// </summary>
@@ -295,7 +295,7 @@ namespace System.Windows.Controls
             }
 
             // Cleared here because BuildText only appends.
-            StringBuilder.Remove(0, StringBuilder.Length);
+            FormatedText.Remove(0, FormatedText.Length);
 
             if (Inlines.Count > 0)
             {
@@ -304,24 +304,24 @@ namespace System.Windows.Controls
                     var r = Inlines[i] as Run;
                     if (r != null && r.Text != null && r.Text != string.Empty)
                     {
-                        BuildText(r.Text, StringBuilder, ScreenCoordinates.Width, ScreenCoordinates.Height, parentScale);
+                        BuildText(r.Text, FormatedText, ScreenCoordinates.Width, ScreenCoordinates.Height, parentScale);
                     }
                     var lb = Inlines[i] as System.Windows.Documents.LineBreak;
                     if (lb != null)
                     {
-                        StringBuilder.Append('\r');
-                        StringBuilder.Append('\n');
+                        FormatedText.Append('\r');
+                        FormatedText.Append('\n');
                     }
                 }
             } else
             {
                 if (Text != null)
                 {
-                    BuildText(Text, StringBuilder, ScreenCoordinates.Width, ScreenCoordinates.Height, parentScale);
+                    BuildText(Text, FormatedText, ScreenCoordinates.Width, ScreenCoordinates.Height, parentScale);
                 }
             }
 
-            Vector2 textSize = Application.Current.GetTextSize(StringBuilder,
+            Vector2 textSize = Application.Current.GetTextSize(FormatedText,
                                             FontType,
                                             isShadow,
                                             IsItalic,
