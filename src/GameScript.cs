@@ -107,18 +107,17 @@ public class GameScript : MonoBehaviour
             }
             else if (UnityEngine.Application.platform == RuntimePlatform.Android)
             {
-                float inches = 0;
                 var displayMetrics = new DisplayMetricsAndroid();
-                inches = displayMetrics.Inches;
+                float inches = displayMetrics.Inches;
 
                 // This is the screen diagonal in inches: the pixel diagonal divided by dots per
                 // inch. For example, 1920x1080 at 440 dpi gives about 5.0.
-                var ppi = (float)Math.Sqrt(Screen.width * Screen.width + Screen.height * Screen.height) / Screen.dpi;
+                var diagonalInches = (float)Math.Sqrt(Screen.width * Screen.width + Screen.height * Screen.height) / Screen.dpi;
 
                 // Android screens of 6 inches or more keep the current settings; smaller ones get
                 // phone settings.
                 if (inches >= 6.0 ||
-                    ppi >= 6.0)
+                    diagonalInches >= 6.0)
                 {
 
                 }
@@ -171,8 +170,7 @@ public class GameScript : MonoBehaviour
 		
         Application.Current = new System.Windows.Application();
         App.Singleton = new App();
-        var mainPage = App.Singleton.MainPage;
-		Application.Current.RootVisual = mainPage;
+		Application.Current.RootVisual = App.Singleton.MainPage;
 		
 		
 		SetScreenDimensions();
@@ -323,8 +321,7 @@ public class GameScript : MonoBehaviour
             }
             //Update the GameScreen
             AppFunctionsManager.Update(Time.deltaTime, Time.time);
-            var mainPage = ((DarkQuestSilverlight.MainPage)Application.Current.RootVisual);
-            mainPage.UpdateVisuals(Time.deltaTime, Time.time);
+            ((DarkQuestSilverlight.MainPage)Application.Current.RootVisual).UpdateVisuals(Time.deltaTime, Time.time);
             DarkQuestSilverlight.PresentatorFunctions.UpdatePresentationState(Time.deltaTime, Time.time);
 
             Application.Current.Transform(Screen.width, Screen.height);
@@ -367,8 +364,8 @@ public class GameScript : MonoBehaviour
         Application.Current.ScaleFactor = 1;
         // For example, a height of 640 gives ScaleFactor 0.889 and ScaleFactorReverse 1.125; a
         // height of 720 gives 1 and 1.
-        Application.Current.ScaleFactor = Application.Current.ScreenHeight / (float)720;
-        Application.Current.ScaleFactorReverse = 720 / (float)Application.Current.ScreenHeight;
+        Application.Current.ScaleFactor = Application.Current.ScreenHeight / 720f;
+        Application.Current.ScaleFactorReverse = 720 / Application.Current.ScreenHeight;
 
         if (hasChanged)
         {
@@ -387,12 +384,12 @@ public class GameScript : MonoBehaviour
     {
         
         // The logo is a square 90% of the screen height, centred.
-        var resizeTo = Screen.height * 0.9f;
+        var logoSize = Screen.height * 0.9f;
 		
-		float x = (Screen.width - resizeTo) / 2;
-        float y = (Screen.height - resizeTo) / 2;
+		float x = (Screen.width - logoSize) / 2;
+        float y = (Screen.height - logoSize) / 2;
 
-        DrawUserPrimitive(x, y, resizeTo, resizeTo, CompanyLogo, new UnityEngine.Color(1.0f, 1.0f, 1.0f, 1.0f), 0, UnityEngine.Vector2.zero, new UnityEngine.Vector4(0, 0, 1, 1), null, Screen.width, Screen.height, DefaultMaterial);
+        DrawUserPrimitive(x, y, logoSize, logoSize, CompanyLogo, new UnityEngine.Color(1.0f, 1.0f, 1.0f, 1.0f), 0, UnityEngine.Vector2.zero, new UnityEngine.Vector4(0, 0, 1, 1), null, Screen.width, Screen.height, DefaultMaterial);
     }
 	/// <summary>
 	/// Called after the camera renders. Every draw here is immediate-mode GL in pixel space, with
@@ -554,35 +551,35 @@ public class GameScript : MonoBehaviour
             HighlightMaterial.SetColor("_Color", new UnityEngine.Color(1.0f, 0.501960814f, 0.0f, 0.8823529f));
             HighlightMaterial.SetPass(0);
             GL.Begin(GL.QUADS);
-            MapobjectPresentator presentator = null;
+            MapobjectPresentator highlightedPresentator = null;
             for (int i = 0; i < presentators.Count; i++)
             {
-                presentator = presentators[i];
+                highlightedPresentator = presentators[i];
 
-                if (!presentator.Visible)
+                if (!highlightedPresentator.Visible)
                 {
                     continue;
                 }
-                if (presentator.Culled)
+                if (highlightedPresentator.Culled)
                 {
                     continue;
                 }
-                if (presentator.Opacity <= 0)
+                if (highlightedPresentator.Opacity <= 0)
                 {
                     continue;
                 }
-                if (!presentator.IsHighlighted)
+                if (!highlightedPresentator.IsHighlighted)
                 {
                     continue;
                 }
 
-                UnityEngine.Vector4 texCoords = new UnityEngine.Vector4(presentator.TexCoordX, presentator.TexCoordY, presentator.TexCoordZ, presentator.TexCoordW);
-                if (presentator.FlipX)
+                UnityEngine.Vector4 texCoords = new UnityEngine.Vector4(highlightedPresentator.TexCoordX, highlightedPresentator.TexCoordY, highlightedPresentator.TexCoordZ, highlightedPresentator.TexCoordW);
+                if (highlightedPresentator.FlipX)
                 {
                     texCoords.x = 1;
                     texCoords.z = 0;
                 }
-                if (presentator.FlipY)
+                if (highlightedPresentator.FlipY)
                 {
                     texCoords.y = 1;
                     texCoords.w = 0;
@@ -593,22 +590,22 @@ public class GameScript : MonoBehaviour
                 float HIGHLIGHT_SIZE_X = 2 * Application.Current.ScaleFactor;
                 float HIGHLIGHT_SIZE_Y = 2 * Application.Current.ScaleFactor;
 
-                var opacity = presentator.Opacity * presentator.HighlightedColor.A;
-                var xnaColor = new UnityEngine.Color(
-                        presentator.HighlightedColor.R / 255f,
-                        presentator.HighlightedColor.G / 255f,
-                        presentator.HighlightedColor.B / 255f,
+                var opacity = highlightedPresentator.Opacity * highlightedPresentator.HighlightedColor.A;
+                var unityColor = new UnityEngine.Color(
+                        highlightedPresentator.HighlightedColor.R / 255f,
+                        highlightedPresentator.HighlightedColor.G / 255f,
+                        highlightedPresentator.HighlightedColor.B / 255f,
                         opacity / 255f);
-                HighlightMaterial.SetColor("_Color", xnaColor);
+                HighlightMaterial.SetColor("_Color", unityColor);
                 DrawUserPrimitiveAtlas(
-                    presentator.X * Application.Current.ScaleFactor - HIGHLIGHT_SIZE_X + RenderMapScrollingTransformedX,
-                    presentator.Y * Application.Current.ScaleFactor - HIGHLIGHT_SIZE_X + RenderMapScrollingTransformedY,
-                    presentator.Width * Application.Current.ScaleFactor + HIGHLIGHT_SIZE_X * 2,
-                    presentator.Height * Application.Current.ScaleFactor + HIGHLIGHT_SIZE_Y * 2,
-                    (Texture2D)presentator.TextureRef,
-                    xnaColor,
-                    presentator.RotationAngle,
-                    new UnityEngine.Vector2(presentator.RotationCenterX, presentator.RotationCenterY),
+                    highlightedPresentator.X * Application.Current.ScaleFactor - HIGHLIGHT_SIZE_X + RenderMapScrollingTransformedX,
+                    highlightedPresentator.Y * Application.Current.ScaleFactor - HIGHLIGHT_SIZE_X + RenderMapScrollingTransformedY,
+                    highlightedPresentator.Width * Application.Current.ScaleFactor + HIGHLIGHT_SIZE_X * 2,
+                    highlightedPresentator.Height * Application.Current.ScaleFactor + HIGHLIGHT_SIZE_Y * 2,
+                    (Texture2D)highlightedPresentator.TextureRef,
+                    unityColor,
+                    highlightedPresentator.RotationAngle,
+                    new UnityEngine.Vector2(highlightedPresentator.RotationCenterX, highlightedPresentator.RotationCenterY),
                     texCoords,
                     null,
                     backBufferWidth, backBufferHeight, HighlightMaterial);
@@ -643,31 +640,31 @@ public class GameScript : MonoBehaviour
             }
         }
 
-        MapobjectPresentator presentator2 = null;
+        MapobjectPresentator presentator = null;
 		for(int i = 0; i < presentators.Count; i ++)
 		{
-            presentator2 = presentators[i];
+            presentator = presentators[i];
 
-            if (!presentator2.Visible)
+            if (!presentator.Visible)
             {
                 continue;
             }
-            if (presentator2.Culled)
+            if (presentator.Culled)
             {
                 continue;
             }
-            if (presentator2.Opacity <= 0)
+            if (presentator.Opacity <= 0)
             {
                 continue;
             }
 
-            UnityEngine.Vector4 texCoords = new UnityEngine.Vector4(presentator2.TexCoordX, presentator2.TexCoordY, presentator2.TexCoordZ, presentator2.TexCoordW);
-            if (presentator2.FlipX)
+            UnityEngine.Vector4 texCoords = new UnityEngine.Vector4(presentator.TexCoordX, presentator.TexCoordY, presentator.TexCoordZ, presentator.TexCoordW);
+            if (presentator.FlipX)
             {
                 texCoords.x = 1;
                 texCoords.z = 0;
             }
-            if (presentator2.FlipY)
+            if (presentator.FlipY)
             {
                 texCoords.y = 1;
                 texCoords.w = 0;
@@ -675,36 +672,36 @@ public class GameScript : MonoBehaviour
 
             // A non-batched highlight is drawn before the sprite so that the sprite covers its
             // centre.
-            if (presentator2.IsHighlighted &&
+            if (presentator.IsHighlighted &&
                 !alreadyDrewAtlas)
             {
                 float HIGHLIGHT_SIZE_X = 2 * Application.Current.ScaleFactor;
                 float HIGHLIGHT_SIZE_Y = 2 * Application.Current.ScaleFactor;
 
-                var opacity = presentator2.Opacity * presentator2.HighlightedColor.A;
-                var xnaColor = new UnityEngine.Color(
-                        presentator2.HighlightedColor.R / 255f, 
-                        presentator2.HighlightedColor.G / 255f,
-                        presentator2.HighlightedColor.B / 255f,
+                var opacity = presentator.Opacity * presentator.HighlightedColor.A;
+                var unityColor = new UnityEngine.Color(
+                        presentator.HighlightedColor.R / 255f, 
+                        presentator.HighlightedColor.G / 255f,
+                        presentator.HighlightedColor.B / 255f,
                         opacity / 255f);
-                HighlightMaterial.SetColor("_Color", xnaColor);
-				DrawUserPrimitive(presentator2.X * Application.Current.ScaleFactor - HIGHLIGHT_SIZE_X + RenderMapScrollingTransformedX, 
-                    presentator2.Y * Application.Current.ScaleFactor - HIGHLIGHT_SIZE_X + RenderMapScrollingTransformedY, 
-                    presentator2.Width * Application.Current.ScaleFactor + HIGHLIGHT_SIZE_X * 2, 
-                    presentator2.Height * Application.Current.ScaleFactor + HIGHLIGHT_SIZE_Y * 2, 
-                    (Texture2D)presentator2.TextureRef, 
-                    xnaColor, 
-                    presentator2.RotationAngle, 
-                    new UnityEngine.Vector2(presentator2.RotationCenterX, presentator2.RotationCenterY), 
+                HighlightMaterial.SetColor("_Color", unityColor);
+				DrawUserPrimitive(presentator.X * Application.Current.ScaleFactor - HIGHLIGHT_SIZE_X + RenderMapScrollingTransformedX, 
+                    presentator.Y * Application.Current.ScaleFactor - HIGHLIGHT_SIZE_X + RenderMapScrollingTransformedY, 
+                    presentator.Width * Application.Current.ScaleFactor + HIGHLIGHT_SIZE_X * 2, 
+                    presentator.Height * Application.Current.ScaleFactor + HIGHLIGHT_SIZE_Y * 2, 
+                    (Texture2D)presentator.TextureRef, 
+                    unityColor, 
+                    presentator.RotationAngle, 
+                    new UnityEngine.Vector2(presentator.RotationCenterX, presentator.RotationCenterY), 
                     texCoords, 
                     null, 
                     backBufferWidth, backBufferHeight, HighlightMaterial);
             }
 			// Vertex colour alpha is Opacity as given, while RGB is converted from 0-255.
-			DrawUserPrimitivePrecalculated(presentator2, (Texture2D)presentator2.TextureRef, 
-                new UnityEngine.Color(presentator2.Color.R / 255f, presentator2.Color.G / 255f, presentator2.Color.B / 255f, presentator2.Opacity), 
-                presentator2.RotationAngle, 
-                new UnityEngine.Vector2(presentator2.RotationCenterX, presentator2.RotationCenterY), 
+			DrawUserPrimitivePrecalculated(presentator, (Texture2D)presentator.TextureRef, 
+                new UnityEngine.Color(presentator.Color.R / 255f, presentator.Color.G / 255f, presentator.Color.B / 255f, presentator.Opacity), 
+                presentator.RotationAngle, 
+                new UnityEngine.Vector2(presentator.RotationCenterX, presentator.RotationCenterY), 
                 texCoords, null, 
                 backBufferWidth, backBufferHeight, alreadyDrewAtlas);
 		}
@@ -804,74 +801,74 @@ public class GameScript : MonoBehaviour
         var backBufferHeight = Screen.height;
         // Marker elements in the map control are matched by reference to draw their map layer in
         // tree order, which sets the layering.
-        if ((object)element == mapControl.EditLayer)
+        if (element == mapControl.EditLayer)
         {
             DrawLayer(MapLayerId.Edit, mapControl.QuadTreePresentation, null);
         }
-        if ((object)element == mapControl.EffectsLayer)
+        if (element == mapControl.EffectsLayer)
         {
             DrawLayer(MapLayerId.Effects, mapControl.QuadTreePresentation, null);
         }
-        if ((object)element == mapControl.FloorAtlasLayer)
+        if (element == mapControl.FloorAtlasLayer)
         {
             DrawLayer(MapLayerId.FloorAtlas, mapControl.QuadTreePresentation, null);
         }
-        if ((object)element == mapControl.FloorLayer)
+        if (element == mapControl.FloorLayer)
         {
             DrawLayer(MapLayerId.Floor, mapControl.QuadTreePresentation, null);
         }
-        if ((object)element == mapControl.MovementOverlayCanvas)
+        if (element == mapControl.MovementOverlayCanvas)
         {
             DrawLayer(MapLayerId.MovementOverlayCanvas, null, QuadTreePresentationList.MovementOverlayLayer);
             DrawLayer(MapLayerId.SpellOverlayCanvas, null, QuadTreePresentationList.SpellOverlayLayer);
         }
-        if((object)element == mapControl.HealthbarLayer)
+        if(element == mapControl.HealthbarLayer)
         {
             DrawLayer(MapLayerId.Healthbars, mapControl.QuadTreePresentation, null);
         }
-        if ((object)element == mapControl.WallLayer)
+        if (element == mapControl.WallLayer)
         {
             DrawLayer(MapLayerId.Wall, mapControl.QuadTreePresentation, null);
         }
-        if ((object)element == mapControl.GroundDebrisLayer)
+        if (element == mapControl.GroundDebrisLayer)
         {
             DrawLayer(MapLayerId.GroundDebris, mapControl.QuadTreePresentation, null);
         }
-        if ((object)element == mapControl.SpecialLayer)
+        if (element == mapControl.SpecialLayer)
         {
             DrawLayer(MapLayerId.Special, mapControl.QuadTreePresentation, null);
         }
-		if((object)element == mapControl.SpecialAfterUnits)
+		if(element == mapControl.SpecialAfterUnits)
 		{
 			DrawLayer(MapLayerId.SpecialAfterUnits, mapControl.QuadTreePresentation, null);
 		}
-		if((object)element == mapControl.SpecialBeforeUnits)
+		if(element == mapControl.SpecialBeforeUnits)
 		{
 			DrawLayer(MapLayerId.SpecialBeforeUnits, mapControl.QuadTreePresentation, null);
 		}
-        if ((object)element == mapControl.UnitsLayer)
+        if (element == mapControl.UnitsLayer)
         {
             DrawLayer(MapLayerId.Units, mapControl.QuadTreePresentation, null);
         }
-        if ((object)element == mapControl.LootLayer)
+        if (element == mapControl.LootLayer)
         {
             DrawLayer(MapLayerId.Loot, mapControl.QuadTreePresentation, null);
         }
-        if ((object)element == mapControl.LootGoldLayer)
+        if (element == mapControl.LootGoldLayer)
         {
             DrawLayer(MapLayerId.LootGold, mapControl.QuadTreePresentation, null);
         }
-        if ((object)element == mapControl.WeaponsLayer)
+        if (element == mapControl.WeaponsLayer)
         {
             DrawLayer(MapLayerId.Weapons, mapControl.QuadTreePresentation, null);
         }
-        if ((object)element == mapControl.ShieldsLayer)
+        if (element == mapControl.ShieldsLayer)
         {
             DrawLayer(MapLayerId.Shields, mapControl.QuadTreePresentation, null);
         }
 
         // The fog layer draws only fog and has no children to visit.
-        if ((object)element == mapControl.FogLayer)
+        if (element == mapControl.FogLayer)
         {
             DrawFogofWar(Screen.width, Screen.height);
             return;
@@ -887,27 +884,27 @@ public class GameScript : MonoBehaviour
                 texture = WhiteTexture;
             }
 
-            var xnaColor = new UnityEngine.Color(1f, 1f, 1f, image.Opacity * parentAlpha);
+            var unityColor = new UnityEngine.Color(1f, 1f, 1f, image.Opacity * parentAlpha);
             
             if (image.IsHighlighted)
             {
                 float HIGHLIGHT_SIZE_X = 2 * Application.Current.ScaleFactor;
                 float HIGHLIGHT_SIZE_Y = 2 * Application.Current.ScaleFactor;
 
-                var opacity = image.Opacity * parentAlpha * (image.HighlightedColor.A / (float)255);
-                var xnaColorHighlight = new UnityEngine.Color(
+                var opacity = image.Opacity * parentAlpha * (image.HighlightedColor.A / 255f);
+                var unityHighlightColor = new UnityEngine.Color(
                         image.HighlightedColor.R / 255f,
                         image.HighlightedColor.G / 255f,
                         image.HighlightedColor.B / 255f, 
                         opacity);
-                HighlightMaterial.SetColor("_Color", xnaColorHighlight);
+                HighlightMaterial.SetColor("_Color", unityHighlightColor);
                 DrawUserPrimitive(
                     image.ScreenCoordinates.X - HIGHLIGHT_SIZE_X,
                     image.ScreenCoordinates.Y - HIGHLIGHT_SIZE_X,
                     image.ScreenCoordinates.Width + HIGHLIGHT_SIZE_X * 2,
                     image.ScreenCoordinates.Height + HIGHLIGHT_SIZE_Y * 2,
                     texture,
-                    xnaColorHighlight,
+                    unityHighlightColor,
                     image.RotationAngle,
                     new UnityEngine.Vector2(image.RotationCenterX, image.RotationCenterY),
                     new UnityEngine.Vector4(0, 0, 1, 1),
@@ -921,7 +918,7 @@ public class GameScript : MonoBehaviour
                    image.ScreenCoordinates.Width,
                    image.ScreenCoordinates.Height,
                    texture,
-                   xnaColor,
+                   unityColor,
                    image.RotationAngle,
                    new UnityEngine.Vector2(image.RotationCenterX, image.RotationCenterY),
                    new UnityEngine.Vector4(0, 0, 1, 1),
@@ -938,21 +935,21 @@ public class GameScript : MonoBehaviour
         }
         if (element is Panel)
         {
-            var psnel = element as Panel;
-            if (psnel.Background != null)
+            var panel = element as Panel;
+            if (panel.Background != null)
             {
-                DrawBackground(psnel.ScreenCoordinates, psnel.Background, psnel.Opacity * parentAlpha, 0.0f, UnityEngine.Vector2.zero, null);
+                DrawBackground(panel.ScreenCoordinates, panel.Background, panel.Opacity * parentAlpha, 0.0f, UnityEngine.Vector2.zero, null);
             }
 
             // Collapsed children are also filtered inside DrawElement; this check only saves the
             // call.
-            for (var i = 0; i < psnel.Children.Count; i++ )
+            for (var i = 0; i < panel.Children.Count; i++ )
             {
-                if (psnel.Children[i].Visibility == System.Windows.Visibility.Collapsed)
+                if (panel.Children[i].Visibility == System.Windows.Visibility.Collapsed)
                 {
                     continue;
                 }
-                DrawElement(psnel.Children[i], psnel.Opacity * parentAlpha);
+                DrawElement(panel.Children[i], panel.Opacity * parentAlpha);
             }
         }
         if(element is Border)
@@ -961,14 +958,14 @@ public class GameScript : MonoBehaviour
             if (border.BorderBrush != null &&
                 border.BorderBrush is SolidColorBrush)
             {
-                var xnaBorderBrush = border.BorderBrush as SolidColorBrush;
+                var borderBrush = border.BorderBrush as SolidColorBrush;
 
                 // The four edges are drawn as filled strips inside the element bounds: top, left,
                 // right, bottom. Corners are drawn twice.
-                DrawRectangle(border.ScreenCoordinates.X, border.ScreenCoordinates.Y, border.ScreenCoordinates.Width, border.BorderThickness.Top, xnaBorderBrush.Color, border.Opacity * parentAlpha);
-                DrawRectangle(border.ScreenCoordinates.X, border.ScreenCoordinates.Y, border.BorderThickness.Left, border.ScreenCoordinates.Height, xnaBorderBrush.Color, border.Opacity * parentAlpha);
-                DrawRectangle(border.ScreenCoordinates.X + border.ScreenCoordinates.Width - border.BorderThickness.Right, border.ScreenCoordinates.Y, border.BorderThickness.Right, border.ScreenCoordinates.Height, xnaBorderBrush.Color, border.Opacity * parentAlpha);
-                DrawRectangle(border.ScreenCoordinates.X, border.ScreenCoordinates.Y + border.ScreenCoordinates.Height - border.BorderThickness.Bottom, border.ScreenCoordinates.Width, border.BorderThickness.Bottom, xnaBorderBrush.Color, border.Opacity * parentAlpha);
+                DrawRectangle(border.ScreenCoordinates.X, border.ScreenCoordinates.Y, border.ScreenCoordinates.Width, border.BorderThickness.Top, borderBrush.Color, border.Opacity * parentAlpha);
+                DrawRectangle(border.ScreenCoordinates.X, border.ScreenCoordinates.Y, border.BorderThickness.Left, border.ScreenCoordinates.Height, borderBrush.Color, border.Opacity * parentAlpha);
+                DrawRectangle(border.ScreenCoordinates.X + border.ScreenCoordinates.Width - border.BorderThickness.Right, border.ScreenCoordinates.Y, border.BorderThickness.Right, border.ScreenCoordinates.Height, borderBrush.Color, border.Opacity * parentAlpha);
+                DrawRectangle(border.ScreenCoordinates.X, border.ScreenCoordinates.Y + border.ScreenCoordinates.Height - border.BorderThickness.Bottom, border.ScreenCoordinates.Width, border.BorderThickness.Bottom, borderBrush.Color, border.Opacity * parentAlpha);
             }
             if (border.Background != null)
             {
@@ -997,7 +994,7 @@ public class GameScript : MonoBehaviour
         {
 
             var textBlock = element as TextBlock;
-            DrawText(textBlock.ScreenCoordinates.X, textBlock.ScreenCoordinates.Y, textBlock.StringBuilder, textBlock.Foreground, textBlock.FormatedScale, textBlock.Opacity * parentAlpha, textBlock.FontType, textBlock.IsShadow, textBlock.IsItalic, textBlock.IsUnderline);
+            DrawText(textBlock.ScreenCoordinates.X, textBlock.ScreenCoordinates.Y, textBlock.FormatedText, textBlock.Foreground, textBlock.FormatedScale, textBlock.Opacity * parentAlpha, textBlock.FontType, textBlock.IsShadow, textBlock.IsItalic, textBlock.IsUnderline);
         }
 
         if(element is UserControl)
@@ -1031,8 +1028,8 @@ public class GameScript : MonoBehaviour
         System.Windows.Controls.Color color = System.Windows.Controls.Color.FromArgb(255, 255, 255, 255);
         if (brush is System.Windows.Controls.SolidColorBrush)
         {
-            var xnaBrush = brush as System.Windows.Controls.SolidColorBrush;
-            color = xnaBrush.Color;
+            var solidBrush = brush as System.Windows.Controls.SolidColorBrush;
+            color = solidBrush.Color;
         }
 
 
@@ -1042,19 +1039,19 @@ public class GameScript : MonoBehaviour
         float cropBottom = 1;
         if (brush is System.Windows.Controls.ImageBrush)
         {
-            var xnaBrush = brush as System.Windows.Controls.ImageBrush;
-            if (!DarkQuestSilverlight.PresentatorHelpers.TextureCache.TryGetValue(xnaBrush.ImageSource.UriSource.OriginalString, out texture))
+            var imageBrush = brush as System.Windows.Controls.ImageBrush;
+            if (!DarkQuestSilverlight.PresentatorHelpers.TextureCache.TryGetValue(imageBrush.ImageSource.UriSource.OriginalString, out texture))
             {
                 texture = WhiteTexture;
             }
             // Texture coordinates grow with the ratio of the element size to the texture size. For
             // example, a 200-pixel-wide element, a 100-pixel texture and offset 1 give 2..4. Fill
             // stretch resets them to 0..1.
-            cropLeft = xnaBrush.TileOffsetX * (coordinates.Width / (float)texture.width);
-            cropTop = xnaBrush.TileOffsetY * (coordinates.Height / (float)texture.height);
-            cropRight = (xnaBrush.TileOffsetX + 1) * (coordinates.Width / (float)texture.width);
-            cropBottom = (xnaBrush.TileOffsetY + 1) * (coordinates.Height / (float)texture.height);
-            if (xnaBrush.Stretch == System.Windows.Controls.Stretch.Fill)
+            cropLeft = imageBrush.TileOffsetX * (coordinates.Width / texture.width);
+            cropTop = imageBrush.TileOffsetY * (coordinates.Height / texture.height);
+            cropRight = (imageBrush.TileOffsetX + 1) * (coordinates.Width / texture.width);
+            cropBottom = (imageBrush.TileOffsetY + 1) * (coordinates.Height / texture.height);
+            if (imageBrush.Stretch == System.Windows.Controls.Stretch.Fill)
             {
                 cropLeft = 0;
                 cropTop = 0;
@@ -1063,26 +1060,26 @@ public class GameScript : MonoBehaviour
             }
         }
 
-        UnityEngine.Color xnaColor = new UnityEngine.Color(color.R / (float)255, color.G / (float)255, color.B / (float)255, alpha * (color.A / (float)255));
+        UnityEngine.Color unityColor = new UnityEngine.Color(color.R / 255f, color.G / 255f, color.B / 255f, alpha * (color.A / 255f));
         if (isHighlight)
         {
             float HIGHLIGHT_SIZE_X = 2;
             float HIGHLIGHT_SIZE_Y = 2;
 
-            UnityEngine.Color xnaHighlightColor = new UnityEngine.Color(
+            UnityEngine.Color unityHighlightColor = new UnityEngine.Color(
                 highlightColor.r,
                 highlightColor.g,
                 highlightColor.b,
-                xnaColor.a);
+                unityColor.a);
 
-            HighlightMaterial.SetColor("_Color", xnaHighlightColor);
+            HighlightMaterial.SetColor("_Color", unityHighlightColor);
             DrawUserPrimitive(
                coordinates.X - HIGHLIGHT_SIZE_X,
                coordinates.Y - HIGHLIGHT_SIZE_X,
                coordinates.Width + HIGHLIGHT_SIZE_X * 2,
                coordinates.Height + HIGHLIGHT_SIZE_Y * 2,
                texture,
-               xnaHighlightColor,
+               unityHighlightColor,
                rotation,
                rotationCenter,
                new UnityEngine.Vector4(cropLeft, cropTop, cropRight, cropBottom),
@@ -1095,7 +1092,7 @@ public class GameScript : MonoBehaviour
                coordinates.Width,
                coordinates.Height,
                texture,
-               xnaColor,
+               unityColor,
                rotation,
                rotationCenter,
                new UnityEngine.Vector4(cropLeft, cropTop, cropRight, cropBottom),
@@ -1104,14 +1101,14 @@ public class GameScript : MonoBehaviour
     }
 	void DrawRectangle(float x, float y, float width, float height, System.Windows.Controls.Color color, float alpha)
 	{
-        UnityEngine.Color xnaColor = new UnityEngine.Color(color.R / (float)255, color.G / (float)255, color.B / (float)255, alpha * (color.A / (float)255));
+        UnityEngine.Color unityColor = new UnityEngine.Color(color.R / 255f, color.G / 255f, color.B / 255f, alpha * (color.A / 255f));
         DrawUserPrimitive(
             x,
             y,
             width,
             height,
             WhiteTexture,
-            xnaColor,
+            unityColor,
             0,
             UnityEngine.Vector2.zero,
             new UnityEngine.Vector4(0, 0, 1, 1),
@@ -1120,8 +1117,7 @@ public class GameScript : MonoBehaviour
 	}
     public static UnityEngine.Color ToUnityColor(System.Windows.Controls.Color color)
     {
-        var toReturn = new UnityEngine.Color(color.R / (float)255f, color.G / (float)255f, color.B / (float)255f, color.A / (float)255f);
-        return toReturn;
+        return new UnityEngine.Color(color.R / 255f, color.G / 255f, color.B / 255f, color.A / 255f);
     }
 	
     /// <summary>
@@ -1131,19 +1127,19 @@ public class GameScript : MonoBehaviour
     private void DrawText(float x, float y, System.Text.StringBuilder text, System.Windows.Controls.Brush brush, float scale, float alpha,
         EngineFontType type, bool isShadow, bool isItalic, bool isUnderline)
     {
-        UnityEngine.Color xnaColor = new UnityEngine.Color(1f, 1f, 1f, 1f);
+        UnityEngine.Color unityColor = new UnityEngine.Color(1f, 1f, 1f, 1f);
         if (brush is System.Windows.Controls.SolidColorBrush)
         {
-            var xnaBrush = brush as System.Windows.Controls.SolidColorBrush;
-            xnaColor = ToUnityColor(xnaBrush.Color);
+            var solidBrush = brush as System.Windows.Controls.SolidColorBrush;
+            unityColor = ToUnityColor(solidBrush.Color);
         }
-        xnaColor = new UnityEngine.Color(xnaColor.r, xnaColor.g, xnaColor.b, 255 * (alpha * (xnaColor.a / 255)));
+        unityColor = new UnityEngine.Color(unityColor.r, unityColor.g, unityColor.b, 255 * (alpha * (unityColor.a / 255)));
 
         var font = System.Windows.Application.GetFont(type, isShadow, isItalic, isUnderline);
         font.DrawString(
             text,
             x, y,
-            xnaColor, scale);
+            unityColor, scale);
     }
 
     /// <summary>
@@ -1433,24 +1429,13 @@ public class GameScript : MonoBehaviour
     /// </summary>
     private void CreateFogOfWarVertices()
     {
-        float tileWidth = AppConstants.GridWidth;
-        float tileHeight = AppConstants.GridHeight;
-
         float tileScaleFactor = App.Singleton.MainPage.GameControl.MapControl.LayerContainer.Scale;
-
-        tileWidth *= tileScaleFactor;
-        tileHeight *= tileScaleFactor;
-        tileWidth *= Application.Current.ScaleFactor;
-        tileHeight *= Application.Current.ScaleFactor;
-
-        Vector4 texCoords = new Vector4(0, 0, 1, 1);
 
         // The 10 extra tiles are the 5-tile margin on each side. DrawFogofWar relies on the same
         // +10 and on the 5-tile offset.
         int areaWidth = (App.Singleton.MainPage.GameControl.MapControl.LastMapUpdated.Width + 10);
         int areaHeight = (App.Singleton.MainPage.GameControl.MapControl.LastMapUpdated.Height + 10);
         FogTileState = new FogTileStateId[areaWidth * areaHeight];
-        int widthDiv2 = App.Singleton.MainPage.GameControl.MapControl.LastMapUpdated.Width;
         // Vertices are filled row by row, so vertexId equals y * (areaWidth*2+1) + x.
         int vertexId = 0;
         FogVertices = new Vector3[(areaHeight * 2 + 1) * (areaWidth * 2 + 1)];
@@ -1535,8 +1520,6 @@ public class GameScript : MonoBehaviour
         var areaWidth = (App.Singleton.MainPage.GameControl.MapControl.LastMapUpdated.Width + 10);
         var areaHeight = (App.Singleton.MainPage.GameControl.MapControl.LastMapUpdated.Height + 10);
         var rowOffset = areaWidth * 2 + 1;
-        float screenWidth = areaWidth * AppConstants.GridWidth * Application.Current.ScaleFactor;
-        float screenHeight = areaHeight * AppConstants.GridHeight * Application.Current.ScaleFactor;
 
         // Only the map tiles themselves are updated, skipping the 5-tile margin. mapIndex converts
         // back to the map's own row-major index.
@@ -1668,8 +1651,6 @@ public class GameScript : MonoBehaviour
         midTopLeftPointOfMapX /= -AppConstants.GridWidth;
         midTopLeftPointOfMapY += RenderMapScrollingTransformedY * Application.Current.ScaleFactorReverse;
         midTopLeftPointOfMapY /= -AppConstants.GridHeight;
-        float midTopRightPointOfMapX = (AppConstants.GridWidth * (App.Singleton.MainPage.GameControl.MapControl.LastMapUpdated.Width + 5));
-        float midTopRightPointOfMapY = (AppConstants.GridHeight * (App.Singleton.MainPage.GameControl.MapControl.LastMapUpdated.Width + 5));
 
         // Number of whole tiles the screen spans, plus one for a partly visible tile. The range
         // below adds one more, then clamps to the area size.
@@ -1701,7 +1682,6 @@ public class GameScript : MonoBehaviour
         {
             for (int x = firstPossibleXTile; x < lastPossibleXTile; x++)
             {
-                int vertexId = y * areaWidth + x;
                 int vertex1 = y * 2 * rowOffset + x * 2;
                 int vertex2 = y * 2 * rowOffset + x * 2 + 1;
                 int vertex3 = (y * 2 + 1) * rowOffset + x * 2;
@@ -1785,9 +1765,9 @@ public class GameScript : MonoBehaviour
             FogMesh.uv = FogTextureCoordinates;
             // The index buffer is trimmed to this frame's count, because SetTriangles takes the
             // whole array.
-            int[] ants = new int[FogRenderIndexCount];
-            Array.Copy(FogRenderIndices, 0, ants, 0, FogRenderIndexCount);
-            FogMesh.SetTriangles(ants, 0);
+            int[] triangleIndices = new int[FogRenderIndexCount];
+            Array.Copy(FogRenderIndices, 0, triangleIndices, 0, FogRenderIndexCount);
+            FogMesh.SetTriangles(triangleIndices, 0);
             // DrawMeshNow draws immediately with the pass set above. The vertices are already in
             // pixel coordinates from GL.LoadPixelMatrix in OnPostRender.
             Graphics.DrawMeshNow(FogMesh, Camera.current.transform.position, Camera.current.transform.rotation, 0);
