@@ -48,14 +48,14 @@ namespace DarkQuestSilverlight
         {
             // The enter and leave events share one swap handler. Removing both keeps the two
             // colours in step.
-            element.MouseEnter -= RegisterForColorHighlightSwap;
-            element.MouseLeave -= RegisterForColorHighlightSwap;
+            element.MouseEnter -= SwapColorHighlight;
+            element.MouseLeave -= SwapColorHighlight;
         }
 
         public static void RegisterForColorHighlight(UIElement element)
         {
-            element.MouseEnter += RegisterForColorHighlightSwap;
-            element.MouseLeave += RegisterForColorHighlightSwap;
+            element.MouseEnter += SwapColorHighlight;
+            element.MouseLeave += SwapColorHighlight;
         }
 
         /// <summary>
@@ -74,8 +74,8 @@ namespace DarkQuestSilverlight
                     {
                         // Registering the same Border twice adds the handler twice. Each event
                         // would then swap two times, leaving the colour unchanged.
-                        childrenOwner.Children[i].MouseEnter += RegisterForColorHighlightSwap;
-                        childrenOwner.Children[i].MouseLeave += RegisterForColorHighlightSwap;
+                        childrenOwner.Children[i].MouseEnter += SwapColorHighlight;
+                        childrenOwner.Children[i].MouseLeave += SwapColorHighlight;
 
                         border.Tag = new SolidColorBrush(color);
                     }
@@ -84,7 +84,7 @@ namespace DarkQuestSilverlight
         }
 
         // used as both mouse enter and leave event, to swap colors between the way it was in the menu at the start and the desired color (stored in the tag)
-        private static void RegisterForColorHighlightSwap(object sender, MouseEventArgs e)
+        private static void SwapColorHighlight(object sender, MouseEventArgs e)
         {
             // Expects the sender to be a Border whose Tag holds a SolidColorBrush. Each enter or
             // leave flips Background and Tag, so the events must stay paired.
@@ -92,9 +92,8 @@ namespace DarkQuestSilverlight
             SolidColorBrush backupColor = border.Background as SolidColorBrush;
 
             // swap colors
-            SolidColorBrush highlightColor = backupColor;
             border.Background = border.Tag as SolidColorBrush;
-            border.Tag = highlightColor;
+            border.Tag = backupColor;
         }
 
         public static void RegisterForMouseClick(Panel childrenOwner, MouseButtonEventHandler handler)
@@ -143,16 +142,16 @@ namespace DarkQuestSilverlight
 
         public static void RegisterForUnderlineMouse(TextBlock textBlock)
         {
-            textBlock.MouseEnter += NoUnderlineMouseEnterTextblock;
-            textBlock.MouseLeave += UnderlineMouseLeaveTextblock;
+            textBlock.MouseEnter += UnderlineMouseEnterTextblock;
+            textBlock.MouseLeave += NoUnderlineMouseLeaveTextblock;
         }
 
-        public static void UnderlineMouseLeaveTextblock(object sender, MouseEventArgs e)
+        public static void NoUnderlineMouseLeaveTextblock(object sender, MouseEventArgs e)
         {
             (sender as TextBlock).TextDecorations = null;
         }
 
-        public static void NoUnderlineMouseEnterTextblock(object sender, MouseEventArgs e)
+        public static void UnderlineMouseEnterTextblock(object sender, MouseEventArgs e)
         {
             (sender as TextBlock).TextDecorations = TextDecorations.Underline;
         }

@@ -45,10 +45,10 @@ namespace DarkQuestSilverlight
 
         public static string ResolveFullnameFromId(string id)
         {
-            XmlData temp = AppData.Templates.FindTemplate("MapObject", id);
+            XmlData template = AppData.Templates.FindTemplate("MapObject", id);
             // Throws if no template matches the id. A missing Name or Class value is concatenated
             // as empty text.
-            return temp.GetValue("Name") + " the " + temp.GetValue("Class");
+            return template.GetValue("Name") + " the " + template.GetValue("Class");
         }
 
         public static Run AddInline(TextBlock textblock, string text, Brush brush)
@@ -65,33 +65,33 @@ namespace DarkQuestSilverlight
         {
             try
             {
-                string fin = path.Remove(0, 3);
-                fin = fin.Remove(fin.Length - 4); //Remove .png
+                string resourcePath = path.Remove(0, 3);
+                resourcePath = resourcePath.Remove(resourcePath.Length - 4); //Remove .png
 
-                fin = fin.Replace('\\', '/');
+                resourcePath = resourcePath.Replace('\\', '/');
 
                 // The very-low-res setting takes precedence over low-res. Only the first matching
                 // folder, Images or Icons, is redirected.
                 if (AppConstants.UseVeryLowResResources)
                 {
-                    if (fin.Contains("Content/Images/"))
+                    if (resourcePath.Contains("Content/Images/"))
                     {
-                        fin = fin.Replace("Content/Images/", "Content/ImagesVeryLowRes/");
+                        resourcePath = resourcePath.Replace("Content/Images/", "Content/ImagesVeryLowRes/");
                     }
-                    else if(fin.Contains("Content/Icons/"))
+                    else if(resourcePath.Contains("Content/Icons/"))
                     {
-                        fin = fin.Replace("Content/Icons/", "Content/IconsVeryLowRes/");
+                        resourcePath = resourcePath.Replace("Content/Icons/", "Content/IconsVeryLowRes/");
                     }
                 }
                 else if (AppConstants.UseLowResResources)
                 {
-                    if (fin.Contains("Content/Images/"))
+                    if (resourcePath.Contains("Content/Images/"))
                     {
-                        fin = fin.Replace("Content/Images/", "Content/ImagesLowRes/");
+                        resourcePath = resourcePath.Replace("Content/Images/", "Content/ImagesLowRes/");
                     }
-                    else if (fin.Contains("Content/Icons/"))
+                    else if (resourcePath.Contains("Content/Icons/"))
                     {
-                        fin = fin.Replace("Content/Icons/", "Content/IconsLowRes/");
+                        resourcePath = resourcePath.Replace("Content/Icons/", "Content/IconsLowRes/");
                     }
                 }
                 Texture2D texture;
@@ -99,7 +99,7 @@ namespace DarkQuestSilverlight
                 // without retrying.
                 if(!TextureCache.TryGetValue(path, out texture))
                 {
-                    texture = Resources.Load(fin) as Texture2D;
+                    texture = Resources.Load(resourcePath) as Texture2D;
                     TextureCache.Add(path, texture);
                 }
 
@@ -182,49 +182,49 @@ namespace DarkQuestSilverlight
         {
             try
             {
-                BitmapImage temp = new BitmapImage();
-                temp.CreateOptions = BitmapCreateOptions.None;
-                temp.UriSource = new Uri(path, UriKind.RelativeOrAbsolute);
+                BitmapImage bitmap = new BitmapImage();
+                bitmap.CreateOptions = BitmapCreateOptions.None;
+                bitmap.UriSource = new Uri(path, UriKind.RelativeOrAbsolute);
 
                 
-                string fin = path.Remove(0, 3);
-                fin = fin.Remove(fin.Length - 4); //Remove .png
+                string resourcePath = path.Remove(0, 3);
+                resourcePath = resourcePath.Remove(resourcePath.Length - 4); //Remove .png
 
-                fin = fin.Replace('\\', '/');
+                resourcePath = resourcePath.Replace('\\', '/');
 
                 if (AppConstants.UseVeryLowResResources)
                 {
-                    if (fin.Contains("Content/Images/"))
+                    if (resourcePath.Contains("Content/Images/"))
                     {
-                        fin = fin.Replace("Content/Images/", "Content/ImagesVeryLowRes/");
+                        resourcePath = resourcePath.Replace("Content/Images/", "Content/ImagesVeryLowRes/");
                     }
-                    else if (fin.Contains("Content/Icons/"))
+                    else if (resourcePath.Contains("Content/Icons/"))
                     {
-                        fin = fin.Replace("Content/Icons/", "Content/IconsVeryLowRes/");
+                        resourcePath = resourcePath.Replace("Content/Icons/", "Content/IconsVeryLowRes/");
                     }
                 }
                 else if (AppConstants.UseLowResResources)
                 {
-                    if (fin.Contains("Content/Images/"))
+                    if (resourcePath.Contains("Content/Images/"))
                     {
-                        fin = fin.Replace("Content/Images/", "Content/ImagesLowRes/");
+                        resourcePath = resourcePath.Replace("Content/Images/", "Content/ImagesLowRes/");
                     }
-                    else if (fin.Contains("Content/Icons/"))
+                    else if (resourcePath.Contains("Content/Icons/"))
                     {
-                        fin = fin.Replace("Content/Icons/", "Content/IconsLowRes/");
+                        resourcePath = resourcePath.Replace("Content/Icons/", "Content/IconsLowRes/");
                     }
                 }
 
                 Texture2D texture;
                 if (!TextureCache.TryGetValue(path, out texture))
                 {
-                    texture = Resources.Load(fin) as Texture2D;
+                    texture = Resources.Load(resourcePath) as Texture2D;
                     TextureCache.Add(path, texture);
                 }
 
-                temp.PixelWidth = texture.width;
-                temp.PixelHeight = texture.height;
-                return temp;
+                bitmap.PixelWidth = texture.width;
+                bitmap.PixelHeight = texture.height;
+                return bitmap;
             }
             catch (System.Exception e)
             {

@@ -188,11 +188,11 @@ namespace DarkQuestSilverlight.Controls
 					startX += mapObject.Size.X * AppConstants.GridWidth * mapObject.DrawOffset.X;
 					startY += mapObject.Size.Y * AppConstants.GridHeight * mapObject.DrawOffset.Y;
 
-					float x2 = ((mapObject.VisualPosition.X - startX) + mapObject.PixelOffset.X);
-					float y2 = ((mapObject.VisualPosition.Y - startY) + mapObject.PixelOffset.Y);
+					float drawX = ((mapObject.VisualPosition.X - startX) + mapObject.PixelOffset.X);
+					float drawY = ((mapObject.VisualPosition.Y - startY) + mapObject.PixelOffset.Y);
 
-					presentator.X = x2;
-					presentator.Y = y2;
+					presentator.X = drawX;
+					presentator.Y = drawY;
 					presentator.RotationAngle = mapObject.RenderAngle;
 					presentator.RotationCenterX = mapObject.RenderCenter.X;
 					presentator.RotationCenterY = mapObject.RenderCenter.Y;
@@ -416,21 +416,21 @@ namespace DarkQuestSilverlight.Controls
 						// Do not even bother if this object is hidden. (Like an item in a chest.)
 						if (!mapObject.IsDead && !mapObject.IsHidden && !mapObject.IsExitedDungeon)
 						{
-							int tempIndex = 0;
+							int iconIndex = 0;
 
 							// Draw first action icons
 							if (mapObject.ActionsRemaining > 1)
 							{						
 								for (int j = 0; j < mapObject.ActionsRemaining - 1; j++)
 								{
-									if (tempIndex >= mapObject.SpellIconPresentators.Length)
+									if (iconIndex >= mapObject.SpellIconPresentators.Length)
 									{
 										break;
 									}
 
-									mapObject.SpellIconPresentators[tempIndex].TextureRef = PresentatorHelpers.LoadTexture("../Content/Icons/heroism potio.png");
-									mapObject.SpellIconPresentators[tempIndex].Visible = true;
-									tempIndex++;
+									mapObject.SpellIconPresentators[iconIndex].TextureRef = PresentatorHelpers.LoadTexture("../Content/Icons/heroism potio.png");
+									mapObject.SpellIconPresentators[iconIndex].Visible = true;
+									iconIndex++;
 								}
 							}
 
@@ -439,35 +439,35 @@ namespace DarkQuestSilverlight.Controls
 							{
 								for (int j = 0; j < mapObject.BlockMagicCharges; j++)
 								{
-									if (tempIndex >= mapObject.SpellIconPresentators.Length)
+									if (iconIndex >= mapObject.SpellIconPresentators.Length)
 									{
 										break;
 									}
 
-									mapObject.SpellIconPresentators[tempIndex].TextureRef = PresentatorHelpers.LoadTexture("../Content/Icons/PotionInvulnerable.png");
-									mapObject.SpellIconPresentators[tempIndex].Visible = true;
-									tempIndex++;
+									mapObject.SpellIconPresentators[iconIndex].TextureRef = PresentatorHelpers.LoadTexture("../Content/Icons/PotionInvulnerable.png");
+									mapObject.SpellIconPresentators[iconIndex].Visible = true;
+									iconIndex++;
 								}
 							}
 
 							// Skip spell icons beyond possible ones - less are enabled this round.
-							if (mapObject.IsBlindedThisTurn && tempIndex < mapObject.SpellIconPresentators.Length)
+							if (mapObject.IsBlindedThisTurn && iconIndex < mapObject.SpellIconPresentators.Length)
 							{
-								mapObject.SpellIconPresentators[tempIndex].TextureRef = PresentatorHelpers.LoadTexture("../Content/Icons/blind.png");
-								mapObject.SpellIconPresentators[tempIndex].Visible = true;
-								tempIndex++;
+								mapObject.SpellIconPresentators[iconIndex].TextureRef = PresentatorHelpers.LoadTexture("../Content/Icons/blind.png");
+								mapObject.SpellIconPresentators[iconIndex].Visible = true;
+								iconIndex++;
 							}
-							if (mapObject.IsCharmedThisTurn && tempIndex < mapObject.SpellIconPresentators.Length)
+							if (mapObject.IsCharmedThisTurn && iconIndex < mapObject.SpellIconPresentators.Length)
 							{
-								mapObject.SpellIconPresentators[tempIndex].TextureRef = PresentatorHelpers.LoadTexture("../Content/Icons/charm.png");
-								mapObject.SpellIconPresentators[tempIndex].Visible = true;
-								tempIndex++;
+								mapObject.SpellIconPresentators[iconIndex].TextureRef = PresentatorHelpers.LoadTexture("../Content/Icons/charm.png");
+								mapObject.SpellIconPresentators[iconIndex].Visible = true;
+								iconIndex++;
 							}
-							if (mapObject.IsPowerUp && tempIndex < mapObject.SpellIconPresentators.Length)
+							if (mapObject.IsPowerUp && iconIndex < mapObject.SpellIconPresentators.Length)
 							{
-								mapObject.SpellIconPresentators[tempIndex].TextureRef = PresentatorHelpers.LoadTexture("../Content/Icons/Azkallors Gratitude.png");
-								mapObject.SpellIconPresentators[tempIndex].Visible = true;
-								tempIndex++;
+								mapObject.SpellIconPresentators[iconIndex].TextureRef = PresentatorHelpers.LoadTexture("../Content/Icons/Azkallors Gratitude.png");
+								mapObject.SpellIconPresentators[iconIndex].Visible = true;
+								iconIndex++;
 							}
 						}
 					}
@@ -503,10 +503,10 @@ namespace DarkQuestSilverlight.Controls
 
 						if (interfaceCanvas != null)
 						{
-							float formulaX = mapObject.VisualPosition.X + (mapObject.Size.X * AppConstants.GridWidth / 2);
-							float formulaY = mapObject.VisualPosition.Y;
-							Canvas.SetLeft(interfaceCanvas, formulaX - interfaceCanvas.Width / 2);
-							Canvas.SetTop(interfaceCanvas, formulaY - interfaceCanvas.Height);
+							float objectCentreX = mapObject.VisualPosition.X + (mapObject.Size.X * AppConstants.GridWidth / 2);
+							float objectTopY = mapObject.VisualPosition.Y;
+							Canvas.SetLeft(interfaceCanvas, objectCentreX - interfaceCanvas.Width / 2);
+							Canvas.SetTop(interfaceCanvas, objectTopY - interfaceCanvas.Height);
 
 							Border smallDialogRoot = ((Border)interfaceCanvas.Children[0]);
 							Border healthBarOutsideBorder = ((Border)interfaceCanvas.Children[1]);
@@ -618,8 +618,8 @@ namespace DarkQuestSilverlight.Controls
 							// Puts the 1-based column and row just before the last four
 							// characters, taken to be the file extension. For example, tile (0, 2)
 							// turns "wall.png" into "wall13.png".
-							string tempString = (mapObject.TileIndex.X + 1).ToString() + (mapObject.TileIndex.Y + 1);
-							src = src.Insert(src.Length - 4, tempString);
+							string tileSuffix = (mapObject.TileIndex.X + 1).ToString() + (mapObject.TileIndex.Y + 1);
+							src = src.Insert(src.Length - 4, tileSuffix);
 						}
 						presentator.TextureRef = PresentatorHelpers.LoadTexture(src);
 					}
@@ -669,8 +669,8 @@ namespace DarkQuestSilverlight.Controls
 						{
 							for (int k = 0; k < mapObject.Size.X; k++)
 							{
-								int tempSingleIndex = AppHelpers.GetSingleMapRelativeIndex(mapObject.Position + new GridCell(k, j), mapObject.MapAreaRef);
-								if (mapObject.MapAreaRef.TilesDiscovered[tempSingleIndex])
+								int cellIndex = AppHelpers.GetSingleMapRelativeIndex(mapObject.Position + new GridCell(k, j), mapObject.MapAreaRef);
+								if (mapObject.MapAreaRef.TilesDiscovered[cellIndex])
 								{
 									isVisible = true;
 								}
@@ -753,7 +753,7 @@ namespace DarkQuestSilverlight.Controls
 			MapObject mapObject = presentator.Tag as MapObject;
 			if (mapObject == null)
 			{
-				this.DrawLayers[16].Remove(presentator);
+				this.DrawLayers[(int)MapLayerId.Effects].Remove(presentator);
 			}
 			else
 			{
@@ -761,7 +761,7 @@ namespace DarkQuestSilverlight.Controls
 				if (mapObject.Layer == MapLayerId.Floor && mapObject.AtlasImage != null)
 				{
 
-					this.DrawLayers[1].Remove(presentator);
+					this.DrawLayers[(int)MapLayerId.FloorAtlas].Remove(presentator);
 				}
 				else
 				{
@@ -771,9 +771,9 @@ namespace DarkQuestSilverlight.Controls
 				// Also remove weapon/shields from their special layers.
 				if (mapObject.PrimaryShieldPresentator != null)
 				{
-					this.DrawLayers[14].Remove(mapObject.PrimaryShieldPresentator);
-					this.DrawLayers[15].Remove(mapObject.PrimaryWeaponPresentator);
-					this.DrawLayers[15].Remove(mapObject.PrimaryWeaponAttackPresentator);
+					this.DrawLayers[(int)MapLayerId.Shields].Remove(mapObject.PrimaryShieldPresentator);
+					this.DrawLayers[(int)MapLayerId.Weapons].Remove(mapObject.PrimaryWeaponPresentator);
+					this.DrawLayers[(int)MapLayerId.Weapons].Remove(mapObject.PrimaryWeaponAttackPresentator);
 				}
 
 				// Also remove spell icons
@@ -781,7 +781,7 @@ namespace DarkQuestSilverlight.Controls
 				{
 					for (int i = 0; i < mapObject.SpellIconPresentators.Length; i++)
 					{
-						this.DrawLayers[16].Remove(mapObject.SpellIconPresentators[i]);
+						this.DrawLayers[(int)MapLayerId.Effects].Remove(mapObject.SpellIconPresentators[i]);
 					}
 				}
 				// Also remove health bars
@@ -789,7 +789,7 @@ namespace DarkQuestSilverlight.Controls
 				{
 					for (int i = 0; i < mapObject.HealthBarPresentators.Length; i++)
 					{
-						this.DrawLayers[17].Remove(mapObject.HealthBarPresentators[i]);
+						this.DrawLayers[(int)MapLayerId.Healthbars].Remove(mapObject.HealthBarPresentators[i]);
 					}
 				}
 			}
@@ -816,8 +816,8 @@ namespace DarkQuestSilverlight.Controls
 			// Handle projectiles as a special case.
 			if (mapObject == null)
 			{
-				this.DrawLayers[16].Add(presentator);
-				presentator.DrawLayerRef = this.DrawLayers[16];
+				this.DrawLayers[(int)MapLayerId.Effects].Add(presentator);
+				presentator.DrawLayerRef = this.DrawLayers[(int)MapLayerId.Effects];
 				return;
 			}
 
@@ -871,7 +871,7 @@ namespace DarkQuestSilverlight.Controls
 				// Draw Atlas is where tilesets are put (which improves performance)
 				if (mapObject.Layer == MapLayerId.Floor && mapObject.AtlasImage != null)
 				{
-					presentator.DrawLayerRef = this.DrawLayers[1];
+					presentator.DrawLayerRef = this.DrawLayers[(int)MapLayerId.FloorAtlas];
 				
 				}
 				else
@@ -884,12 +884,12 @@ namespace DarkQuestSilverlight.Controls
 				// Also add weapon/shields in their special layers.
 				if (mapObject.PrimaryShieldPresentator != null)
 				{
-					this.DrawLayers[14].Add(mapObject.PrimaryShieldPresentator);
-					this.DrawLayers[15].Add(mapObject.PrimaryWeaponPresentator);
-					this.DrawLayers[15].Add(mapObject.PrimaryWeaponAttackPresentator);
-					mapObject.PrimaryShieldPresentator.DrawLayerRef = this.DrawLayers[14];
-					mapObject.PrimaryWeaponPresentator.DrawLayerRef = this.DrawLayers[15];
-					mapObject.PrimaryWeaponAttackPresentator.DrawLayerRef = this.DrawLayers[15];
+					this.DrawLayers[(int)MapLayerId.Shields].Add(mapObject.PrimaryShieldPresentator);
+					this.DrawLayers[(int)MapLayerId.Weapons].Add(mapObject.PrimaryWeaponPresentator);
+					this.DrawLayers[(int)MapLayerId.Weapons].Add(mapObject.PrimaryWeaponAttackPresentator);
+					mapObject.PrimaryShieldPresentator.DrawLayerRef = this.DrawLayers[(int)MapLayerId.Shields];
+					mapObject.PrimaryWeaponPresentator.DrawLayerRef = this.DrawLayers[(int)MapLayerId.Weapons];
+					mapObject.PrimaryWeaponAttackPresentator.DrawLayerRef = this.DrawLayers[(int)MapLayerId.Weapons];
 				}
 
 				// Also add spell icons at this stage if visible
@@ -897,8 +897,8 @@ namespace DarkQuestSilverlight.Controls
 				{
 					for (int i = 0; i < mapObject.SpellIconPresentators.Length; i++)
 					{
-						this.DrawLayers[16].Add(mapObject.SpellIconPresentators[i]);
-						mapObject.SpellIconPresentators[i].DrawLayerRef = this.DrawLayers[16];
+						this.DrawLayers[(int)MapLayerId.Effects].Add(mapObject.SpellIconPresentators[i]);
+						mapObject.SpellIconPresentators[i].DrawLayerRef = this.DrawLayers[(int)MapLayerId.Effects];
 					}
 				}
 				// Also add health bars at this stage
@@ -906,10 +906,10 @@ namespace DarkQuestSilverlight.Controls
 				{
 					for (int i = 0; i < mapObject.HealthBarPresentators.Length; i++)
 					{
-						this.DrawLayers[17].Add(mapObject.HealthBarPresentators[i]);
-						// DrawLayerRef points at layer 16 while the bar itself was added to layer
-						// 17. Code that removes items through DrawLayerRef would miss these bars.
-						mapObject.HealthBarPresentators[i].DrawLayerRef = this.DrawLayers[16];
+						this.DrawLayers[(int)MapLayerId.Healthbars].Add(mapObject.HealthBarPresentators[i]);
+						// DrawLayerRef points at the Effects layer while the bar itself was added to
+						// Healthbars. Code that removes items through DrawLayerRef would miss these bars.
+						mapObject.HealthBarPresentators[i].DrawLayerRef = this.DrawLayers[(int)MapLayerId.Effects];
 					}
 				}
 			}
