@@ -197,9 +197,9 @@ namespace DarkQuestSilverlight.Controls
                 }
             }
 
-            this.EncyclopediaGrid.MouseLeftButtonDown += new MouseButtonEventHandler(CreditsStackPanel_MouseLeftButtonDown);
-            this.EncyclopediaGrid.MouseLeftButtonUp += new MouseButtonEventHandler(CreditsStackPanel_MouseLeftButtonUp);
-            this.EncyclopediaGrid.MouseMove += new MouseEventHandler(CreditsStackPanel_MouseMove);
+            this.EncyclopediaGrid.MouseLeftButtonDown += new MouseButtonEventHandler(EncyclopediaGrid_MouseLeftButtonDown);
+            this.EncyclopediaGrid.MouseLeftButtonUp += new MouseButtonEventHandler(EncyclopediaGrid_MouseLeftButtonUp);
+            this.EncyclopediaGrid.MouseMove += new MouseEventHandler(EncyclopediaGrid_MouseMove);
 
             this.MapControl.LayoutRoot.MouseLeftButtonDown += new MouseButtonEventHandler(MapControl_MouseLeftButtonDown);
             this.MapControl.LayoutRoot.MouseLeftButtonUp += new MouseButtonEventHandler(LayoutRoot_MouseLeftButtonUp);
@@ -277,15 +277,14 @@ namespace DarkQuestSilverlight.Controls
             {
                 this.EncyclopediaScrollValue = 30;
             }
-            float height = 0;
-            height = UnityEngine.Screen.height * 0.8f;
+            float height = UnityEngine.Screen.height * 0.8f;
             if (this.EncyclopediaScrollValue < -(this.MaxScrollHeight - height))
             {
                 this.EncyclopediaScrollValue = -(this.MaxScrollHeight - height);
             }
         }
 
-        private void CreditsStackPanel_MouseMove(object sender, MouseEventArgs e)
+        private void EncyclopediaGrid_MouseMove(object sender, MouseEventArgs e)
         {
             if (this.IsEncylcopediaButtonDown)
             {
@@ -332,7 +331,7 @@ namespace DarkQuestSilverlight.Controls
                     MouseButtonEventArgs args = new MouseButtonEventArgs();
                     args.X = this.StackedEncylcopediaCanvas.Children[i].ScreenCoordinates.X;
                     args.Y = this.StackedEncylcopediaCanvas.Children[i].ScreenCoordinates.Y;
-                    this.CreditsStackPanel_MouseLeftButtonUp(null, args);
+                    this.EncyclopediaGrid_MouseLeftButtonUp(null, args);
                     // Set after the click, so the scroll height recomputed by the click is already
                     // in place when the clamp runs.
                     this.EncyclopediaScrollValue = float.MinValue;
@@ -341,7 +340,7 @@ namespace DarkQuestSilverlight.Controls
             }
         }
 
-        private void CreditsStackPanel_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void EncyclopediaGrid_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             this.IsEncyclopediaScrolling = false;
             this.LastScrollValueHeight = e.Y;
@@ -545,7 +544,7 @@ namespace DarkQuestSilverlight.Controls
                                 Application.Current.CalculatePosition(this.StackedEncyCharacterInfo, (FrameworkElement)this.StackedEncyCharacterInfo.Parent);
                                 // The value added here is replaced below, where the total is
                                 // recomputed from all visible children.
-                                this.MaxScrollHeight += (float)this.StackedEncyCharacterInfo.ActualHeight + 10;
+                                this.MaxScrollHeight += this.StackedEncyCharacterInfo.ActualHeight + 10;
                             }
                             else if ((int)this.SelectedExpanedItem > 22 && (int)this.SelectedExpanedItem < 51)
                             {
@@ -587,7 +586,7 @@ namespace DarkQuestSilverlight.Controls
             this.IsEncylcopediaButtonDown = false;
         }
 
-        private void CreditsStackPanel_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void EncyclopediaGrid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // A new press clears the drag flag, so a plain tap can select again.
             this.HasScrolledSinceButtonWentDown = false;
@@ -1901,7 +1900,7 @@ namespace DarkQuestSilverlight.Controls
             ItemHolder tooltipItem = null;
             FrameworkElement tooltipFrameworkElement = null;
 
-            MapObject tooltipComputerEvent = this.FindBestTutorialMapObject();
+            MapObject tutorialMapObject = this.FindBestTutorialMapObject();
             if (AppData.Session.HeroTurnRef != null)
             {
                 if (AppData.Session.State == InGameStateId.Main)
@@ -1920,7 +1919,7 @@ namespace DarkQuestSilverlight.Controls
                     // The disarm hint applies only when no other hint was found, the disarm
                     // tutorial is unfinished, and a hero with the id "DwarfHero" is in the party
                     // and carries the disarm power.
-                    if (tooltipComputerEvent == null && !AppData.Checkpoint.TutorialHasDisarmedTrap && dwarf != null)
+                    if (tutorialMapObject == null && !AppData.Checkpoint.TutorialHasDisarmedTrap && dwarf != null)
                     {
                         bool hasDisarmTrap = false;
                         for (int k = 0; k < dwarf.Items.Count; k++)
@@ -1962,7 +1961,7 @@ namespace DarkQuestSilverlight.Controls
                                                 // itself.
                                                 if (AppData.Session.HeroTurnRef != dwarf)
                                                 {
-                                                    tooltipComputerEvent = dwarf;
+                                                    tutorialMapObject = dwarf;
                                                 }
                                                 else if (!this.IsSelectingSpellTarget)
                                                 {
@@ -1990,7 +1989,7 @@ namespace DarkQuestSilverlight.Controls
                                                 }
                                                 else
                                                 {
-                                                    tooltipComputerEvent = elements[k];
+                                                    tutorialMapObject = elements[k];
                                                 }
                                                 break;
                                             }
@@ -2003,7 +2002,7 @@ namespace DarkQuestSilverlight.Controls
 
                     // The elixir hint shows only for the barbarian at 4 life or less with moves
                     // left, and only when no other hint is active.
-                    if (tooltipComputerEvent == null && !AppData.Checkpoint.TutorialHasUsedElixir && AppData.Session.HeroTurnRef.Id == "Barbarian" && AppData.Session.HeroTurnRef.Health <= 4 && AppData.Session.HeroTurnRef.MovesRemaining > 0)
+                    if (tutorialMapObject == null && !AppData.Checkpoint.TutorialHasUsedElixir && AppData.Session.HeroTurnRef.Id == "Barbarian" && AppData.Session.HeroTurnRef.Health <= 4 && AppData.Session.HeroTurnRef.MovesRemaining > 0)
                     {
                         for (int i = 0; i < this.BeltIconsPanel.Children.Count - 1; i++)
                         {
@@ -2035,7 +2034,7 @@ namespace DarkQuestSilverlight.Controls
                     {
                         tooltipItem = null;
                         tooltipFrameworkElement = this.stoneHourglass;
-                        tooltipComputerEvent = null;
+                        tutorialMapObject = null;
                     }
                 }
             }
@@ -2046,11 +2045,10 @@ namespace DarkQuestSilverlight.Controls
             {
                 tooltipItem = null;
                 tooltipFrameworkElement = null;
-                tooltipComputerEvent = null;
+                tutorialMapObject = null;
             }
 
-            float factor = 1;
-            factor = Application.Current.ScaleFactorReverse;
+            float factor = Application.Current.ScaleFactorReverse;
             // A zero width means the target element has not been laid out yet, so the arrow is
             // left hidden rather than placed at the origin.
             if (tooltipFrameworkElement != null && tooltipFrameworkElement.ScreenCoordinates.Width != 0)
@@ -2075,7 +2073,7 @@ namespace DarkQuestSilverlight.Controls
                 // act.
                 if (AppData.Session.WrongHeroTryToActCounter >= 3 && AppData.Session.LeaderHeroRef != null)
                 {
-                    tooltipComputerEvent = AppData.Session.LeaderHeroRef;
+                    tutorialMapObject = AppData.Session.LeaderHeroRef;
                 }
             }
             else
@@ -2088,17 +2086,17 @@ namespace DarkQuestSilverlight.Controls
                         {
                             continue;
                         }
-                        tooltipComputerEvent = AppData.Session.HeroRefs[i];
+                        tutorialMapObject = AppData.Session.HeroRefs[i];
                         break;
                     }
                 }
             }
 
-            if (tooltipComputerEvent != null)
+            if (tutorialMapObject != null)
             {
                 this.MapControl.ArrowHelper1.Visibility = Visibility.Visible;
-                this.MapControl.ArrowHelper1.Left = tooltipComputerEvent.VisualPosition.X;
-                this.MapControl.ArrowHelper1.Top = tooltipComputerEvent.VisualPosition.Y - AppConstants.GridHeight + this.AnimationArrowY;
+                this.MapControl.ArrowHelper1.Left = tutorialMapObject.VisualPosition.X;
+                this.MapControl.ArrowHelper1.Top = tutorialMapObject.VisualPosition.Y - AppConstants.GridHeight + this.AnimationArrowY;
             }
 
             // These advice entries are unlocked by the hero standing on fixed cells. The first
@@ -2232,13 +2230,13 @@ namespace DarkQuestSilverlight.Controls
                 // range plus the moves remaining. For example, range 2 and 3 moves gives a
                 // half-width of 5, an 11x11 square. The same bound is used for both rows and
                 // columns.
-                int initialX = -spell.MaxRange - AppData.Session.HeroTurnRef.MovesRemaining;
-                // y holds the upper bound and yy walks the rows from -bound to +bound inclusive.
-                for (int y = spell.MaxRange + AppData.Session.HeroTurnRef.MovesRemaining, yy = initialX; yy <= y; yy++)
+                int minOffset = -spell.MaxRange - AppData.Session.HeroTurnRef.MovesRemaining;
+                // maxOffset holds the upper bound and y walks the rows from -bound to +bound inclusive.
+                for (int maxOffset = spell.MaxRange + AppData.Session.HeroTurnRef.MovesRemaining, y = minOffset; y <= maxOffset; y++)
                 {
-                    for (int x = initialX; x <= y; x++)
+                    for (int x = minOffset; x <= maxOffset; x++)
                     {
-                        GridCell cell = new GridCell(AppData.Session.HeroTurnRef.Position.X + x, AppData.Session.HeroTurnRef.Position.Y + yy);
+                        GridCell cell = new GridCell(AppData.Session.HeroTurnRef.Position.X + x, AppData.Session.HeroTurnRef.Position.Y + y);
                         // Cells without walkable floor, or cells not yet explored, are left out of
                         // the range so the overlay never reveals unexplored map.
                         if (!AppSupportFunctions.HasWalkableFloor(cell, hero.MapAreaRef))
@@ -2360,11 +2358,11 @@ namespace DarkQuestSilverlight.Controls
 
                 for (int i = 0; i < QuadTreePresentationList.SpellOverlayLayer.Count; i++)
                 {
-                    MapobjectPresentator presenter2 = QuadTreePresentationList.SpellOverlayLayer[i];
-                    presenter2.CalculateFinalDrawCoordinates(scaleFactor, screenWidth, screenHeight);
+                    MapobjectPresentator presenter = QuadTreePresentationList.SpellOverlayLayer[i];
+                    presenter.CalculateFinalDrawCoordinates(scaleFactor, screenWidth, screenHeight);
                     // The spell outline pulses with the active-unit alpha, between 0.2 when the
                     // alpha is 0 and 1.0 when it is 1.
-                    presenter2.Opacity = (this.ActiveUnitAlphaAnimation * 0.8f + 0.2f);
+                    presenter.Opacity = (this.ActiveUnitAlphaAnimation * 0.8f + 0.2f);
                 }
             }
 
@@ -2628,11 +2626,11 @@ namespace DarkQuestSilverlight.Controls
                     int overlayCountIndex = 0;
                     for (int i = 0; i < this.WalkableTilesForCharacter.Keys.Count; i++)
                     {
-                        GridCell tilesToTest = this.WalkableTilesForCharacter.Keys.ElementAt(i);
-                        GridCell left = new GridCell(tilesToTest.X - 1, tilesToTest.Y);
-                        GridCell right = new GridCell(tilesToTest.X + 1, tilesToTest.Y);
-                        GridCell up = new GridCell(tilesToTest.X, tilesToTest.Y - 1);
-                        GridCell down = new GridCell(tilesToTest.X, tilesToTest.Y + 1);
+                        GridCell walkableCell = this.WalkableTilesForCharacter.Keys.ElementAt(i);
+                        GridCell left = new GridCell(walkableCell.X - 1, walkableCell.Y);
+                        GridCell right = new GridCell(walkableCell.X + 1, walkableCell.Y);
+                        GridCell up = new GridCell(walkableCell.X, walkableCell.Y - 1);
+                        GridCell down = new GridCell(walkableCell.X, walkableCell.Y + 1);
 
                         bool leftValid = this.WalkableTilesForCharacter.ContainsKey(left);
                         bool rightValid = this.WalkableTilesForCharacter.ContainsKey(right);
@@ -2653,8 +2651,8 @@ namespace DarkQuestSilverlight.Controls
                             this.MapControl.MovementOverlays[overlayCountIndex].TexCoordW = this.MapControl.MovementOverlayTextureCoordinates[0].EndY;
                             this.MapControl.MovementOverlays[overlayCountIndex].Visible = true;
                             this.MapControl.MovementOverlays[overlayCountIndex].Opacity = 0.5f;
-                            this.MapControl.MovementOverlays[overlayCountIndex].X = tilesToTest.X * AppConstants.GridWidth;
-                            this.MapControl.MovementOverlays[overlayCountIndex].Y = tilesToTest.Y * AppConstants.GridHeight;
+                            this.MapControl.MovementOverlays[overlayCountIndex].X = walkableCell.X * AppConstants.GridWidth;
+                            this.MapControl.MovementOverlays[overlayCountIndex].Y = walkableCell.Y * AppConstants.GridHeight;
                             QuadTreePresentationList.MovementOverlayLayer.Add(this.MapControl.MovementOverlays[overlayCountIndex]);
                             overlayCountIndex += 1;
                         }
@@ -2667,8 +2665,8 @@ namespace DarkQuestSilverlight.Controls
                             this.MapControl.MovementOverlays[overlayCountIndex].TexCoordW = this.MapControl.MovementOverlayTextureCoordinates[1].EndY;
                             this.MapControl.MovementOverlays[overlayCountIndex].Visible = true;
                             this.MapControl.MovementOverlays[overlayCountIndex].Opacity = 0.5f;
-                            this.MapControl.MovementOverlays[overlayCountIndex].X = tilesToTest.X * AppConstants.GridWidth;
-                            this.MapControl.MovementOverlays[overlayCountIndex].Y = tilesToTest.Y * AppConstants.GridHeight;
+                            this.MapControl.MovementOverlays[overlayCountIndex].X = walkableCell.X * AppConstants.GridWidth;
+                            this.MapControl.MovementOverlays[overlayCountIndex].Y = walkableCell.Y * AppConstants.GridHeight;
                             QuadTreePresentationList.MovementOverlayLayer.Add(this.MapControl.MovementOverlays[overlayCountIndex]);
                             overlayCountIndex += 1;
                         }
@@ -2681,8 +2679,8 @@ namespace DarkQuestSilverlight.Controls
                             this.MapControl.MovementOverlays[overlayCountIndex].TexCoordW = this.MapControl.MovementOverlayTextureCoordinates[2].EndY;
                             this.MapControl.MovementOverlays[overlayCountIndex].Visible = true;
                             this.MapControl.MovementOverlays[overlayCountIndex].Opacity = 0.5f;
-                            this.MapControl.MovementOverlays[overlayCountIndex].X = tilesToTest.X * AppConstants.GridWidth;
-                            this.MapControl.MovementOverlays[overlayCountIndex].Y = tilesToTest.Y * AppConstants.GridHeight;
+                            this.MapControl.MovementOverlays[overlayCountIndex].X = walkableCell.X * AppConstants.GridWidth;
+                            this.MapControl.MovementOverlays[overlayCountIndex].Y = walkableCell.Y * AppConstants.GridHeight;
                             QuadTreePresentationList.MovementOverlayLayer.Add(this.MapControl.MovementOverlays[overlayCountIndex]);
                             overlayCountIndex += 1;
                         }
@@ -2695,8 +2693,8 @@ namespace DarkQuestSilverlight.Controls
                             this.MapControl.MovementOverlays[overlayCountIndex].TexCoordW = this.MapControl.MovementOverlayTextureCoordinates[3].EndY;
                             this.MapControl.MovementOverlays[overlayCountIndex].Visible = true;
                             this.MapControl.MovementOverlays[overlayCountIndex].Opacity = 0.5f;
-                            this.MapControl.MovementOverlays[overlayCountIndex].X = tilesToTest.X * AppConstants.GridWidth;
-                            this.MapControl.MovementOverlays[overlayCountIndex].Y = tilesToTest.Y * AppConstants.GridHeight;
+                            this.MapControl.MovementOverlays[overlayCountIndex].X = walkableCell.X * AppConstants.GridWidth;
+                            this.MapControl.MovementOverlays[overlayCountIndex].Y = walkableCell.Y * AppConstants.GridHeight;
                             QuadTreePresentationList.MovementOverlayLayer.Add(this.MapControl.MovementOverlays[overlayCountIndex]);
                             overlayCountIndex += 1;
                         }
@@ -2807,8 +2805,7 @@ namespace DarkQuestSilverlight.Controls
         /// </summary>
         private void UpdatePositionOfEncylcopediaItems()
         {
-            float screenHeight = 0;
-            screenHeight = Screen.height;
+            float screenHeight = Screen.height;
 
             int itemsVisible = 0;
             int itemsCulled = 0;
@@ -2941,13 +2938,11 @@ namespace DarkQuestSilverlight.Controls
                 App.Singleton.MainPage.GameControl.QuestBorder.Visibility = Visibility.Collapsed;
             }
 
-            float screenHeight = 0;
-            screenHeight = Screen.height;
             this.UpdatePositionOfEncylcopediaItems();
             this.StarRewardScaleAnimator.Update(timeElapsed, timeElapsedStart);
 
             this.EncyclopediaAnimator.Update(timeElapsed, timeElapsedStart);
-            ((SolidColorBrush)((Grid)this.EncyclopediaGrid.Parent).Background).Color.A = (float)this.EncyclopediaAnimator.LerpValue * 128;
+            ((SolidColorBrush)((Grid)this.EncyclopediaGrid.Parent).Background).Color.A = this.EncyclopediaAnimator.LerpValue * 128;
             // The encyclopedia slides in from the left: a lerp of 0 places it a full width off
             // screen. The backdrop darkens up to alpha 128, and the layer is collapsed at 0 so it
             // does not block input.
@@ -3300,10 +3295,10 @@ namespace DarkQuestSilverlight.Controls
                         //We know we clicked in an icon, highlight the icon
                         object[] itemInfo = (object[])icons[i].Tag;
                         // The tag layout is { slot, index, holder }, as set in UpdateSkillButtons.
-                        EquipedSlot inventoryIndex = (EquipedSlot)(int)itemInfo[0];
+                        EquipedSlot slot = (EquipedSlot)itemInfo[0];
                         int slotIndex = (int)itemInfo[1];
 
-                        ItemHolder itemHolder = AppSupportFunctions.FindItem(hero.Items, inventoryIndex, slotIndex);
+                        ItemHolder itemHolder = AppSupportFunctions.FindItem(hero.Items, slot, slotIndex);
                         if (itemHolder == null)
                         {
                             continue;
