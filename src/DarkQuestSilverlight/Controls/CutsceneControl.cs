@@ -227,7 +227,7 @@ namespace DarkQuestSilverlight.Controls
         public int HeroIndexShoping;
         public bool IsPlayingNightDayEffect;
         VillageTutorialPointer TutorialPointer;
-        float OultineAlphaAnimation;
+        float OutlineAlphaAnimation;
         float OutlineAlphaAnimationSpeed;
         float ButtonScaleAnimationValue;
         float ButtonScaleAnimationSpeed;
@@ -730,10 +730,10 @@ namespace DarkQuestSilverlight.Controls
         {
             XmlData listData = AppData.Templates.FindTemplate("Group", listName);
             string values = listData.GetValue("Items");
-            string[] parse = values.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            for (int i = 0; i < parse.Length; i++)
+            string[] itemIds = values.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < itemIds.Length; i++)
             {
-                GameObject gameObject = AppData.Templates.CreateGameObject(parse[i]);
+                GameObject gameObject = AppData.Templates.CreateGameObject(itemIds[i]);
                 listCollection.Add(gameObject);
             }
         }
@@ -855,7 +855,7 @@ namespace DarkQuestSilverlight.Controls
                 // object names a LearnHero other than the current shopper. The click handler
                 // refuses any purchase from a row below full opacity, so this cap also decides
                 // what can be bought.
-                float alphaCap = 0.4f;
+                float alphaCap;
                 string learnHeroId = gameObjectList[i].GetComponent<SpecialPowerComponent>().LearnHero;
                 if (hasPower == true || (learnHeroId != null &&
                     learnHeroId != AppData.Session.HeroRefs[HeroIndexShoping].Id))
@@ -1300,22 +1300,22 @@ namespace DarkQuestSilverlight.Controls
         /// value. The ItemHolder is kept on the buy/sell button's Tag so the button knows what to
         /// sell.
         /// </summary>
-        void PrepareToSellSelectedShopItem(ItemHolder gameObject)
+        void PrepareToSellSelectedShopItem(ItemHolder itemHolder)
         {
             ShopPanelList.Visibility = Visibility.Collapsed;
-            TextTyper.Start("\"" + "Would you like to sell this item for " + gameObject.Object.GetComponent<SpecialPowerComponent>().Gold + " gold?" + "\"");
+            TextTyper.Start("\"" + "Would you like to sell this item for " + itemHolder.Object.GetComponent<SpecialPowerComponent>().Gold + " gold?" + "\"");
             // The confirm dialog's inner grid is expected to hold, in order, an icon border that
             // wraps an inner border, a name text, a cost text and a gold icon. The icon image goes
             // on the inner border's background.
             Grid confirmCanvas = (Grid)ConfirmPurchaseCanvas.Children[0];
             PresentatorHelpers.LoadImage((ImageBrush)((Border)((Border)confirmCanvas.Children[0]).Child).Background,
-                gameObject.Object.Image);
-            ((TextBlock)confirmCanvas.Children[1]).Text = gameObject.Object.DisplayName;
-            ((TextBlock)confirmCanvas.Children[2]).Text = gameObject.Object.GetComponent<SpecialPowerComponent>().Gold.ToString();
+                itemHolder.Object.Image);
+            ((TextBlock)confirmCanvas.Children[1]).Text = itemHolder.Object.DisplayName;
+            ((TextBlock)confirmCanvas.Children[2]).Text = itemHolder.Object.GetComponent<SpecialPowerComponent>().Gold.ToString();
 
             ConfirmPurchaseCanvas.Visibility = Visibility.Visible;
             ((TextBlock)buySellItemButton.Children[1]).Text = "Sell Item";
-            buySellItemButton.Tag = gameObject;
+            buySellItemButton.Tag = itemHolder;
         }
 
         /// <summary>
@@ -1351,18 +1351,18 @@ namespace DarkQuestSilverlight.Controls
 
             // The village outline pulses between 0 and 0.8 opacity at 1 per second, taking 0.8 s
             // each way. Clamping at each end keeps a long frame from overshooting.
-            OultineAlphaAnimation += OutlineAlphaAnimationSpeed * timeElapsed;
-            if (OultineAlphaAnimation >= 0.8f)
+            OutlineAlphaAnimation += OutlineAlphaAnimationSpeed * timeElapsed;
+            if (OutlineAlphaAnimation >= 0.8f)
             {
-                OultineAlphaAnimation = 0.8f;
+                OutlineAlphaAnimation = 0.8f;
                 OutlineAlphaAnimationSpeed = -1.0f;
             }
-            else if (OultineAlphaAnimation <= 0.0f)
+            else if (OutlineAlphaAnimation <= 0.0f)
             {
-                OultineAlphaAnimation = 0.0f;
+                OutlineAlphaAnimation = 0.0f;
                 OutlineAlphaAnimationSpeed = 1.0f;
             }
-            villageBackgroundOutline.Opacity = OultineAlphaAnimation;
+            villageBackgroundOutline.Opacity = OutlineAlphaAnimation;
 
             Animator.Update(timeElapsed, timeElapsedStart);
 
@@ -1575,8 +1575,7 @@ namespace DarkQuestSilverlight.Controls
                         EquipedSlot.Belt, i);
                     if (itemHolder != null)
                     {
-                        border.Tag = (object)itemHolder;
-                        SpecialPowerComponent power = itemHolder.Object.GetComponent<SpecialPowerComponent>();
+                        border.Tag = itemHolder;
                         string imageString = itemHolder.Object.Image;
                         if (imageString != null)
                         {
@@ -1862,8 +1861,8 @@ namespace DarkQuestSilverlight.Controls
                                 // margin becomes −880. For Y the code adds half the height rather
                                 // than subtracting it, so the arrow is aimed at the row's lower
                                 // half, not its centre.
-                                float diffX = (((float)Application.Current.ScreenWidth / 2.0f) - ShopPanelList.Children[0].ScreenCoordinates.X - ShopPanelList.Children[0].ScreenCoordinates.Width / 2.0f) * Application.Current.ScaleFactorReverse;
-                                float diffY = (((float)Application.Current.ScreenHeight / 2.0f) - ShopPanelList.Children[0].ScreenCoordinates.Y + ShopPanelList.Children[0].ScreenCoordinates.Height / 2.0f) * Application.Current.ScaleFactorReverse;
+                                float diffX = ((Application.Current.ScreenWidth / 2.0f) - ShopPanelList.Children[0].ScreenCoordinates.X - ShopPanelList.Children[0].ScreenCoordinates.Width / 2.0f) * Application.Current.ScaleFactorReverse;
+                                float diffY = ((Application.Current.ScreenHeight / 2.0f) - ShopPanelList.Children[0].ScreenCoordinates.Y + ShopPanelList.Children[0].ScreenCoordinates.Height / 2.0f) * Application.Current.ScaleFactorReverse;
                                 ArrowHelper.Margin = new Thickness(-diffX * 2.0f, -diffY * 2.0f, 0.0f, 0.0f);
                             }
                             else if (TutorialPointer == VillageTutorialPointer.Magician)
@@ -1872,26 +1871,26 @@ namespace DarkQuestSilverlight.Controls
                             }
                             else if (TutorialPointer == VillageTutorialPointer.HeroDwarf && ThirdHeroSelectCanvas.ScreenCoordinates.Width != 0)
                             {
-                                float diffX = (((float)Application.Current.ScreenWidth / 2.0f) - ThirdHeroSelectCanvas.ScreenCoordinates.X - ThirdHeroSelectCanvas.ScreenCoordinates.Width / 2.0f) * Application.Current.ScaleFactorReverse;
-                                float diffY = (((float)Application.Current.ScreenHeight / 2.0f) - ThirdHeroSelectCanvas.ScreenCoordinates.Y + ThirdHeroSelectCanvas.ScreenCoordinates.Height / 2.0f) * Application.Current.ScaleFactorReverse;
+                                float diffX = ((Application.Current.ScreenWidth / 2.0f) - ThirdHeroSelectCanvas.ScreenCoordinates.X - ThirdHeroSelectCanvas.ScreenCoordinates.Width / 2.0f) * Application.Current.ScaleFactorReverse;
+                                float diffY = ((Application.Current.ScreenHeight / 2.0f) - ThirdHeroSelectCanvas.ScreenCoordinates.Y + ThirdHeroSelectCanvas.ScreenCoordinates.Height / 2.0f) * Application.Current.ScaleFactorReverse;
                                 ArrowHelper.Margin = new Thickness(-diffX * 2.0f, -diffY * 2.0f, 0.0f, 0.0f);
                             }
                             else if (TutorialPointer == VillageTutorialPointer.BuyItem && buySellItemButton.ScreenCoordinates.Width != 0)
                             {
-                                float diffX = (((float)Application.Current.ScreenWidth / 2.0f) - buySellItemButton.ScreenCoordinates.X - buySellItemButton.ScreenCoordinates.Width / 2.0f) * Application.Current.ScaleFactorReverse;
-                                float diffY = (((float)Application.Current.ScreenHeight / 2.0f) - buySellItemButton.ScreenCoordinates.Y + buySellItemButton.ScreenCoordinates.Height / 2.0f) * Application.Current.ScaleFactorReverse;
+                                float diffX = ((Application.Current.ScreenWidth / 2.0f) - buySellItemButton.ScreenCoordinates.X - buySellItemButton.ScreenCoordinates.Width / 2.0f) * Application.Current.ScaleFactorReverse;
+                                float diffY = ((Application.Current.ScreenHeight / 2.0f) - buySellItemButton.ScreenCoordinates.Y + buySellItemButton.ScreenCoordinates.Height / 2.0f) * Application.Current.ScaleFactorReverse;
                                 ArrowHelper.Margin = new Thickness(-diffX * 2.0f, -diffY * 2.0f, 0.0f, 0.0f);
                             }
                             else if (TutorialPointer == VillageTutorialPointer.ActionButton && acceptMissionButton.ScreenCoordinates.Width != 0)
                             {
-                                float diffX = (((float)Application.Current.ScreenWidth / 2.0f) - acceptMissionButton.ScreenCoordinates.X - acceptMissionButton.ScreenCoordinates.Width / 2.0f) * Application.Current.ScaleFactorReverse;
-                                float diffY = (((float)Application.Current.ScreenHeight / 2.0f) - acceptMissionButton.ScreenCoordinates.Y + acceptMissionButton.ScreenCoordinates.Height / 2.0f) * Application.Current.ScaleFactorReverse;
+                                float diffX = ((Application.Current.ScreenWidth / 2.0f) - acceptMissionButton.ScreenCoordinates.X - acceptMissionButton.ScreenCoordinates.Width / 2.0f) * Application.Current.ScaleFactorReverse;
+                                float diffY = ((Application.Current.ScreenHeight / 2.0f) - acceptMissionButton.ScreenCoordinates.Y + acceptMissionButton.ScreenCoordinates.Height / 2.0f) * Application.Current.ScaleFactorReverse;
                                 ArrowHelper.Margin = new Thickness(-diffX * 2.0f, -diffY * 2.0f, 0.0f, 0.0f);
                             }
                             else if (TutorialPointer == VillageTutorialPointer.AdviceButton && adviceButton.ScreenCoordinates.Width != 0)
                             {
-                                float diffX = (((float)Application.Current.ScreenWidth / 2.0f) - adviceButton.ScreenCoordinates.X - adviceButton.ScreenCoordinates.Width / 2.0f) * Application.Current.ScaleFactorReverse;
-                                float diffY = (((float)Application.Current.ScreenHeight / 2.0f) - adviceButton.ScreenCoordinates.Y + adviceButton.ScreenCoordinates.Height / 2.0f) * Application.Current.ScaleFactorReverse;
+                                float diffX = ((Application.Current.ScreenWidth / 2.0f) - adviceButton.ScreenCoordinates.X - adviceButton.ScreenCoordinates.Width / 2.0f) * Application.Current.ScaleFactorReverse;
+                                float diffY = ((Application.Current.ScreenHeight / 2.0f) - adviceButton.ScreenCoordinates.Y + adviceButton.ScreenCoordinates.Height / 2.0f) * Application.Current.ScaleFactorReverse;
                                 ArrowHelper.Margin = new Thickness(-diffX * 2.0f, -diffY * 2.0f, 0.0f, 0.0f);
                             }
                             else ArrowHelper.Visibility = Visibility.Collapsed;
@@ -1924,11 +1923,11 @@ namespace DarkQuestSilverlight.Controls
                                 shopingBackgroundFade.Visibility = Visibility.Collapsed;
                             }
                         }
-                        float offsetHeaven = 0.0f;
-                        villageBackground.Height = (ActualHeight - offsetHeaven) * Application.Current.ScaleFactorReverse;
+                        float topOffset = 0.0f;
+                        villageBackground.Height = (ActualHeight - topOffset) * Application.Current.ScaleFactorReverse;
                         villageBackground.Width = 1.7775f * villageBackground.Height;
                         Canvas.SetLeft(villageBackground, ((ActualWidth * Application.Current.ScaleFactorReverse) - villageBackground.Width) / 2.0f);
-                        Canvas.SetTop(villageBackground, offsetHeaven);
+                        Canvas.SetTop(villageBackground, topOffset);
                         Image[] shopCharacters = new Image[] { shopHero0, shopHero1, shopHero2 };
                         for (int i = 0; i < shopCharacters.Length; i++)
                         {
@@ -1944,10 +1943,10 @@ namespace DarkQuestSilverlight.Controls
                             // then only the third character is replaced with a backslash. For
                             // example, "Ab\Cd\e.png" becomes "Ab/Cd/e.png" and then "Ab\Cd/e.png".
                             // The path must be at least three characters long.
-                            string library = AppData.Session.HeroRefs[i].Image.Replace('\\', '/');
-                            library = library.Remove(2, 1);
-                            library = library.Insert(2, "\\");
-                            shopCharacters[i].Source.UriSource = new Uri(library, UriKind.RelativeOrAbsolute);
+                            string imagePath = AppData.Session.HeroRefs[i].Image.Replace('\\', '/');
+                            imagePath = imagePath.Remove(2, 1);
+                            imagePath = imagePath.Insert(2, "\\");
+                            shopCharacters[i].Source.UriSource = new Uri(imagePath, UriKind.RelativeOrAbsolute);
                         }
 
 
@@ -2106,8 +2105,8 @@ namespace DarkQuestSilverlight.Controls
                         int totalItems = 0;
                         int totalItemsFound = 0;
                         int score = 0;
-                        int totalHidden = 0;
-                        int totalHiddenFound = 0;
+                        int totalBreakables = 0;
+                        int totalBreakablesBroken = 0;
 
                         // Counts are taken over every object in every area of the map, whether or
                         // not the party visited it.
@@ -2170,9 +2169,9 @@ namespace DarkQuestSilverlight.Controls
                                 }
                                 if (mapObject.Type == MapObjectType.BreakableTreasure)
                                 {
-                                    totalHidden++;
+                                    totalBreakables++;
                                     if (mapObject.IsBroken)
-                                        totalHiddenFound++;
+                                        totalBreakablesBroken++;
                                 }
                             }
                         }
@@ -2180,14 +2179,14 @@ namespace DarkQuestSilverlight.Controls
                         DoorsOpenedText.Text = totalDoorsOpened + "/" + totalDoors;
                         MonstersKilledText.Text = totalMonstersKilled + "/" + totalMonsters;
                         // Turns remaining is MaxTurns − Turn, and each remaining turn is worth 35
-                        // points at line 1974. For example, with 20 maximum turns and turn 15 this
+                        // points in the score below. For example, with 20 maximum turns and turn 15 this
                         // shows 5 turns remaining and adds 175 points.
                         TurnTookText.Text = (AppData.Session.MaxTurns - AppData.Session.Turn) + " turns remaining";
                         SearchablesText.Text = totalSearchablesFound + "/" + totalSearchables;
                         SecretDoorsFoundText.Text = totalTeleportFound + "/" + totalTeleport;
                         PickupItemsText.Text = totalItemsFound + "/" + totalItems;
                         GoldText.Text = totalGold + " pieces";
-                        ObjectsDestroyedText.Text = totalHiddenFound + "/" + totalHidden;
+                        ObjectsDestroyedText.Text = totalBreakablesBroken + "/" + totalBreakables;
                         // Most tallies score 10 each and gold scores 1 per piece. For example, 2
                         // traps, 3 doors, 4 kills and 120 gold give 20 + 30 + 40 + 120 = 310,
                         // before the other terms and the turn bonus.
@@ -2198,7 +2197,7 @@ namespace DarkQuestSilverlight.Controls
                         score += totalTeleportFound * 10;
                         score += totalItemsFound * 10;
                         score += totalGold * 1;
-                        score += totalHiddenFound * 10;
+                        score += totalBreakablesBroken * 10;
                         score += (AppData.Session.MaxTurns - AppData.Session.Turn) * 35;
                         TotalScoreText.Text = score.ToString();
                         break;
@@ -2211,17 +2210,17 @@ namespace DarkQuestSilverlight.Controls
                 case CutsceneId.AzkallorDead:
                     {
                         XmlData data = AppData.Templates.FindTemplate("Text", "EndingSpeech");
-                        TextHeader texts = new TextHeader();
-                        AppData.Templates.SetTemplateValuesOnObject(texts, data);
+                        TextHeader endingSpeech = new TextHeader();
+                        AppData.Templates.SetTemplateValuesOnObject(endingSpeech, data);
 
                         // The typing starts over only when the speech is not yet being typed.
-                        if (TextToType != texts.Text)
+                        if (TextToType != endingSpeech.Text)
                         {
                             TextTypedSoFar = "";
                             CurrentLine = "";
                             CurrentWord = "";
 
-                            TextToType = texts.Text;
+                            TextToType = endingSpeech.Text;
                             CharacterIndex = 0;
                             IsCompleted = false;
                             LastTimeTyped = 0.0f;
@@ -2230,8 +2229,8 @@ namespace DarkQuestSilverlight.Controls
                         }
                         if (!IsCompleted && TextToType != null)
                         {
-                            float timeElapsedTotal = (timeElapsed / 1000.0f) - LastTimeTyped;
-                            if (timeElapsedTotal >= Speed)
+                            float timeSinceLastTyped = (timeElapsed / 1000.0f) - LastTimeTyped;
+                            if (timeSinceLastTyped >= Speed)
                             {
                                 CurrentWord += TextToType[CharacterIndex];
                                 if (CurrentWord == " ") CurrentWord = "";

@@ -271,7 +271,7 @@ namespace DarkQuestSilverlight.Controls
 
             // The maps panel gets colour highlighting, but its clicks are wired separately in the
             // loop below.
-            PresentatorFunctions.RegisterForColorHighlight(MultiplayerMapsPanel, Color.FromArgb(255, 255, 128, 0));
+            PresentatorFunctions.RegisterForColorHighlight(MultiplayerMapsPanel, HighlightColor);
 
 
             PresentatorFunctions.RegisterForMouseClick(PlayerCountPanel, OnMainMenuButtonClick);
@@ -1140,8 +1140,8 @@ namespace DarkQuestSilverlight.Controls
         public ButtonFadeStyleId FadeMainButtons = ButtonFadeStyleId.Visible;
         public ButtonFadeStyleId FadeContinueButtons;
 
-        float ActiveUnitAlphaAnimation;
-        float ActiveUnitAlphaAnimationSpeed;
+        float LinkPulseAlpha;
+        float LinkPulseAlphaSpeed;
 
         #region IUpdateVisuals Members
 
@@ -1157,18 +1157,18 @@ namespace DarkQuestSilverlight.Controls
             // The pulse alpha moves back and forth between 0 and 1 at 2.5 per second, taking 0.4
             // for each direction (0.8 for a full cycle). It is used as the alpha of the highlight
             // colour for links not yet visited.
-            ActiveUnitAlphaAnimation += ActiveUnitAlphaAnimationSpeed * (float)timeElapsed;
+            LinkPulseAlpha += LinkPulseAlphaSpeed * timeElapsed;
             // The value is clamped and the speed sign is flipped at each end. A long frame
             // therefore cannot push it outside 0 to 1 before the byte cast below.
-            if (ActiveUnitAlphaAnimation >= 1.0f)
+            if (LinkPulseAlpha >= 1.0f)
             {
-                ActiveUnitAlphaAnimation = 1.0f;
-                ActiveUnitAlphaAnimationSpeed = -2.5f;
+                LinkPulseAlpha = 1.0f;
+                LinkPulseAlphaSpeed = -2.5f;
             }
-            else if (ActiveUnitAlphaAnimation <= 0.0f)
+            else if (LinkPulseAlpha <= 0.0f)
             {
-                ActiveUnitAlphaAnimation = 0f;
-                ActiveUnitAlphaAnimationSpeed = 2.5f;
+                LinkPulseAlpha = 0f;
+                LinkPulseAlphaSpeed = 2.5f;
             }
 
                 // Links remain highlighted until their visited flag is set by the click handlers.
@@ -1199,7 +1199,7 @@ namespace DarkQuestSilverlight.Controls
 
                 // Example: a pulse alpha of 0.5 gives a colour alpha of 127. All three link
                 // buttons share the same pulsing colour.
-                this.twitterButton.HighlightedColor = Color.FromArgb((byte)(ActiveUnitAlphaAnimation * 255), 255, 128, 0);
+                this.twitterButton.HighlightedColor = Color.FromArgb((byte)(LinkPulseAlpha * 255), 255, 128, 0);
                 this.facebookButton.HighlightedColor = this.twitterButton.HighlightedColor;
                 this.syriVioLogo.HighlightedColor = this.twitterButton.HighlightedColor;
 
@@ -1463,11 +1463,11 @@ namespace DarkQuestSilverlight.Controls
         void DealwithHighlights()
         {
             CheckForMouseOverOrTouchScaleEffect(CloseOptionsbutton.Parent);
-            CheckForMouseOverOrTouch(PlayDemoText, Color.FromArgb(255, 255, 128, 0));
-            CheckForMouseOverOrTouch(optionsButtonText, Color.FromArgb(255, 255, 128, 0));
-            CheckForMouseOverOrTouch(CreditsButtonText, Color.FromArgb(255, 255, 128, 0));
-            CheckForMouseOverOrTouch(exitGameButton, Color.FromArgb(255, 255, 128, 0));
-            CheckForMouseOverOrTouch(leaderboardsButton, Color.FromArgb(255, 255, 128, 0));
+            CheckForMouseOverOrTouch(PlayDemoText, HighlightColor);
+            CheckForMouseOverOrTouch(optionsButtonText, HighlightColor);
+            CheckForMouseOverOrTouch(CreditsButtonText, HighlightColor);
+            CheckForMouseOverOrTouch(exitGameButton, HighlightColor);
+            CheckForMouseOverOrTouch(leaderboardsButton, HighlightColor);
 
 
             // The continue highlight is cleared first and then re-enabled only when the delete
@@ -1494,10 +1494,10 @@ namespace DarkQuestSilverlight.Controls
                     ContinueGameText0.IsHighlighted = true;
                 }
 
-                ContinueGameText0.HighlightedColor = Color.FromArgb(255, 255, 128, 0);
+                ContinueGameText0.HighlightedColor = HighlightColor;
             }
             
-            DeleteSaveSlot1.HighlightedColor = Color.FromArgb(255, 255, 128, 0);
+            DeleteSaveSlot1.HighlightedColor = HighlightColor;
 
             this.ContinueGameText1.IsHighlighted = false;
             if ((Application.IsTouchedAt(DeleteSaveSlot2.ScreenCoordinates) == true && (Application.IsMouseInsideAndFullyOpaque(
@@ -1521,10 +1521,10 @@ namespace DarkQuestSilverlight.Controls
                     ContinueGameText1.IsHighlighted = true;
                 }
 
-                ContinueGameText1.HighlightedColor = Color.FromArgb(255, 255, 128, 0);
+                ContinueGameText1.HighlightedColor = HighlightColor;
             }
 
-            DeleteSaveSlot2.HighlightedColor = Color.FromArgb(255, 255, 128, 0);
+            DeleteSaveSlot2.HighlightedColor = HighlightColor;
 
             this.ContinueGameText2.IsHighlighted = false;
             if ((Application.IsTouchedAt(DeleteSaveSlot3.ScreenCoordinates) == true && (Application.IsMouseInsideAndFullyOpaque(
@@ -1548,10 +1548,10 @@ namespace DarkQuestSilverlight.Controls
                     ContinueGameText2.IsHighlighted = true;
                 }
 
-                ContinueGameText2.HighlightedColor = Color.FromArgb(255, 255, 128, 0);
+                ContinueGameText2.HighlightedColor = HighlightColor;
             }
 
-            DeleteSaveSlot3.HighlightedColor = Color.FromArgb(255, 255, 128, 0);
+            DeleteSaveSlot3.HighlightedColor = HighlightColor;
 
             // The back button uses IsMouseInside without the opacity test used for the other
             // buttons, so any part of its rectangle counts, including transparent areas.
@@ -1563,7 +1563,7 @@ namespace DarkQuestSilverlight.Controls
             {
                 goBackFromSaveSlots.IsHighlighted = false;
             }
-            goBackFromSaveSlots.HighlightedColor = Color.FromArgb(255, 255, 128, 0);
+            goBackFromSaveSlots.HighlightedColor = HighlightColor;
 
 
 

@@ -281,7 +281,7 @@ namespace DarkQuestSilverlight.Controls
 
         private Vector2 CameraStartBlendPoint;
 
-        private Vector2 CameraStartEndPoint;
+        private Vector2 CameraEndBlendPoint;
 
         public CyroRix.SmoothSinusAnimator CameraSinusAnimator = new CyroRix.SmoothSinusAnimator();
 
@@ -551,7 +551,7 @@ namespace DarkQuestSilverlight.Controls
                     break;
             }
 
-            float lastFactor = AppConstants.InterfaceScaleFactor;
+            float scaleFactor = AppConstants.InterfaceScaleFactor;
             for (int i = 0; i < this.MovementOverlays.Length; i++)
             {
                 this.MovementOverlays[i].Width = AppConstants.GridWidth;
@@ -574,11 +574,11 @@ namespace DarkQuestSilverlight.Controls
                 Border nameTag = unitInterface.Children[1] as Border;
                 Border actionBarTag = unitInterface.Children[2] as Border;
 
-                ((TextBlock)levelBadge.Child).FontSize *= lastFactor;
-                ((TextBlock)nameTag.Child).FontSize *= lastFactor;
+                ((TextBlock)levelBadge.Child).FontSize *= scaleFactor;
+                ((TextBlock)nameTag.Child).FontSize *= scaleFactor;
 
-                levelBadge.MaxWidth *= lastFactor;
-                nameTag.MaxWidth *= lastFactor;
+                levelBadge.MaxWidth *= scaleFactor;
+                nameTag.MaxWidth *= scaleFactor;
             }
 
             this.GridHighlight.Width = AppConstants.GridWidth;
@@ -587,10 +587,6 @@ namespace DarkQuestSilverlight.Controls
 
         public void FixResolutionAdjustment()
         {
-            // Get the scale value which will help adjust healthbars, spell icons, etc.
-            float res = System.Windows.Application.Current.ScaleFactor;
-            int screenWidth = UnityEngine.Screen.width;
-            int screenHeight = UnityEngine.Screen.height;
 
             if (this.QuadTreePresentation != null &&
                 this.QuadTreePresentation.DrawLayers != null)
@@ -852,15 +848,15 @@ namespace DarkQuestSilverlight.Controls
 
                 // These are the scroll limits: the map area widened by FogBorderRadius cells on
                 // each side, in scaled pixels. Example: X = 0, GridWidth 70, scale 1 gives
-                // folderMinLeft = -350, so MapScrolling.X can be at most 350.
-                float folderMinLeft = (this.LastMapUpdated.X - FogBorderRadius) * AppConstants.GridWidth * scale;
-                float folderMinTop = (this.LastMapUpdated.Y - FogBorderRadius) * AppConstants.GridHeight * scale;
+                // borderMinLeft = -350, so MapScrolling.X can be at most 350.
+                float borderMinLeft = (this.LastMapUpdated.X - FogBorderRadius) * AppConstants.GridWidth * scale;
+                float borderMinTop = (this.LastMapUpdated.Y - FogBorderRadius) * AppConstants.GridHeight * scale;
 
                 // Right limit example: Width 20, X 0, GridWidth 70, scale 1 gives 25 * 70 = 1750.
-                // With a view 800 wide (after ScaleFactorReverse), folderMaxRight = 950, so
+                // With a view 800 wide (after ScaleFactorReverse), borderMaxRight = 950, so
                 // MapScrolling.X can go no lower than -950.
-                float folderMaxRight = scale * ((this.LastMapUpdated.Width + this.LastMapUpdated.X + FogBorderRadius) * AppConstants.GridWidth) - (this.ActualWidth * System.Windows.Application.Current.ScaleFactorReverse);
-                float folderMaxBottom = scale * ((this.LastMapUpdated.Height + this.LastMapUpdated.Y + FogBorderRadius) * AppConstants.GridHeight) -
+                float borderMaxRight = scale * ((this.LastMapUpdated.Width + this.LastMapUpdated.X + FogBorderRadius) * AppConstants.GridWidth) - (this.ActualWidth * System.Windows.Application.Current.ScaleFactorReverse);
+                float borderMaxBottom = scale * ((this.LastMapUpdated.Height + this.LastMapUpdated.Y + FogBorderRadius) * AppConstants.GridHeight) -
                     (this.ActualHeight * System.Windows.Application.Current.ScaleFactorReverse);
 
                 // Remove the decimal point, for iPhone resolution's the decimal point actually causes glitches in the fog rendering
@@ -868,26 +864,26 @@ namespace DarkQuestSilverlight.Controls
                 this.MapScrolling.X = (float)System.Math.Round(this.MapScrolling.X, 1);
                 this.MapScrolling.Y = (float)System.Math.Round(this.MapScrolling.Y, 1);
 
-                if (this.MapScrolling.X > -folderMinLeft)
+                if (this.MapScrolling.X > -borderMinLeft)
                 {
-                    this.MapScrolling.X = -folderMinLeft;
+                    this.MapScrolling.X = -borderMinLeft;
                 }
 
-                if (this.MapScrolling.Y > -folderMinTop)
+                if (this.MapScrolling.Y > -borderMinTop)
                 {
-                    this.MapScrolling.Y = -folderMinTop;
+                    this.MapScrolling.Y = -borderMinTop;
                 }
 
                 // The right and bottom checks come after the left and top ones. If the view is
                 // larger than the map plus its fog border, these later checks win.
-                if (this.MapScrolling.X < -folderMaxRight)
+                if (this.MapScrolling.X < -borderMaxRight)
                 {
-                    this.MapScrolling.X = -folderMaxRight;
+                    this.MapScrolling.X = -borderMaxRight;
                 }
 
-                if (this.MapScrolling.Y < -folderMaxBottom)
+                if (this.MapScrolling.Y < -borderMaxBottom)
                 {
-                    this.MapScrolling.Y = -folderMaxBottom;
+                    this.MapScrolling.Y = -borderMaxBottom;
                 }
 
                 Canvas.SetLeft(this.LayerContainer, this.MapScrolling.X);
@@ -931,7 +927,7 @@ namespace DarkQuestSilverlight.Controls
             float layerScaleY = this.LayerContainer.Scale;
             // The pointer is converted with ScaleFactorReverse so that the scroll deltas and the
             // grid lookup use the same units as MapScrolling.
-            Vector2 pointAsVector2 = new Vector2((float)point.X, (float)point.Y) * res;
+            Vector2 pointAsVector2 = new Vector2(point.X, point.Y) * res;
 
             // Scrolling measurement
             this.MouseGridPosition =
@@ -1344,8 +1340,8 @@ namespace DarkQuestSilverlight.Controls
                 // sets this to 1, so progress reaches 1 at the animator's own pace.
                 this.CameraSinusAnimator.LerpValue *= this.CameraBlendSpeed;
 
-                this.MapScrolling.X = AppHelpers.Lerp(this.CameraStartBlendPoint.X, this.CameraStartEndPoint.X, CameraSinusAnimator.LerpValue);
-                this.MapScrolling.Y = AppHelpers.Lerp(this.CameraStartBlendPoint.Y, this.CameraStartEndPoint.Y, CameraSinusAnimator.LerpValue);
+                this.MapScrolling.X = AppHelpers.Lerp(this.CameraStartBlendPoint.X, this.CameraEndBlendPoint.X, CameraSinusAnimator.LerpValue);
+                this.MapScrolling.Y = AppHelpers.Lerp(this.CameraStartBlendPoint.Y, this.CameraEndBlendPoint.Y, CameraSinusAnimator.LerpValue);
 
                 Canvas.SetLeft(this.LayerContainer, this.MapScrolling.X);
                 Canvas.SetTop(this.LayerContainer, this.MapScrolling.Y);
@@ -1363,7 +1359,7 @@ namespace DarkQuestSilverlight.Controls
             }
 
             // Animate scaling signals
-            System.Collections.Generic.List<ScaleSignalData> removeThese = new System.Collections.Generic.List<ScaleSignalData>();
+            System.Collections.Generic.List<ScaleSignalData> finishedScaleSignals = new System.Collections.Generic.List<ScaleSignalData>();
 
             for (int i = 0; i < this.ScaleSignalAnimators.Count; i++)
             {
@@ -1388,7 +1384,7 @@ namespace DarkQuestSilverlight.Controls
                     if (this.ScaleSignalAnimators[i].Scale <= 1)
                     {
                         this.ScaleSignalAnimators[i].Scale = 1;
-                        removeThese.Add(this.ScaleSignalAnimators[i]);
+                        finishedScaleSignals.Add(this.ScaleSignalAnimators[i]);
                     }
                 }
 
@@ -1398,17 +1394,16 @@ namespace DarkQuestSilverlight.Controls
                 this.ScaleSignalAnimators[i].MapObject.Presentator.RenderingHasChanged = true;
             }
 
-            for (int i = 0; i < removeThese.Count; i++)
+            for (int i = 0; i < finishedScaleSignals.Count; i++)
             {
-                this.ScaleSignalAnimators.Remove(removeThese[i]);
+                this.ScaleSignalAnimators.Remove(finishedScaleSignals[i]);
             }
 
             // Animate the alpha signals
-            System.Collections.Generic.List<AlphaSignalData> removeThese2 = new System.Collections.Generic.List<AlphaSignalData>();
+            System.Collections.Generic.List<AlphaSignalData> finishedAlphaSignals = new System.Collections.Generic.List<AlphaSignalData>();
             for (int i = 0; i < this.AlphaSignalAnimators.Count; i++)
             {
                 this.AlphaSignalAnimators[i].Animator.Update(timeElapsed, timeElapsedStart);
-                float sinWave = (this.AlphaSignalAnimators[i].Animator.LerpValue * 2f) - 1f;
                 float opacity = 1f;
 
                 // Even cycles fade opacity from 1 to 0.7 and odd cycles bring it back. Cycle 6
@@ -1438,7 +1433,7 @@ namespace DarkQuestSilverlight.Controls
                     // OpacityAnimation to null hands opacity back to the object's normal value.
                     if (this.AlphaSignalAnimators[i].Cycle >= 7)
                     {
-                        removeThese2.Add(this.AlphaSignalAnimators[i]);
+                        finishedAlphaSignals.Add(this.AlphaSignalAnimators[i]);
                         this.AlphaSignalAnimators[i].MapObject.OpacityAnimation = null;
                     }
                     else
@@ -1448,9 +1443,9 @@ namespace DarkQuestSilverlight.Controls
                 }
             }
 
-            for (int i = 0; i < removeThese2.Count; i++)
+            for (int i = 0; i < finishedAlphaSignals.Count; i++)
             {
-                this.AlphaSignalAnimators.Remove(removeThese2[i]);
+                this.AlphaSignalAnimators.Remove(finishedAlphaSignals[i]);
             }
 
             if (AppData.State == AppState.Editor)
@@ -1512,9 +1507,7 @@ namespace DarkQuestSilverlight.Controls
         public bool IsInsideViewableArea(MapObject mapObject)
         {
             // Measure the scale that the map is displayed as (zoom)
-            float guideScale = 1f;
-
-            guideScale = this.LayerContainer.Scale;
+            float guideScale = this.LayerContainer.Scale;
 
             return PresentatorHelpers.IsMapObjectOnScreen(mapObject, this.MapScrolling, this.ActualWidth, this.ActualHeight, guideScale);
         }
@@ -1558,14 +1551,12 @@ namespace DarkQuestSilverlight.Controls
             }
 
             // Measure the scale that the map is displayed as (zoom)
-            float guideScale = 1f;
-
-            guideScale = this.LayerContainer.Scale;
+            float guideScale = this.LayerContainer.Scale;
 
             // This centres the cell one cell past its index in screen space. Example: cell.X = 4,
             // GridWidth 70, scale 1, ActualWidth 800, res 1 gives -((5 * 70) - 400) = 50.
-            float folderX = -(((cell.X + 1) * (AppConstants.GridWidth * guideScale)) - ((this.ActualWidth * res) / 2));
-            float folderY = -(((cell.Y + 1) * (AppConstants.GridHeight * guideScale)) - ((this.ActualHeight * res) / 2));
+            float targetX = -(((cell.X + 1) * (AppConstants.GridWidth * guideScale)) - ((this.ActualWidth * res) / 2));
+            float targetY = -(((cell.Y + 1) * (AppConstants.GridHeight * guideScale)) - ((this.ActualHeight * res) / 2));
 
             this.CameraIsBlending = true;
             if (animationType == CenterAnimationId.Instant)
@@ -1577,13 +1568,13 @@ namespace DarkQuestSilverlight.Controls
             {
                 // Get start and end points
                 this.CameraStartBlendPoint = new Vector2(this.MapScrolling.X, this.MapScrolling.Y);
-                this.CameraStartEndPoint = new Vector2(folderX, folderY);
+                this.CameraEndBlendPoint = new Vector2(targetX, targetY);
 
                 this.CameraBlendSpeed = 1; // Default speed on normal blend operation
-                this.CameraBlendDistance = Vector2.Distance(this.CameraStartBlendPoint, this.CameraStartEndPoint);
+                this.CameraBlendDistance = Vector2.Distance(this.CameraStartBlendPoint, this.CameraEndBlendPoint);
                 this.CameraDistanceTraveled = 0;
 
-                float distance = Vector2.Distance(this.CameraStartBlendPoint, this.CameraStartEndPoint);
+                float distance = Vector2.Distance(this.CameraStartBlendPoint, this.CameraEndBlendPoint);
 
                 // Short pans are timed as if they covered at least two cells. With GridWidth 70,
                 // any distance under 140 counts as 140.
@@ -1617,8 +1608,8 @@ namespace DarkQuestSilverlight.Controls
             {
                 // An instant jump truncates toward zero to whole pixels. Blended pans keep
                 // fractions.
-                this.MapScrolling.X = (int)folderX;
-                this.MapScrolling.Y = (int)folderY;
+                this.MapScrolling.X = (int)targetX;
+                this.MapScrolling.Y = (int)targetY;
 
                 Canvas.SetLeft(this.LayerContainer, this.MapScrolling.X);
                 Canvas.SetTop(this.LayerContainer, this.MapScrolling.Y);
@@ -1707,11 +1698,9 @@ namespace DarkQuestSilverlight.Controls
             }
 
             // Measure the scale that the map is displayed as (zoom)
-            float guideScale = 1f;
-
             // This on-screen test multiplies the layer scale by the application ScaleFactor, while
             // IsInsideViewableArea uses the layer scale alone.
-            guideScale = this.LayerContainer.Scale * System.Windows.Application.Current.ScaleFactor;
+            float guideScale = this.LayerContainer.Scale * System.Windows.Application.Current.ScaleFactor;
 
             if (PresentatorHelpers.IsMapObjectOnScreen(mapObject, this.MapScrolling, this.ActualWidth, this.ActualHeight, guideScale) == false)
             {
@@ -1752,12 +1741,12 @@ namespace DarkQuestSilverlight.Controls
             }
         }
 
-        public void CreateProjectile(Projectile gameObject)
+        public void CreateProjectile(Projectile projectile)
         {
-            gameObject.Presentator = new MapobjectPresentator();
+            projectile.Presentator = new MapobjectPresentator();
 
-            MapobjectPresentator presentator = gameObject.Presentator;
-            presentator.Tag = gameObject;
+            MapobjectPresentator presentator = projectile.Presentator;
+            presentator.Tag = projectile;
             presentator.TextureRef = PresentatorHelpers.LoadTexture(@"../Content/Effects/spellBolt.png");
 
             presentator.Width = AppConstants.GridWidth;
@@ -1769,21 +1758,18 @@ namespace DarkQuestSilverlight.Controls
 
             // The start position is set after the presentator is added to the tree.
             // UpdateProjectiles moves it from then on.
-            presentator.X = gameObject.StartPosition.X * AppConstants.GridWidth;
-            presentator.Y = gameObject.StartPosition.Y * AppConstants.GridHeight;
+            presentator.X = projectile.StartPosition.X * AppConstants.GridWidth;
+            presentator.Y = projectile.StartPosition.Y * AppConstants.GridHeight;
         }
 
         public void DestroyProjectile(Projectile projectile)
         {
-            MapobjectPresentator presentator = projectile.Presentator;
-
             this.QuadTreePresentation.Remove(projectile.Presentator);
         }
 
         private void UpdateProjectiles(MapArea map, float timeElapsed, float timeElapsedStart)
         {
             // Get the scale value which will help adjust healthbars, spell icons, etc.
-            Vector2 mapLocation = System.Windows.App.Singleton.MainPage.GameControl.MapControl.MapScrolling;
             float res = System.Windows.Application.Current.ScaleFactor;
             int screenWidth = UnityEngine.Screen.width;
             int screenHeight = UnityEngine.Screen.height;
@@ -1792,28 +1778,25 @@ namespace DarkQuestSilverlight.Controls
             {
                 for (int i = 0; i < AppData.Session.Data.Projectiles.Count; i++)
                 {
-                    Projectile gameObject = AppData.Session.Data.Projectiles[i];
-                    MapobjectPresentator presentator = gameObject.Presentator;
+                    Projectile projectile = AppData.Session.Data.Projectiles[i];
+                    MapobjectPresentator presentator = projectile.Presentator;
 
                     if (presentator != null)
                     {
                         // Progress is clamped to the range 0 to 1. Before its start time a
                         // projectile sits at StartPosition, and after TimeLength it stays at
                         // EndPosition.
-                        double lerpValue = (timeElapsedStart - gameObject.TimeCreated) / gameObject.TimeLength;
+                        double lerpValue = (timeElapsedStart - projectile.TimeCreated) / projectile.TimeLength;
 
                         AppHelpers.Clamp(ref lerpValue, 0, 1);
 
-                        float startX = gameObject.StartPosition.X * AppConstants.GridWidth;
-                        float startY = gameObject.StartPosition.Y * AppConstants.GridHeight;
-                        float endX = gameObject.EndPosition.X * AppConstants.GridWidth;
-                        float endY = gameObject.EndPosition.Y * AppConstants.GridHeight;
+                        float startX = projectile.StartPosition.X * AppConstants.GridWidth;
+                        float startY = projectile.StartPosition.Y * AppConstants.GridHeight;
+                        float endX = projectile.EndPosition.X * AppConstants.GridWidth;
+                        float endY = projectile.EndPosition.Y * AppConstants.GridHeight;
 
-                        float x = AppHelpers.Lerp(startX, endX, (float)lerpValue);
-                        float y = AppHelpers.Lerp(startY, endY, (float)lerpValue);
-
-                        presentator.X = x;
-                        presentator.Y = y;
+                        presentator.X = AppHelpers.Lerp(startX, endX, (float)lerpValue);
+                        presentator.Y = AppHelpers.Lerp(startY, endY, (float)lerpValue);
 
                         presentator.CalculateFinalDrawCoordinates(res, screenWidth, screenHeight);
                     }
