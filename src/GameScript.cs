@@ -1115,10 +1115,6 @@ public class GameScript : MonoBehaviour
             null, Screen.width, Screen.height, 
 			DefaultMaterial);
 	}
-    public static UnityEngine.Color ToUnityColor(System.Windows.Controls.Color color)
-    {
-        return new UnityEngine.Color(color.R / 255f, color.G / 255f, color.B / 255f, color.A / 255f);
-    }
 	
     /// <summary>
     /// Text colour comes from a solid brush, or white otherwise. The final alpha is alpha * a: for
@@ -1131,7 +1127,7 @@ public class GameScript : MonoBehaviour
         if (brush is System.Windows.Controls.SolidColorBrush)
         {
             var solidBrush = brush as System.Windows.Controls.SolidColorBrush;
-            unityColor = ToUnityColor(solidBrush.Color);
+            unityColor = System.Windows.Controls.Color.ToUnityColor(solidBrush.Color);
         }
         unityColor = new UnityEngine.Color(unityColor.r, unityColor.g, unityColor.b, 255 * (alpha * (unityColor.a / 255)));
 
