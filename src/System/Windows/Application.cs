@@ -103,11 +103,6 @@ namespace System.Windows
                     if (panel.Background == null)
                         isHitVisible = false;
                 }
-                if (panel != null)
-                {
-                    if (panel.Background == null)
-                        isHitVisible = false;
-                }
                 // Depth grows even for an element without a background. Its children then still
                 // count as deeper than it, although the element itself cannot become the target.
                 currentDepth++;
@@ -308,8 +303,6 @@ namespace System.Windows
                                 p.SetValue(instance, uint.Parse(nameValue.Value), null);
                             else if (p.PropertyType == typeof(byte))
                                 p.SetValue(instance, byte.Parse(nameValue.Value), null);
-                            else if (p.PropertyType == typeof(int))
-                                p.SetValue(instance, int.Parse(nameValue.Value), null);
                             else if (p.PropertyType == typeof(double) || p.PropertyType == typeof(float))
                             {
                                 if (p.PropertyType == typeof(double))
