@@ -5,15 +5,13 @@ using Xunit;
 
 public class CombatTests
 {
-    static MapObject Goblin => GameRun.Hero("Barbarian").MapAreaRef.MapObjects.First(o => o.Id == "Goblin");
-
     [Fact]
     public void ClickingAnAdjacentMonsterFightsItWithDiceAndSpendsTheAction()
     {
         GameRun.Start();
         GameRun.NewGame(0);
         MapObject barbarian = GameRun.Hero("Barbarian");
-        MapObject goblin = Goblin;
+        MapObject goblin = GameRun.Goblin;
         AppSupportFunctions.AlterPosition(goblin, new GridCell(2, 1));
         barbarian.Attack = 20;
         goblin.Defense = 0;
@@ -38,13 +36,13 @@ public class CombatTests
         MapObject wizard = GameRun.Hero("Wizard");
         wizard.ActionsRemaining = 1;
         wizard.MovesRemaining = 5;
-        AppSupportFunctions.AlterPosition(Goblin, new GridCell(wizard.Position.X + 3, wizard.Position.Y));
+        AppSupportFunctions.AlterPosition(GameRun.Goblin, new GridCell(wizard.Position.X + 3, wizard.Position.Y));
         GameRun.ClickCell(wizard.Position.X, wizard.Position.Y);
 
         GameRun.ClickCell(wizard.Position.X + 3, wizard.Position.Y);
 
         Assert.Equal(InGameStateId.Projectiles, AppData.Session.State);
-        Assert.Same(Goblin, AppData.Session.Data.Projectiles.Single().Target);
+        Assert.Same(GameRun.Goblin, AppData.Session.Data.Projectiles.Single().Target);
         GameRun.Run("wait 3");
         Assert.Equal(0, wizard.ActionsRemaining);
         Assert.NotEqual(InGameStateId.Projectiles, AppData.Session.State);
@@ -56,7 +54,7 @@ public class CombatTests
         GameRun.Start();
         GameRun.NewGame(0);
         MapObject barbarian = GameRun.Hero("Barbarian");
-        MapObject goblin = Goblin;
+        MapObject goblin = GameRun.Goblin;
         AppData.Session.Data.AttackDamageType = DamageType.Physical;
 
         AppSupportFunctions.ProccessAttackResults(barbarian, goblin, 3, 1);

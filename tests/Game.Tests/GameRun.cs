@@ -68,6 +68,9 @@ public static class GameRun
         return System.Linq.Enumerable.First(DarkQuestSilverlight.AppData.Session.HeroRefs, h => h.Id == id);
     }
 
+    /// <summary>The first goblin in the Barbarian's area.</summary>
+    public static DarkQuestSilverlight.MapObject Goblin => System.Linq.Enumerable.First(Hero("Barbarian").MapAreaRef.MapObjects, o => o.Id == "Goblin");
+
     /// <summary>Once nothing runs, puts the hero on the cell with its turn, an action and full moves.</summary>
     public static void Ready(DarkQuestSilverlight.MapObject hero, int x, int y)
     {

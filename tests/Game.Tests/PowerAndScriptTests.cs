@@ -55,7 +55,7 @@ public class PowerAndScriptTests
         GameRun.Start();
         GameRun.NewGame(0);
         MapObject wizard = GameRun.Hero("Wizard");
-        MapObject goblin = GameRun.Hero("Barbarian").MapAreaRef.MapObjects.First(o => o.Id == "Goblin");
+        MapObject goblin = GameRun.Goblin;
         AppSupportFunctions.AlterPosition(goblin, new GridCell(6, 4));
         GameRun.Ready(wizard, 3, 4);
         ItemHolder bolt = wizard.Items.Single(i => i.Object.Id == "spellLightingBolt");

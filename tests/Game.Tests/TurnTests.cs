@@ -4,8 +4,6 @@ using Xunit;
 
 public class TurnTests
 {
-    static MapObject Goblin => GameRun.Hero("Barbarian").MapAreaRef.MapObjects.First(o => o.Id == "Goblin");
-
     [Fact]
     public void TheHourglassEndsTheTurnTheAwakeMonstersActAndANewTurnBegins()
     {
@@ -13,7 +11,7 @@ public class TurnTests
         GameRun.NewGame(0);
         MapObject barbarian = GameRun.Hero("Barbarian");
         AppSupportFunctions.AlterPosition(barbarian, new GridCell(7, 2));
-        Goblin.IsMonsterAwake = true;
+        GameRun.Goblin.IsMonsterAwake = true;
         int turn = AppData.Session.Turn;
 
         GameRun.Run("click stoneHourglass", "wait 8");
@@ -31,7 +29,7 @@ public class TurnTests
         GameRun.Start();
         GameRun.NewGame(0);
         MapObject barbarian = GameRun.Hero("Barbarian");
-        MapObject goblin = Goblin;
+        MapObject goblin = GameRun.Goblin;
         goblin.IsMonsterAwake = true;
         AppSupportFunctions.AlterPosition(goblin, new GridCell(6, 3));
         AppSupportFunctions.AlterPosition(barbarian, new GridCell(2, 3));
@@ -50,7 +48,7 @@ public class TurnTests
     {
         GameRun.Start();
         GameRun.NewGame(0);
-        MapObject goblin = Goblin;
+        MapObject goblin = GameRun.Goblin;
         goblin.IsMonsterAwake = true;
         AppSupportFunctions.AlterPosition(GameRun.Hero("Barbarian"), new GridCell(2, 3));
         AppSupportFunctions.AlterPosition(goblin, new GridCell(3, 3));
